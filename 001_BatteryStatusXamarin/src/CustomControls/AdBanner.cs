@@ -1,0 +1,28 @@
+using Xamarin.Forms;
+
+namespace BatteryStatusXamarin.CustomControls
+{
+    public enum AdProvider
+    {
+        AmazonAds,
+        Admob
+    }
+
+    public class AdBanner : View
+    {
+        /// <summary>
+        /// Stays AmazonAds, the first enum value, when the parameterless constructor is used.
+        /// </summary>
+        public AdProvider Provider;
+
+        public AdBanner()
+        {
+            
+        }
+
+        public AdBanner(AdProvider provider)
+        {
+            Provider = provider;
+        }
+    }
+}

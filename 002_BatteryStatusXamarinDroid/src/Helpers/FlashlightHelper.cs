@@ -1,0 +1,96 @@
+using System;
+using System.Linq;
+using Android.Hardware;
+
+namespace BatteryStatusXamarin.Droid.Helpers
+{
+    public static class FlashlightHelper
+    {
+        private static bool _isFlashlightOn;
+        public static bool IsFlashlightOn
+        {
+            get { return _isFlashlightOn; }
+            private set { _isFlashlightOn = value; }
+        }
+
+        private static Camera _camera;
+
+        /// <summary>
+        /// Opens the camera once and keeps it held until FlashlightOff. Torch mode is preferred,
+        /// with flash-on as the fallback.
+        /// </summary>
+        public static void FlashlightOn()
+        {
+            try
+            {
+                if (_camera == null)
+                {
+                    _camera = Camera.Open();
+                }
+
+                if (_camera == null)
+                {
+                    return;
+                }
+
+                Camera.Parameters p = _camera.GetParameters();
+                if (p == null || p.SupportedFlashModes == null)
+                {
+                    return;
+                }
+
+                string flashMode = "";
+
+                if (p.SupportedFlashModes.Contains(Camera.Parameters.FlashModeTorch))
+                {
+                    flashMode = Camera.Parameters.FlashModeTorch;
+                }
+                else if (p.SupportedFlashModes.Contains(Camera.Parameters.FlashModeOn))
+                {
+                    flashMode = Camera.Parameters.FlashModeOn;
+                }
+
+                if (string.IsNullOrEmpty(flashMode))
+                    return;
+
+                // workaround for Moto X on Lollipop bug where openings e.g. Chrome previously didn't allow flashlight to be used
+                p.FlashMode = Camera.Parameters.FlashModeOff;
+                _camera.SetParameters(p);
+                _camera.StartPreview();
+
+                // End workaround
+
+                p.FlashMode = flashMode;
+                _camera.SetParameters(p);
+                // Any exception leaves the state off, but the opened camera remains held in
+                // _camera.
+                _isFlashlightOn = true;
+            }
+            catch (Exception)
+            {
+                _isFlashlightOn = false;
+            }
+        }
+
+        public static void FlashlightOff()
+        {
+            try
+            {
+                if (_camera == null)
+                    return;
+
+                // Release frees the camera for other apps. Nulling the field makes the next
+                // FlashlightOn reopen it.
+                _camera.StopPreview();
+                _camera.Release();
+
+                _isFlashlightOn = false;
+                _camera = null;
+            }
+            catch (Exception)
+            {
+                _isFlashlightOn = false;
+            }
+        }
+    }
+}

@@ -1,0 +1,148 @@
+using BatteryStatusXamarin.Services;
+using Android.Net;
+using Android.Content;
+using System;
+using BatteryStatusXamarin.Helpers;
+using ConnectivityType = BatteryStatusXamarin.Services.ConnectivityType;
+
+namespace BatteryStatusXamarin.Droid.Services
+{
+    /// <summary>
+    /// Network state queries and a change event. The event handler list is static and shared by all
+    /// instances, while the receiver belongs to the instance.
+    /// </summary>
+    public class Connectivity : IConnectivity
+    {
+        private ConnectivityManager _connectivityManager;
+        private ConnectivityChangeReceiver _networkMonitor;
+        private bool _connected = false;
+        private ConnectivityType _connType;
+
+        public Connectivity()
+        {
+            _connectivityManager = (ConnectivityManager)Xamarin.Forms.Forms.Context.GetSystemService(Context.ConnectivityService);
+        }
+
+        public Connectivity(Context context)
+        {
+            _connectivityManager = (ConnectivityManager)context.GetSystemService(Context.ConnectivityService);
+        }
+
+        public bool IsConnected()
+        {
+            // A null active network means there is no connection.
+            NetworkInfo activeNetworkInfo = _connectivityManager.ActiveNetworkInfo;
+            return activeNetworkInfo != null && activeNetworkInfo.IsConnected;
+        }
+
+        public ConnectivityType? GetActiveNetworkType()
+        {
+            NetworkInfo activeNetworkInfo = _connectivityManager.ActiveNetworkInfo;
+            if (activeNetworkInfo != null)
+                return (ConnectivityType)activeNetworkInfo.Type;
+            else
+                return null;
+        }
+
+        public ConnectivityType? GetActiveNetworkSubtype()
+        {
+            NetworkInfo activeNetworkInfo = _connectivityManager.ActiveNetworkInfo;
+            if (activeNetworkInfo != null)
+                return (ConnectivityType)activeNetworkInfo.Subtype;
+            else
+                return null;
+        }
+
+        public bool IsWifiConnected()
+        {
+            NetworkInfo wifiNetworkInfo = _connectivityManager.GetNetworkInfo(Android.Net.ConnectivityType.Wifi);
+            return wifiNetworkInfo != null && wifiNetworkInfo.IsConnected;
+
+        }
+
+        public bool IsMobileConnected()
+        {
+            NetworkInfo mobileNetworkInfo = _connectivityManager.GetNetworkInfo(Android.Net.ConnectivityType.Mobile);
+            return mobileNetworkInfo != null && mobileNetworkInfo.IsConnected;
+        }
+
+        public bool Connected
+        {
+            get
+            {
+                return _connected;
+            }
+
+            // Setting Connected alone never raises the event. Only a change of ConnType does, and
+            // that event carries the current Connected value.
+            set
+            {
+                if (_connected == value)
+                    return;
+
+                _connected = value;
+            }
+        }
+
+        public ConnectivityType ConnType
+        {
+            get
+            {
+                return _connType;
+            }
+
+            set
+            {
+                if (_connType == value)
+                    return;
+
+                _connType = value;
+                // The receiver sets Connected before ConnType, so the tuple carries the new
+                // connection state.
+                onNetworkChanged(this, new EventArgs<Tuple<bool, ConnectivityType>>(new Tuple<bool, ConnectivityType>(_connected, _connType)));
+            }
+        }
+
+        static event EventHandler<EventArgs<Tuple<bool, ConnectivityType>>> onNetworkChanged;
+        public event EventHandler<EventArgs<Tuple<bool, ConnectivityType>>> OnNetworkChanged
+        {
+            // The receiver starts with the first handler and stops when the last one is removed.
+            // The list is static, so the check spans every instance.
+            add
+            {
+                if (onNetworkChanged == null)
+                {
+                    StartNetworkMonitoring();
+                }
+                onNetworkChanged += value;
+            }
+            remove
+            {
+                onNetworkChanged -= value;
+
+                if (onNetworkChanged == null)
+                {
+                    StopNetworkMonitoring();
+                }
+            }
+        }
+
+        private void StartNetworkMonitoring()
+        {
+            if (_networkMonitor != null)
+                return;
+
+            _networkMonitor = new ConnectivityChangeReceiver(this);
+            _networkMonitor.Start();
+        }
+
+        private void StopNetworkMonitoring()
+        {
+            if (_networkMonitor == null)
+                return;
+
+            _networkMonitor.Stop();
+            _networkMonitor = null;
+        }
+    }
+}
