@@ -197,9 +197,9 @@ namespace Shared.Helpers
             {
                 // From 100
                 if (LogHelper.WholeLog[i].IsCharging
-                    && LogHelper.WholeLog[i].Percent == 100 && LogHelper.WholeLog[i].ChargingState != ChargingState.Full
+                    && LogHelper.WholeLog[i].Percent == 100 && LogHelper.WholeLog[i].ChargingState != (int)ChargingState.Full
                     && LogHelper.WholeLog[i + 1].IsCharging
-                    && LogHelper.WholeLog[i + 1].Percent == 100 && LogHelper.WholeLog[i + 1].ChargingState == ChargingState.Full
+                    && LogHelper.WholeLog[i + 1].Percent == 100 && LogHelper.WholeLog[i + 1].ChargingState == (int)ChargingState.Full
                     && LogHelper.WholeLog[i].PowerSource == powerSource && LogHelper.WholeLog[i + 1].PowerSource == powerSource)
                 {
                     TimeSpan difference = (LogHelper.WholeLog[i + 1].Time - LogHelper.WholeLog[i].Time).Duration();
@@ -209,9 +209,9 @@ namespace Shared.Helpers
                 }
                 // From 99
                 else if (LogHelper.WholeLog[i].IsCharging
-                    && LogHelper.WholeLog[i].Percent == 99 && LogHelper.WholeLog[i].ChargingState != ChargingState.Full
+                    && LogHelper.WholeLog[i].Percent == 99 && LogHelper.WholeLog[i].ChargingState != (int)ChargingState.Full
                     && LogHelper.WholeLog[i + 1].IsCharging
-                    && LogHelper.WholeLog[i + 1].Percent == 100 && LogHelper.WholeLog[i + 1].ChargingState == ChargingState.Full
+                    && LogHelper.WholeLog[i + 1].Percent == 100 && LogHelper.WholeLog[i + 1].ChargingState == (int)ChargingState.Full
                     && LogHelper.WholeLog[i].PowerSource == powerSource && LogHelper.WholeLog[i + 1].PowerSource == powerSource)
                 {
                     // Going from 99 straight to Full counts as zero trickle time, which lowers the
@@ -226,12 +226,12 @@ namespace Shared.Helpers
             LogItem last = LogHelper.WholeLog.Last();
             // If a trickle phase is still in progress, this walks back to its first entry to
             // measure how long it has lasted.
-            if (last.Percent == 100 && last.IsCharging && last.ChargingState != ChargingState.Full)
+            if (last.Percent == 100 && last.IsCharging && last.ChargingState != (int)ChargingState.Full)
             {
                 LogItem previous = null;
                 int index = 0;
 
-                while(previous == null || (previous != null && previous.Percent == 100 && (previous.IsCharging && previous.ChargingState != ChargingState.Full)))
+                while(previous == null || (previous != null && previous.Percent == 100 && (previous.IsCharging && previous.ChargingState != (int)ChargingState.Full)))
                 {
                     if (previous != null)
                         last = previous;
