@@ -1,3 +1,5 @@
+[assembly: Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
+
 namespace BatteryStatusXamarin {
 	using System;
 	using System.IO;
@@ -22,7 +24,7 @@ namespace BatteryStatusXamarin {
 
 			// Styles and the database must be ready before the root page is built, since its XAML
 			// looks up these resources.
-			this.MainPage = this.RootPage;
+			this.MainPage = RootPage;
 		}
 
 		public void InitStyles() {

@@ -1,5 +1,5 @@
 using BatteryStatusXamarin.Services;
-using BatteryStatusXamarin.ViewModels;
+using BatteryStatusXamarin.ViewModel;
 using Xamarin.Forms;
 using System.Threading.Tasks;
 using Shared.Resources;
@@ -70,8 +70,7 @@ namespace BatteryStatusXamarin.Pages
 			await Task.Delay(1);
 
             _tooltip =
-                new CustomControls.Tooltip(HintGridOuter, App.Locator.Charts.GetChartHint(), maxLines: 4, padEnd: 1, maxWidthPercentageScreenWidth: 0.4,
-                    maxHeightPercentageScreenHeight: 0.63);
+                new CustomControls.Tooltip(HintGridOuter, App.Locator.Charts.GetChartHint(), 4, 1);
 			_tooltip.Open();
 		}
 	}

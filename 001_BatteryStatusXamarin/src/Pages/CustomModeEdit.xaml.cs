@@ -3,7 +3,6 @@ using System.Linq;
 using Shared;
 using BatteryStatusXamarin.Services;
 using Xamarin.Forms;
-using BatteryStatusXamarin.Messages;
 using System.ComponentModel;
 using Shared.Model;
 using Shared.Resources;

@@ -1,6 +1,6 @@
 using Xamarin.Forms;
 using System;
-using BatteryStatusXamarin.ViewModels;
+using BatteryStatusXamarin.ViewModel;
 using BatteryStatusXamarin.Services;
 
 namespace BatteryStatusXamarin.Pages

@@ -41,6 +41,7 @@ namespace BatteryStatusXamarin.Pages
             var value = new Binding(nameof(App.Locator.SettingsNotifications.BatteryDischargingFastSensitivitySelectedIndex), BindingMode.TwoWay, null, null, null, App.Locator.SettingsNotifications);
             BatteryDrainSensitivityPicker.SetBinding(Picker.SelectedIndexProperty, value);
 
+            activitiesList.ItemTemplate = new DataTemplate(LoadDataTemplate);
             activitiesList.ItemSelected += ActivitiesList_ItemSelected;
         }
         void ActivitiesList_ItemSelected(object sender, SelectedItemChangedEventArgs e)

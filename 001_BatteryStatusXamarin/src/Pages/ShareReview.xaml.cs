@@ -1,7 +1,7 @@
 using BatteryStatusXamarin.Ads;
 using BatteryStatusXamarin.Pages.Controls;
 using BatteryStatusXamarin.Services;
-using BatteryStatusXamarin.ViewModels;
+using BatteryStatusXamarin.ViewModel;
 using GalaSoft.MvvmLight.Command;
 using Shared.Resources;
 using Shared.Services;

@@ -728,10 +728,10 @@ namespace BatteryStatusXamarin.ViewModel
             
 			var percents = new Dictionary<Services.PowerSource, TimeSpan>()
 			{
-				{Services.PowerSource.BATTERY,TimeSpan.Zero },
+				{Services.PowerSource.Battery,TimeSpan.Zero },
 				{Services.PowerSource.AC,TimeSpan.Zero },
 				{Services.PowerSource.USB,TimeSpan.Zero },
-				{Services.PowerSource.WIRELESS,TimeSpan.Zero }
+				{Services.PowerSource.Wireless,TimeSpan.Zero }
             };
 
 			// lastItem marks the start of the current run. Each run's length, from lastItem to the
@@ -762,10 +762,10 @@ namespace BatteryStatusXamarin.ViewModel
 			}
 			
 			// Despite the names, these values are hours. Only their ratios matter.
-			var batterySeconds = percents[Services.PowerSource.BATTERY].Duration().TotalHours;
+			var batterySeconds = percents[Services.PowerSource.Battery].Duration().TotalHours;
 			var acSeconds = percents[Services.PowerSource.AC].Duration().TotalHours;
 			var usbSeconds = percents[Services.PowerSource.USB].Duration().TotalHours;
-			var wirelessSeconds = percents[Services.PowerSource.WIRELESS].Duration().TotalHours;
+			var wirelessSeconds = percents[Services.PowerSource.Wireless].Duration().TotalHours;
 			var secondsSum = batterySeconds + acSeconds + usbSeconds + wirelessSeconds;
 
             if (secondsSum == 0 || secondsSum == double.NaN) return;
@@ -777,29 +777,29 @@ namespace BatteryStatusXamarin.ViewModel
             // Each value is truncated to a whole percent, so the sum can be up to 3 short of 100.
             var dict = new Dictionary<Services.PowerSource, int>()
             {
-                {Services.PowerSource.BATTERY,(int)batterySeconds },
+                {Services.PowerSource.Battery,(int)batterySeconds },
                 {Services.PowerSource.AC,(int)acSeconds },
                 {Services.PowerSource.USB,(int)usbSeconds },
-                {Services.PowerSource.WIRELESS,(int)wirelessSeconds }
+                {Services.PowerSource.Wireless,(int)wirelessSeconds }
             };
 
             var dif = new Dictionary<Services.PowerSource, double>()
             {
-                {Services.PowerSource.BATTERY,(batterySeconds-dict[Services.PowerSource.BATTERY]) },
+                {Services.PowerSource.Battery,(batterySeconds-dict[Services.PowerSource.Battery]) },
                 {Services.PowerSource.AC,(acSeconds-dict[Services.PowerSource.AC])},
                 {Services.PowerSource.USB,(usbSeconds-dict[Services.PowerSource.USB]) },
-                {Services.PowerSource.WIRELESS,(wirelessSeconds-dict[Services.PowerSource.WIRELESS]) }
+                {Services.PowerSource.Wireless,(wirelessSeconds-dict[Services.PowerSource.Wireless]) }
             };
             
 			// Largest-remainder rounding: the sources with the largest cut-off fractions get +1
 			// until the sum is 100. For example, 33.6, 33.3, 33.1 and 0 become 34, 33, 33 and 0.
 			var ord = from entry in dif orderby entry.Value descending select entry;
-			var sum = dict[Services.PowerSource.BATTERY] + dict[Services.PowerSource.AC] + dict[Services.PowerSource.USB] + dict[Services.PowerSource.WIRELESS];
+			var sum = dict[Services.PowerSource.Battery] + dict[Services.PowerSource.AC] + dict[Services.PowerSource.USB] + dict[Services.PowerSource.Wireless];
 			var count = 0;
 			while (sum<100 && count < ord.Count())
 			{
 				dict[ord.Skip(count++).First().Key] += 1;
-                sum = dict[Services.PowerSource.BATTERY] + dict[Services.PowerSource.AC] + dict[Services.PowerSource.USB] + dict[Services.PowerSource.WIRELESS];
+                sum = dict[Services.PowerSource.Battery] + dict[Services.PowerSource.AC] + dict[Services.PowerSource.USB] + dict[Services.PowerSource.Wireless];
 			}
 
             // A source is drawn only if its share is above 0. Its brush is added alongside it, so
@@ -807,11 +807,11 @@ namespace BatteryStatusXamarin.ViewModel
             if(sum!=0)
             {
                 var customBrushes = new List<Color>();
-                if (dict[Services.PowerSource.BATTERY] > 0)
+                if (dict[Services.PowerSource.Battery] > 0)
                 {
                     // Capitalises only the first letter of the resource text. The text must be at
                     // least one character long.
-                    ChartPowerSourceItems.Add(new ChartDataPoint(AppResources.ChartPowerSourceBattery.Substring(0, 1).ToUpper() + AppResources.ChartPowerSourceBattery.Substring(1), dict[Services.PowerSource.BATTERY] / 100.0));
+                    ChartPowerSourceItems.Add(new ChartDataPoint(AppResources.ChartPowerSourceBattery.Substring(0, 1).ToUpper() + AppResources.ChartPowerSourceBattery.Substring(1), dict[Services.PowerSource.Battery] / 100.0));
                     customBrushes.Add(Color.FromHex("#F2DB00"));
                 }                
                 if (dict[Services.PowerSource.AC] > 0)
@@ -826,9 +826,9 @@ namespace BatteryStatusXamarin.ViewModel
                     ChartPowerSourceItems.Add(new ChartDataPoint(AppResources.ChargingUSB.TrimEnd(AppResources.Colon.ToCharArray()), dict[Services.PowerSource.USB] / 100.0));
                     customBrushes.Add(Color.FromHex("#0099FF"));
                 }
-                if (dict[Services.PowerSource.WIRELESS] > 0)
+                if (dict[Services.PowerSource.Wireless] > 0)
                 {
-                    ChartPowerSourceItems.Add(new ChartDataPoint(AppResources.ChargingWireless.TrimEnd(AppResources.Colon.ToCharArray()), dict[Services.PowerSource.WIRELESS] / 100.0));
+                    ChartPowerSourceItems.Add(new ChartDataPoint(AppResources.ChargingWireless.TrimEnd(AppResources.Colon.ToCharArray()), dict[Services.PowerSource.Wireless] / 100.0));
                     customBrushes.Add(Color.FromHex("#00CC66"));
                 }
                 ChartColorsPowerSource = new ChartColorModel { Palette = ChartColorPalette.Custom, CustomBrushes = customBrushes };
@@ -1357,7 +1357,7 @@ namespace BatteryStatusXamarin.ViewModel
 		private void CalculateChargingSpeedByPercent(int type)
 		{
 			var color = "";
-			var power = BatteryStatusXamarin.Services.PowerSource.BATTERY;
+			var power = BatteryStatusXamarin.Services.PowerSource.Battery;
 
 			// The title is updated only while the charging speed page is shown, because it would
 			// otherwise overwrite another chart's title.
@@ -1369,7 +1369,7 @@ namespace BatteryStatusXamarin.ViewModel
             switch (type)
             {
                 case 0:
-                    power=(BatteryStatusXamarin.Services.PowerSource.BATTERY);
+                    power=(BatteryStatusXamarin.Services.PowerSource.Battery);
 					color="F2DB00";
 					if(_currentChartIndex==6)
 					{						
@@ -1385,7 +1385,7 @@ namespace BatteryStatusXamarin.ViewModel
 					color="0099FF";
 					break;
 				case 3:
-					power=BatteryStatusXamarin.Services.PowerSource.WIRELESS;
+					power=BatteryStatusXamarin.Services.PowerSource.Wireless;
 					color="00CC66";
 					break;
             }
@@ -1409,7 +1409,7 @@ namespace BatteryStatusXamarin.ViewModel
 			{
 				// Only consecutive charging entries from the selected source are measured.
 				// Anything else clears the reference.
-				if (LogHelper.WholeLog[i].IsCharging && power!=Services.PowerSource.BATTERY && LogHelper.WholeLog[i].PowerSource==(int)power)
+				if (LogHelper.WholeLog[i].IsCharging && power!=Services.PowerSource.Battery && LogHelper.WholeLog[i].PowerSource==(int)power)
 				{
 					if (item == null)
 					{
@@ -1459,7 +1459,7 @@ namespace BatteryStatusXamarin.ViewModel
 
 				// The discharging counterpart. It is credited to the percent reached after the
 				// drop.
-				if (!LogHelper.WholeLog[i].IsCharging && power == Services.PowerSource.BATTERY && LogHelper.WholeLog[i].PowerSource==(int)power)
+				if (!LogHelper.WholeLog[i].IsCharging && power == Services.PowerSource.Battery && LogHelper.WholeLog[i].PowerSource==(int)power)
 				{
 					if (discharingItem == null)
 					{

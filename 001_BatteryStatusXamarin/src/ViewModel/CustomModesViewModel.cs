@@ -105,11 +105,11 @@ namespace BatteryStatusXamarin.ViewModel
 
             ISettingsService service = DependencyService.Get<ISettingsService>();
 
-            mode.WiFi = service.CheckSettingState(SettingShortcut.WiFi).Item2 == 1;
-            mode.AutoRotate = service.CheckSettingState(SettingShortcut.Rotate).Item2 == 1;
+            mode.WiFi = service.CheckSettingState(SettingShortcut.Wifi).Item2 == 1;
+            mode.AutoRotate = service.CheckSettingState(SettingShortcut.AutoRotate).Item2 == 1;
             mode.AutoSync = service.CheckSettingState(SettingShortcut.Sync).Item2 == 1;
             mode.Bluetooth = service.CheckSettingState(SettingShortcut.Bluetooth).Item2 == 1;
-            mode.SleepTimeout = CustomMode.GetSleepTimeoutIndexFromValue(service.CheckSettingState(SettingShortcut.Sleep).Item2);
+            mode.SleepTimeout = CustomMode.GetSleepTimeoutIndexFromValue(service.CheckSettingState(SettingShortcut.SleepTimeout).Item2);
             mode.SoundMode = service.CheckSettingState(SettingShortcut.Sound).Item2;
             int brightness = service.CheckSettingState(SettingShortcut.Brightness).Item2;
             mode.IsBrightnessAuto = brightness < 0;

@@ -416,7 +416,7 @@ namespace BatteryStatusXamarin.ViewModel
                             // goAhead stays false and nothing is changed.
                             goAhead = await ((Pages.MainPage)MainPage).CheckCameraPermission();
                         }
-                        else if (id == SettingShortcut.Brightness || id == SettingShortcut.AutoRotate || id == SettingShortcut.Screen)
+                        else if (id == SettingShortcut.Brightness || id == SettingShortcut.AutoRotate || id == SettingShortcut.SleepTimeout)
                         {
                             // Brightness, auto-rotate and screen timeout need the write-settings
                             // permission. Without it the user is shown an explanation and then
@@ -683,7 +683,7 @@ namespace BatteryStatusXamarin.ViewModel
                     }
                 }
             }
-            else if (ShortcutsList[index].Id == SettingShortcut.Screen)
+            else if (ShortcutsList[index].Id == SettingShortcut.SleepTimeout)
             {
                 // Screen timeout arrives in milliseconds. Anything above 15 seconds is drawn as
                 // active.

@@ -92,7 +92,7 @@ namespace BatteryStatusXamarin.ViewModel
             {
                 if (_soundBatteryDrainingSelectedIndex == value)
                     return;
-                SaveAndPlay(nameof(SoundBatteryDrainingSelectedIndex), value, NotificationType.BatteryDraining);
+                SaveAndPlay(nameof(SoundBatteryDrainingSelectedIndex), value, NotificationType.BatteryDrain);
                 _soundBatteryDrainingSelectedIndex = value;
                 RaisePropertyChanged(nameof(SoundBatteryDrainingSelectedIndex));
             }
@@ -105,7 +105,7 @@ namespace BatteryStatusXamarin.ViewModel
             {
                 if (_soundStartedChargingSelectedIndex == value)
                     return;
-                SaveAndPlay(nameof(SoundStartedChargingSelectedIndex), value, NotificationType.BatteryStartedCharging);
+                SaveAndPlay(nameof(SoundStartedChargingSelectedIndex), value, NotificationType.StartedCharging);
                 _soundStartedChargingSelectedIndex = value;
                 RaisePropertyChanged(nameof(SoundStartedChargingSelectedIndex));
             }
@@ -118,7 +118,7 @@ namespace BatteryStatusXamarin.ViewModel
             {
                 if (_soundFinishedChargingSelectedIndex == value)
                     return;
-                SaveAndPlay(nameof(SoundFinishedChargingSelectedIndex), value, NotificationType.BatteryFinishedCharging);
+                SaveAndPlay(nameof(SoundFinishedChargingSelectedIndex), value, NotificationType.FinishedCharging);
                 _soundFinishedChargingSelectedIndex = value;
                 RaisePropertyChanged(nameof(SoundFinishedChargingSelectedIndex));
             }

@@ -25,7 +25,7 @@ namespace BatteryStatusXamarin.Pages.Controls
             ChargingMarkerGridEx.Location = displayService.GetLocationInWindow(ChargingMarkerGridEx.ViewGroup);
             var density = displayService.Density;
 
-            _tooltip = new Tooltip(ChargingMarkerGridEx, text);
+            _tooltip = new Tooltip(ChargingMarkerGridEx, text, 1, 1);
             _tooltip.Open();
         }
 

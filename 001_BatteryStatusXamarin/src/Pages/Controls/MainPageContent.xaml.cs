@@ -35,7 +35,7 @@ namespace BatteryStatusXamarin.Pages.Controls
 
 			await Task.Delay (500);
 
-			await App.Locator.Main.CreateShortcuts();
+			await App.Locator.Main.CreateShortcuts(false);
 			FillShortcutsFullPanel();
 		}
 
@@ -321,7 +321,7 @@ namespace BatteryStatusXamarin.Pages.Controls
 				RightPanel.BackgroundColor = Color.FromHex ("#e4e4e4");
 			}
 
-			App.Locator.Main.RefreshStatsAndBattery();
+			App.Locator.Main.RefreshStatsAndBattery(false);
 			App.Locator.Main.RefreshAllShortcuts();
 		}
 

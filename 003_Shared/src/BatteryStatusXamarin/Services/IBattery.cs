@@ -12,7 +12,8 @@ namespace BatteryStatusXamarin.Services
         Battery = 0,
         AC = 1,
         USB = 2,
-        Wireless = 3
+        Wireless = 3,
+        Unknown = 4
     }
 
     public enum BatteryHealth

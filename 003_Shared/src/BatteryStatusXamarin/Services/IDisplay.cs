@@ -4,6 +4,7 @@ namespace BatteryStatusXamarin.Services
     {
         Portrait = 1,
         Landscape = 2,
+        Any = 0,
     }
 
     public interface IDisplay

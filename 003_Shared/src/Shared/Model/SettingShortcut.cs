@@ -26,6 +26,18 @@ namespace Shared.Model
         Accessibility,
         Dream,
         InputMethod,
-        Tethering
+        Tethering,
+        ModeCurrent,
+        Mode1,
+        Mode2,
+        Mode3,
+        Mode4,
+        Mode5,
+        Mode6,
+        Mode7,
+        Mode8,
+        Mode9,
+        Mode10,
+        Reminders
     }
 }

@@ -1,0 +1,6 @@
+namespace BatteryStatusXamarin.Infrastructure.Utils
+{
+    public class GraphDataUtil
+    {
+    }
+}

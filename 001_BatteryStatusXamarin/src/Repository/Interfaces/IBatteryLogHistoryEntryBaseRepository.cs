@@ -1,0 +1,6 @@
+namespace BatteryStatusXamarin.Repository.Interfaces
+{
+    public interface IBatteryLogHistoryEntryBaseRepository<T>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Shared.Model
+{
+    public class Statistics
+    {
+    }
+}
