@@ -465,7 +465,7 @@ namespace BatteryStatusXamarin.Droid
                 else if (index >= 9)
                 {
                     var ms = new MediaService();
-                    var text = ms.GetTextForVoice(index, NotificationType.BatteryDisconnected, 0, 0, 0);
+                    var text = ms.GetTextForVoice(index, NotificationType.FinishedCharging, 0, 0, 0);
                     ms.PlayVoice(text);
                 }
             }
@@ -507,7 +507,7 @@ namespace BatteryStatusXamarin.Droid
                 else if (index >= 9)
                 {
                     var ms = new MediaService();
-                    var text = ms.GetTextForVoice(index, NotificationType.BatteryConnected, 0, 0, 0);
+                    var text = ms.GetTextForVoice(index, NotificationType.StartedCharging, 0, 0, 0);
                     ms.PlayVoice(text);
                 }
 

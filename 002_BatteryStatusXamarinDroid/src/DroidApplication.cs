@@ -14,7 +14,6 @@ using Android.OS;
 using System.Collections.Generic;
 using Android.Views.InputMethods;
 using Shared.Resources;
-using Shared.View;
 using BatteryStatusXamarin.Droid.Helpers;
 using BatteryStatusXamarin.Services;
 using Xamarin;

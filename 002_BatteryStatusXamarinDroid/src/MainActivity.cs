@@ -46,7 +46,7 @@ namespace BatteryStatusXamarin.Droid
                     App.Locator.Main.HideShortcutsFullPanelCmd.Execute(null);
 
                 App.Locator.NavigationBar.SelectedPageItem = App.Locator.NavigationBar.MenuItems.FirstOrDefault(x =>
-                    x.MenuType == MenuType.Dashboard);
+                    x.MenuType == MenuType.MainPage);
 
                 // The loop re-reads the stack after each pop and stops once it is empty or no page
                 // is selected.
@@ -192,7 +192,7 @@ namespace BatteryStatusXamarin.Droid
 
             // Only a horizontally dominant fling changes the chart. Dragging rightwards goes back,
             // dragging leftwards goes forward, and equal X does nothing.
-            if (App.Locator.NavigationBar.SelectedPageItem.MenuType == MenuType.Chart &&
+            if (App.Locator.NavigationBar.SelectedPageItem.MenuType == MenuType.Charts &&
                 Math.Abs(e.Value3) > Math.Abs(e.Value4))
             {
                 // swiping in chart to another chart

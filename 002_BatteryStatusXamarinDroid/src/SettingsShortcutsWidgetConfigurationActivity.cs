@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Linq;
 using BatteryStatusXamarin.Droid.Helpers;
 using BatteryStatusXamarin.Droid.Services;
-using Shared.Config;
 using Shared.Model;
 using Shared.Resources;
 using Android.Support.V4.Content;
@@ -42,7 +41,7 @@ namespace BatteryStatusXamarin.Droid
         public SettingsShortcutsWidgetConfigurationActivity()
         {
             _topList = new List<Shortcut>();
-            _bottomList = ShortcutsHelper.CreateShortcuts();
+            _bottomList = ShortcutsHelper.CreateShortcuts(this, true);
         }
 
         protected override void OnCreate(Bundle savedInstanceState)

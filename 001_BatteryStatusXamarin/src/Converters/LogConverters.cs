@@ -30,7 +30,7 @@ namespace BatteryStatusXamarin.Converters {
 			return (int)(width < 0 ? 0 : width > maxWidth ? maxWidth : width);
 		}
 
-		public static string ToShortDate(DateTime value) {
+		public static string ToShortDate(this DateTime value) {
 			var dateFormat = CultureInfo.CurrentCulture.DateTimeFormat.MonthDayPattern;
 			// Shortens full month names to abbreviations, e.g. "MMMM d" becomes "MMM d".
 			dateFormat = dateFormat.Replace("MMMM", "MMM");

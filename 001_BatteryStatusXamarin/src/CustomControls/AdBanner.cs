@@ -5,7 +5,8 @@ namespace BatteryStatusXamarin.CustomControls
     public enum AdProvider
     {
         AmazonAds,
-        Admob
+        Admob,
+        None
     }
 
     public class AdBanner : View

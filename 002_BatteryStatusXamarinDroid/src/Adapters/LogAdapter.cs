@@ -11,6 +11,7 @@ using Shared.Resources;
 using BatteryStatusXamarin.Converters;
 using Xamarin.Forms.Platform.Android;
 using ResourceManager = Xamarin.Forms.Platform.Android.ResourceManager;
+using Activity = Android.App.Activity;
 
 namespace BatteryStatusXamarin.Droid.Adapters
 {

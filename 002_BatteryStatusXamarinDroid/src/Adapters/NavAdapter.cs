@@ -4,6 +4,7 @@ using Android.Widget;
 using BatteryStatusXamarin.Model;
 using Shared.Helpers;
 using Xamarin.Forms.Platform.Android;
+using Activity = Android.App.Activity;
 
 namespace BatteryStatusXamarin.Droid.Adapters
 {

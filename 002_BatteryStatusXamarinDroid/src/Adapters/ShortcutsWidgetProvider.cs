@@ -107,7 +107,7 @@ namespace BatteryStatusXamarin.Droid.Adapters
             var selected=Resource.Drawable.item_shortcut_widget_active;
 
             //SET VALUE                        
-            if (items[position].Id == SettingShortcut.ActivityGraph)
+            if (items[position].Id == SettingShortcut.Brightness)
             {
                 // SettingValue is scaled from 0..255 to a bar 0..50 pixels wide, e.g. 128 gives a
                 // bar about 25 pixels wide.
@@ -139,7 +139,7 @@ namespace BatteryStatusXamarin.Droid.Adapters
             }
 
             //SET SUBTEXT
-            if (items[position].Id == SettingShortcut.Battery)
+            if (items[position].Id == SettingShortcut.SleepTimeout)
             {
                 row.SetTextViewText(Resource.Id.shortcutwitget_subtext, items[position].ExtraText);
                 // Unit 2 is scaled pixels; size 0 hides the subtext without changing the layout.
@@ -193,7 +193,7 @@ namespace BatteryStatusXamarin.Droid.Adapters
             if ((color1Original.A == origialColor.A && color1Original.R == origialColor.R && color1Original.G == origialColor.G && color1Original.B == origialColor.B) ||
                 (color2Original.A == origialColor.A && color2Original.R == origialColor.R && color2Original.G == origialColor.G && color2Original.B == origialColor.B))
             {
-                if (items[position].Id != SettingShortcut.ActivityGraph)
+                if (items[position].Id != SettingShortcut.Brightness)
                     selected = Resource.Color.widgetgray;
             }
 

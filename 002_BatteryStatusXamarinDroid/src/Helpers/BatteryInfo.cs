@@ -104,8 +104,8 @@ namespace BatteryStatusXamarin.Droid.Helpers
             // battery.
             switch (pluggedValue)
             {
-                case 1: return PowerSource.Ac;
-                case 2: return PowerSource.Usb;
+                case 1: return PowerSource.AC;
+                case 2: return PowerSource.USB;
                 case 4: return PowerSource.Wireless;
 
                 default: return PowerSource.Battery;

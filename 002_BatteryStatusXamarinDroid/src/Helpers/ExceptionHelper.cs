@@ -81,6 +81,21 @@ namespace BatteryStatusXamarin.Droid.Helpers
         }
 
         /// <summary>
+        /// One line per frame from numMethodsToSkip on: method, file and line.
+        /// </summary>
+        public static string StackFramesToString(StackFrame[] frames, int numMethodsToSkip)
+        {
+            var str = "";
+            for (int i = 0; i < frames.Length - numMethodsToSkip; i++)
+            {
+                var frame = GetFrame(i, frames, numMethodsToSkip);
+                var method = frame.GetMethod();
+                str += $"  at {method?.DeclaringType?.FullName}.{method?.Name} ({frame.GetFileName()}:{frame.GetFileLineNumber()}){Environment.NewLine}";
+            }
+            return str;
+        }
+
+        /// <summary>
         /// Any failure while gathering device, display or app details is swallowed, and the method
         /// then returns an empty string.
         /// </summary>

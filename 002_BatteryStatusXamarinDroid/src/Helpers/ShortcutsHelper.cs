@@ -99,7 +99,7 @@ namespace BatteryStatusXamarin.Droid.Helpers
             foreach (SettingShortcut type in Enum.GetValues(typeof(SettingShortcut)))
             {
                 // API levels below 22 get no PowerSaving shortcut.
-                if (type == SettingShortcut.PowerSaving && (int)androidVersion < 22)
+                if (type == SettingShortcut.BatterySaver && (int)androidVersion < 22)
                 {
                     continue;
                 }
@@ -119,7 +119,7 @@ namespace BatteryStatusXamarin.Droid.Helpers
                         item = SetShortcutState(item, setting[type]);
                     }
                 }
-                else if(type == SettingShortcut.Brightness || type == SettingShortcut.Ringer)
+                else if(type == SettingShortcut.Brightness || type == SettingShortcut.Sound)
                 {
                     item = SetShortcutState(item, 2);
                 }
@@ -160,7 +160,7 @@ namespace BatteryStatusXamarin.Droid.Helpers
                         item.Icon = "ic_brightness_100_white.png";
                 }
             }
-            else if (item.Id == SettingShortcut.ScreenTimeout)
+            else if (item.Id == SettingShortcut.SleepTimeout)
             {
                 // Timeouts over 15 seconds show as active. The value is in milliseconds: 30000
                 // gives "30" seconds, and 120000 gives "2" minutes.
@@ -175,7 +175,7 @@ namespace BatteryStatusXamarin.Droid.Helpers
                     item.ExtraText = string.Format("{0} {1}", value / 60000, AppResources.MinuteFirstLetter);
                 }
             }
-            else if (item.Id == SettingShortcut.Ringer)
+            else if (item.Id == SettingShortcut.Sound)
             {
                 // 2 means sound on, 1 means vibrate, and anything else means mute.
                 item.Color = value == 2 ? SettingActiveColor : SettingBgColor;
@@ -201,9 +201,9 @@ namespace BatteryStatusXamarin.Droid.Helpers
 
                 Init(context);
 
-                if (id == SettingShortcut.Battery || id == SettingShortcut.Notifications || id == SettingShortcut.LocationSource || id == SettingShortcut.Nfc
-                    || id == SettingShortcut.Sync || id == SettingShortcut.WifiAp || id == SettingShortcut.PowerSaving || id == SettingShortcut.Bluetooth ||
-                    id == SettingShortcut.Wifi || id == SettingShortcut.Datausage)
+                if (id == SettingShortcut.BatteryUsage || id == SettingShortcut.Notifications || id == SettingShortcut.LocationServices || id == SettingShortcut.Nfc
+                    || id == SettingShortcut.Sync || id == SettingShortcut.Tethering || id == SettingShortcut.BatterySaver || id == SettingShortcut.Bluetooth ||
+                    id == SettingShortcut.Wifi || id == SettingShortcut.DataConnection)
                 {
                     SettingsServiceInstance.OpenSetting(id, context);
                     return;
@@ -215,7 +215,7 @@ namespace BatteryStatusXamarin.Droid.Helpers
                 {
                     hasPermission = await CheckCameraPermission(context);
                 }
-                else if (id == SettingShortcut.Brightness || id == SettingShortcut.Orientation || id == SettingShortcut.ScreenTimeout)
+                else if (id == SettingShortcut.Brightness || id == SettingShortcut.AutoRotate || id == SettingShortcut.SleepTimeout)
                 {
                     // These shortcuts write system settings and need the WRITE_SETTINGS grant.
                     // Without it, the app is opened to request it.
@@ -236,7 +236,7 @@ namespace BatteryStatusXamarin.Droid.Helpers
                     SettingsServiceInstance.OpenSetting(id, context);
                 }
                 else 
-                if (id == SettingShortcut.Vibrate || id == SettingShortcut.Flashlight)
+                if (id == SettingShortcut.Reminders || id == SettingShortcut.Flashlight)
                 {
                     // Vibrate and Flashlight are raised here explicitly, so the cached widget
                     // state is refreshed.

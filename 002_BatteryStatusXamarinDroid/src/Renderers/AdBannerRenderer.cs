@@ -7,6 +7,7 @@ using BatteryStatusXamarin.Droid.Services;
 using Plugin.CurrentActivity;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using Device = Xamarin.Forms.Device;
 
 [assembly: ExportRenderer(typeof(AdBanner), typeof(AdBannerRenderer))]
 

@@ -10,6 +10,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using RelativeLayout = Android.Widget.RelativeLayout;
 
+[assembly: ExportRenderer(typeof(BatteryIndicator), typeof(BatteryIndicatorRenderer))]
+
 namespace BatteryStatusXamarin.Droid.Renderers
 {
 	public class BatteryIndicatorRenderer : ViewRenderer<BatteryIndicator, RelativeLayout>

@@ -4,6 +4,7 @@ using BatteryStatusXamarin.Droid.Renderers;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Color = Xamarin.Forms.Color;
+using CheckBox = BatteryStatusXamarin.CustomControls.CheckBox;
 
 [assembly: ExportRenderer(typeof(CheckBox), typeof(CheckBoxRenderer))]
 

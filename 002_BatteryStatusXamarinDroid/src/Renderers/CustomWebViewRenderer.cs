@@ -7,6 +7,8 @@ using BatteryStatusXamarin.CustomControls;
 using Android.Graphics;
 using Android.Provider;
 
+[assembly: ExportRenderer(typeof(CustomWebView), typeof(CustomWebViewRenderer))]
+
 namespace BatteryStatusXamarin.Droid.Renderers
 {
 	public class CustomWebViewRenderer : WebViewRenderer

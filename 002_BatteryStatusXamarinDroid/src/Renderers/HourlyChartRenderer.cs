@@ -4,6 +4,7 @@ using Syncfusion.SfChart.XForms.Droid;
 using BatteryStatusXamarin.Droid.Renderers;
 using Com.Syncfusion.Charts;
 using Syncfusion.SfChart.XForms;
+using BatteryStatusXamarin.CustomControls;
 
 [assembly: ExportRenderer(typeof(HourlyChart), typeof(HourlyChartRenderer))]
 

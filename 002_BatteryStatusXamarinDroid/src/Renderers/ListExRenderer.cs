@@ -8,6 +8,8 @@ using Android.Runtime;
 using BatteryStatusXamarin.CustomControls;
 using Shared.Model;
 
+[assembly: ExportRenderer(typeof(ListEx), typeof(BatteryStatusXamarin.Droid.Renderers.ListExRenderer))]
+
 namespace BatteryStatusXamarin.Droid.Renderers
 {
 	public class ListExRenderer:ViewRenderer

@@ -7,6 +7,8 @@ using Xamarin.Forms.Platform.Android;
 using Android.Widget;
 using Xamarin.Forms;
 
+[assembly: ExportRenderer(typeof(ListNavEx), typeof(BatteryStatusXamarin.Droid.Renderers.ListNavExRenderer))]
+
 namespace BatteryStatusXamarin.Droid.Renderers
 {
 	public class ListNavExRenderer:ViewRenderer, AdapterView.IOnItemClickListener

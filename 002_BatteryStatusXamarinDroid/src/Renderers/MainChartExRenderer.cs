@@ -9,6 +9,8 @@ using Com.Syncfusion.Charts;
 using Com.Syncfusion.Charts.Enums;
 using System.Globalization;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(MainChartEx), typeof(BatteryStatusXamarin.Droid.Renderers.MainChartExRenderer))]
+
 namespace BatteryStatusXamarin.Droid.Renderers
 {
 	public class MainChartExRenderer : SfChartRenderer
@@ -69,7 +71,7 @@ namespace BatteryStatusXamarin.Droid.Renderers
 					Android.Graphics.Color color = Resources.GetColor(Resource.Color.chartBackground);
 					Android.Graphics.Color color2 = Resources.GetColor(Resource.Color.chartColor);
 					switch (chart.HistoryChartDataType) {
-						case HistoryChartDataType.Charge:
+						case HistoryChartDataType.Percentage:
 							postText += "%";
 							postText2 += "%/" + Shared.Resources.AppResources.HourFirstLetter;
 							color = Resources.GetColor(Resource.Color.chartColor);

@@ -13,6 +13,8 @@ using Android.Views;
 using Android.Graphics;
 
 
+[assembly: ExportRenderer(typeof(PickerEx), typeof(PickerExRenderer))]
+
 namespace BatteryStatusXamarin.Droid.Renderers
 {
 	public class PickerExRenderer: PickerRenderer

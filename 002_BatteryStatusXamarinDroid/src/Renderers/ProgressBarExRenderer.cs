@@ -5,6 +5,7 @@ using Android.Widget;
 using Android.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using ProgressBar = Android.Widget.ProgressBar;
 
 [assembly: ExportRenderer(typeof(ProgressBarEx), typeof(ProgressBarExRenderer))]
 

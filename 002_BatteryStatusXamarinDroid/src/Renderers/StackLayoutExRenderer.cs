@@ -6,6 +6,8 @@ using Android.Support.V4.View;
 using Android.Views;
 using BatteryStatusXamarin.CustomControls;
 
+[assembly: ExportRenderer(typeof(BatteryStatusXamarin.Pages.Controls.StackLayoutEx), typeof(BatteryStatusXamarin.Droid.Renderers.StackLayoutExRenderer))]
+
 namespace BatteryStatusXamarin.Droid.Renderers
 {
 	public class StackLayoutExRenderer:ViewRenderer

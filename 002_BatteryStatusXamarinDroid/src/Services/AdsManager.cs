@@ -6,6 +6,8 @@ using com.amazon.mas.cpt.ads;
 using Plugin.CurrentActivity;
 using Android.App;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BatteryStatusXamarin.Droid.Services.AdsManager))]
+
 namespace BatteryStatusXamarin.Droid.Services
 {
 	public class AdsManager: IAdsManager
@@ -14,7 +16,7 @@ namespace BatteryStatusXamarin.Droid.Services
 		/// <summary>
 		/// Providers are tried in this order: AdMob first, then Amazon.
 		/// </summary>
-		AdProvider[] _adsOrder = new AdProvider[]{AdProvider.Admob, AdProvider.Amazon};
+		AdProvider[] _adsOrder = new AdProvider[]{AdProvider.Admob, AdProvider.AmazonAds};
 		/// <summary>
 		/// The banner is static, so it is shared by every AdsManager instance.
 		/// </summary>
@@ -37,8 +39,8 @@ namespace BatteryStatusXamarin.Droid.Services
 			// with the same provider, and for AdMob it goes through AdmobAd.
 			if (_currentAdBanner != null) {
 				switch (_currentAdBanner.Provider) {
-					case AdProvider.Amazon:
-						_currentAdBanner = new AdBanner(AdProvider.Amazon);
+					case AdProvider.AmazonAds:
+						_currentAdBanner = new AdBanner(AdProvider.AmazonAds);
 						break;
 					case AdProvider.Admob:
 						_currentAdBanner = AdmobAd ();
@@ -58,7 +60,7 @@ namespace BatteryStatusXamarin.Droid.Services
 				_currentAd++;
 				if (_currentAd < _adsOrder.Length) {
 					switch (_adsOrder [_currentAd]) {
-					case AdProvider.Amazon:
+					case AdProvider.AmazonAds:
 						_currentAdBanner = AmazonAd(_activity);
 						if(BatteryStatusXamarin.Ads.Ads.Instance != null)
 							BatteryStatusXamarin.Ads.Ads.Instance.SetAd (_currentAdBanner);
@@ -106,7 +108,7 @@ namespace BatteryStatusXamarin.Droid.Services
 			};
 			var ad = amso.CreateFloatingBannerAd (placement);
 			amso.LoadAndShowFloatingBannerAd (ad);
-			return new AdBanner(AdProvider.Amazon);
+			return new AdBanner(AdProvider.AmazonAds);
 		}
 		#endregion
 

@@ -4,6 +4,8 @@ using Android.Gms.Analytics.HitBuilders;
 using Android.Content;
 using Shared.Services;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BatteryStatusXamarin.Droid.Services.AnalyticsManager))]
+
 namespace BatteryStatusXamarin.Droid.Services
 {
     public class AnalyticsManager : IAnalyticsManager

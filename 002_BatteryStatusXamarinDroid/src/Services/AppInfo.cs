@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using BatteryStatusXamarin.Droid.Helpers;
 using Xamarin;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BatteryStatusXamarin.Droid.Services.AppInfo))]
+
 namespace BatteryStatusXamarin.Droid.Services
 {
 	public class AppInfo: IAppInfo

@@ -5,6 +5,8 @@ using System;
 using BatteryStatusXamarin.Helpers;
 using ConnectivityType = BatteryStatusXamarin.Services.ConnectivityType;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BatteryStatusXamarin.Droid.Services.Connectivity))]
+
 namespace BatteryStatusXamarin.Droid.Services
 {
     /// <summary>

@@ -11,6 +11,8 @@ using Xamarin.Forms.Platform.Android;
 using Android.App;
 using AndroidVersionCodes = BatteryStatusXamarin.Services.AndroidVersionCodes;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BatteryStatusXamarin.Droid.Services.Device))]
+
 namespace BatteryStatusXamarin.Droid.Services
 {
     /// <summary>

@@ -4,6 +4,8 @@ using Android.Content.PM;
 using BatteryStatusXamarin.Services;
 using DisplayMetricsDensity = BatteryStatusXamarin.Services.DisplayMetricsDensity;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BatteryStatusXamarin.Droid.Services.Display))]
+
 namespace BatteryStatusXamarin.Droid.Services
 {
     /// <summary>

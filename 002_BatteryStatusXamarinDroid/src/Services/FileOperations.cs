@@ -4,6 +4,8 @@ using System.IO;
 using Xamarin.Forms;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BatteryStatusXamarin.Droid.Services.FileOperations))]
+
 namespace BatteryStatusXamarin.Droid.Services
 {
 	/// <summary>

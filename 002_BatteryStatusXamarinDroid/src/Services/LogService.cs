@@ -3,6 +3,8 @@ using Shared.Model;
 using Shared.Services;
 using System.Collections.Generic;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BatteryStatusXamarin.Droid.Services.LogService))]
+
 namespace BatteryStatusXamarin.Droid.Services
 {
     public class LogService : ILogService

@@ -12,6 +12,8 @@ using Shared.Model;
 using Shared.Resources;
 using Shared.Services;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BatteryStatusXamarin.Droid.Services.MediaService))]
+
 namespace BatteryStatusXamarin.Droid.Services
 {
     /// <summary>
@@ -160,14 +162,14 @@ namespace BatteryStatusXamarin.Droid.Services
                     }
                     else if (index == 10)
                     {
-                        string m2 = string.Format(AppResources.ToastMessageBatteryDrain, batteryDrain, drainMinutes, ParseTime.GetResourcesForTime(drainMinutes, ParseTime.TimeType.Normal));
+                        string m2 = string.Format(AppResources.ToastMessageBatteryDrain, batteryDrain, drainMinutes, ParseTime.GetResourcesForTime(drainMinutes, ParseTime.TimeType.Minute));
 
                         string m3 = string.Format(AppResources.BatteryLowMessage, batteryLevel);
 
                         text = string.Format("{0}. {1}. {2}.", AppResources.ToastTitleBatteryDrain, m2, m3);
                     }
                     break;
-                case NotificationType.ChargingStarted:
+                case NotificationType.StartedCharging:
                     if (index == 9)
                     {
                         text = AppResources.SoundLabelStartedCharging1;
@@ -177,7 +179,7 @@ namespace BatteryStatusXamarin.Droid.Services
                         text = AppResources.SoundLabelStartedCharging2;
                     }
                     break;
-                case NotificationType.ChargingFinished:
+                case NotificationType.FinishedCharging:
                     if (index == 9)
                     {
                         text = AppResources.SoundLabelFinishedCharging1;

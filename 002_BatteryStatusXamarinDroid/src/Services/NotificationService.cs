@@ -14,6 +14,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Uri = Android.Net.Uri;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BatteryStatusXamarin.Droid.Services.NotificationService))]
+
 namespace BatteryStatusXamarin.Droid.Services
 {
     public class NotificationService : INotificationService
@@ -174,7 +176,7 @@ namespace BatteryStatusXamarin.Droid.Services
             {
                 MediaService mediaService = new MediaService();
                 // Set voice text depending on device language
-                string voiceText = mediaService.GetTextForVoice(selectedIndexSound, NotificationType.Low, new Battery().Level);
+                string voiceText = mediaService.GetTextForVoice(selectedIndexSound, NotificationType.BatteryLow, new Battery().Level, 0, 0);
 
                 // Set notification in silence mode
                 int soundResourceId = new MediaService().GetSoundResourceId(0);
@@ -257,7 +259,7 @@ namespace BatteryStatusXamarin.Droid.Services
             {
                 MediaService mediaService = new MediaService();
                 // Set voice text depending on device language
-                string voiceText = mediaService.GetTextForVoice(selectedIndexSound, NotificationType.Full, 0);
+                string voiceText = mediaService.GetTextForVoice(selectedIndexSound, NotificationType.BatteryFull, 0, 0, 0);
 
                 // Set notification in silence mode
                 int soundResourceId = new MediaService().GetSoundResourceId(0);
@@ -373,7 +375,7 @@ namespace BatteryStatusXamarin.Droid.Services
                 {
                     MediaService mediaService = new MediaService();
                     // Set voice text depending on device language
-                    string voiceText = mediaService.GetTextForVoice(selectedIndexSoundDrain, NotificationType.Draining, b.Level, battery.Item1, minutes);
+                    string voiceText = mediaService.GetTextForVoice(selectedIndexSoundDrain, NotificationType.BatteryDrain, b.Level, battery.Item1, minutes);
 
                     // Set notification in silence mode
                     int soundResourceId = new MediaService().GetSoundResourceId(0);

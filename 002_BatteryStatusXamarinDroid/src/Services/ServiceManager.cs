@@ -6,6 +6,8 @@ using BatteryStatusXamarin.Services;
 using Android.Net.Wifi;
 using Android.Content;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BatteryStatusXamarin.Droid.Services.ServiceManager))]
+
 namespace BatteryStatusXamarin.Droid.Services
 {
     public class ServiceManager : IServiceManager

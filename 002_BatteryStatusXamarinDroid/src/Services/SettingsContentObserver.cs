@@ -35,13 +35,13 @@ namespace BatteryStatusXamarin.Droid.Services
 			switch(uri.LastPathSegment)
 			{
 				case "mobile_data":
-					changedSetting = SettingShortcut.MobileData;
+					changedSetting = SettingShortcut.DataConnection;
 					break;
 				case "zen_mode":
 					changedSetting = SettingShortcut.Sound;
 					break;
 				case "accelerometer_rotation":
-					changedSetting = SettingShortcut.Rotation;
+					changedSetting = SettingShortcut.AutoRotate;
 					break;
 				case "screen_brightness":
 					changedSetting = SettingShortcut.Brightness;
@@ -50,7 +50,7 @@ namespace BatteryStatusXamarin.Droid.Services
 					changedSetting = SettingShortcut.Brightness;
 					break;
 				case "screen_off_timeout":
-					changedSetting = SettingShortcut.ScreenOffTimeout;
+					changedSetting = SettingShortcut.SleepTimeout;
 					break;
 				default:
 					// Both SDK branches map the same four keys; the split by level changes nothing
@@ -90,15 +90,15 @@ namespace BatteryStatusXamarin.Droid.Services
 					if ((int)Build.VERSION.SdkInt >= 19)
 					{
 						if(uri.LastPathSegment == "location_mode")
-							changedSetting = SettingShortcut.Location;
+							changedSetting = SettingShortcut.LocationServices;
 					}
 							
 					// Any segment containing "location" maps to Location on every SDK level, so
 					// this check also covers names the explicit branches above never match.
 					if(uri.LastPathSegment.ToLower().Contains("location"))
-						changedSetting = SettingShortcut.Location;
+						changedSetting = SettingShortcut.LocationServices;
 					else if ((int)Build.VERSION.SdkInt >= 22 && uri.LastPathSegment.ToLower().Contains("power"))
-						changedSetting = SettingShortcut.power;
+						changedSetting = SettingShortcut.BatterySaver;
 					break;
 			}
 					

@@ -19,7 +19,8 @@ using BatteryStatusXamarin.Droid.Helpers;
 using PowerSource = BatteryStatusXamarin.Services.PowerSource;
 using Shared.Helpers;
 using Shared.Model;
-using BatteryStatusXamarin.Themes;
+
+[assembly: Xamarin.Forms.Dependency(typeof(BatteryStatusXamarin.Droid.Services.SettingsService))]
 
 namespace BatteryStatusXamarin.Droid.Services
 {
@@ -71,10 +72,10 @@ namespace BatteryStatusXamarin.Droid.Services
 
                 // NFC and AutoSync are always re-read and re-raised along with the requested id,
                 // so subscribers get their current state after any change.
-                state = CheckSettingState(SettingShortcut.NFC, context);
+                state = CheckSettingState(SettingShortcut.Nfc, context);
                 onSettingChanged(this, new EventArgs<Tuple<SettingShortcut, int>>(state));
 
-                state = CheckSettingState(SettingShortcut.AutoSync, context);
+                state = CheckSettingState(SettingShortcut.Sync, context);
                 onSettingChanged(this, new EventArgs<Tuple<SettingShortcut, int>>(state));
 
                 UpdateSettingsWidget(context);
@@ -83,9 +84,9 @@ namespace BatteryStatusXamarin.Droid.Services
             // A battery sample is logged only after radio or location changes. Other settings
             // never add a log entry.
             if (id == SettingShortcut.Wifi
-            || id == SettingShortcut.Data
+            || id == SettingShortcut.DataConnection
             || id == SettingShortcut.Bluetooth
-            || id == SettingShortcut.Location)
+            || id == SettingShortcut.LocationServices)
             {
                 IntentFilter ifilter = new IntentFilter(Intent.ActionBatteryChanged);
                 // Registering a null receiver for the sticky battery broadcast returns the last
@@ -127,8 +128,8 @@ namespace BatteryStatusXamarin.Droid.Services
 
             // Both the list and the grid collection views are notified, because a widget instance
             // may use either layout.
-            m.NotifyAppWidgetViewDataChanged(widgetIDs, Resource.Id.listView);
-            m.NotifyAppWidgetViewDataChanged(widgetIDs, Resource.Id.gridView);
+            m.NotifyAppWidgetViewDataChanged(widgetIDs, Resource.Id.widgetshortcuts_gridView_one_column);
+            m.NotifyAppWidgetViewDataChanged(widgetIDs, Resource.Id.widgetshortcuts_gridView);
         }
 
         /// <summary>
@@ -169,11 +170,11 @@ namespace BatteryStatusXamarin.Droid.Services
             try
             {
                 state = IsMobileDataOn(context);
-                values.Add(SettingShortcut.Data, state);
+                values.Add(SettingShortcut.DataConnection, state);
             }
             catch
             {
-                values.Add(SettingShortcut.Data, 0);
+                values.Add(SettingShortcut.DataConnection, 0);
             }
 
             try
@@ -187,11 +188,11 @@ namespace BatteryStatusXamarin.Droid.Services
                     state = Settings.Global.GetInt(context.ContentResolver, "airplane_mode_on");
                 }
 
-                values.Add(SettingShortcut.Plane, state);
+                values.Add(SettingShortcut.AirplaneMode, state);
             }
             catch
             {
-                values.Add(SettingShortcut.Plane, 0);
+                values.Add(SettingShortcut.AirplaneMode, 0);
             }
 
 
@@ -233,11 +234,11 @@ namespace BatteryStatusXamarin.Droid.Services
                     state = networkEnabled || gpsEnabled ? 1 : 0;
                 }
 
-                values.Add(SettingShortcut.Location, state);
+                values.Add(SettingShortcut.LocationServices, state);
             }
             catch (Exception)
             {
-                values.Add(SettingShortcut.Location, 0);
+                values.Add(SettingShortcut.LocationServices, 0);
             }
 
 
@@ -267,21 +268,21 @@ namespace BatteryStatusXamarin.Droid.Services
                     NfcAdapter adapter = manager.DefaultAdapter;
                     state = adapter != null && adapter.IsEnabled ? 1 : 0;
 
-                    values.Add(SettingShortcut.NFC, state);
+                    values.Add(SettingShortcut.Nfc, state);
                 }
                 else
                 {
-                    values.Add(SettingShortcut.NFC, 0);
+                    values.Add(SettingShortcut.Nfc, 0);
                 }
             }
             catch
             {
-                values.Add(SettingShortcut.NFC, 0);
+                values.Add(SettingShortcut.Nfc, 0);
             }
 
 
             // MasterSyncAutomatically is a static, account-wide flag, so it needs no context.
-            values.Add(SettingShortcut.AutoSync, ContentResolver.MasterSyncAutomatically ? 1 : 0);
+            values.Add(SettingShortcut.Sync, ContentResolver.MasterSyncAutomatically ? 1 : 0);
 
             try
             {
@@ -343,17 +344,17 @@ namespace BatteryStatusXamarin.Droid.Services
                 {
                     PowerManager manager = context.GetSystemService(Context.PowerService) as PowerManager;
 
-                    values.Add(SettingShortcut.PowerSaving, manager != null && manager.IsPowerSaveMode ? 1 : 0);
+                    values.Add(SettingShortcut.BatterySaver, manager != null && manager.IsPowerSaveMode ? 1 : 0);
 
                 }
                 else
                 {
-                    values.Add(SettingShortcut.PowerSaving, 0);
+                    values.Add(SettingShortcut.BatterySaver, 0);
                 }
             }
             catch
             {
-                values.Add(SettingShortcut.PowerSaving, 0);
+                values.Add(SettingShortcut.BatterySaver, 0);
             }
 
             return values;
@@ -401,13 +402,13 @@ namespace BatteryStatusXamarin.Droid.Services
                         return new Tuple<SettingShortcut, int>(id, wifi != null && wifi.IsWifiEnabled ? 1 : 0);
                     }
 
-                case SettingShortcut.Data:
+                case SettingShortcut.DataConnection:
                     state = IsMobileDataOn(context);
                     return new Tuple<SettingShortcut, int>(id, state);
 
                 // Unlike CheckSettingsState, there is no try/catch here. A missing setting throws
                 // to the caller instead of defaulting to 0.
-                case SettingShortcut.Plane:
+                case SettingShortcut.AirplaneMode:
                     if ((int)Android.OS.Build.VERSION.SdkInt < 17)
                     {
                         state = Settings.System.GetInt(context.ContentResolver, "airplane_mode_on");
@@ -437,7 +438,7 @@ namespace BatteryStatusXamarin.Droid.Services
                     }
                     return new Tuple<SettingShortcut, int>(id, state);
 
-                case SettingShortcut.Location:
+                case SettingShortcut.LocationServices:
                     state = 0;
                     try
                     {
@@ -477,7 +478,7 @@ namespace BatteryStatusXamarin.Droid.Services
 
                     return new Tuple<SettingShortcut, int>(id, state);
 
-                case SettingShortcut.NFC:
+                case SettingShortcut.Nfc:
                     NfcManager manager = context.GetSystemService(Context.NfcService) as NfcManager;
 
                     if (manager != null)
@@ -490,7 +491,7 @@ namespace BatteryStatusXamarin.Droid.Services
 
                     return new Tuple<SettingShortcut, int>(id, 0);
 
-                case SettingShortcut.AutoSync:
+                case SettingShortcut.Sync:
                     return new Tuple<SettingShortcut, int>(id, ContentResolver.MasterSyncAutomatically ? 1 : 0);
 
                 // AutoRotate, SleepTimeout and Brightness also read without a try/catch, so a
@@ -525,7 +526,7 @@ namespace BatteryStatusXamarin.Droid.Services
 
                     return new Tuple<SettingShortcut, int>(id, CustomMode.GetBrightnessSingleValue(brightness, autoState == 1));
 
-                case SettingShortcut.PowerSaving:
+                case SettingShortcut.BatterySaver:
                     try
                     {
                         state = 0;
@@ -587,7 +588,7 @@ namespace BatteryStatusXamarin.Droid.Services
                         }
                         break;
 
-                    case SettingShortcut.Plane:
+                    case SettingShortcut.AirplaneMode:
                         // Writing the airplane flag is only attempted before API 17. On newer
                         // versions the case breaks and the method returns -100.
                         if ((int)Android.OS.Build.VERSION.SdkInt < 17)
@@ -638,7 +639,7 @@ namespace BatteryStatusXamarin.Droid.Services
 
                         return 0;
 
-                    case SettingShortcut.AutoSync:
+                    case SettingShortcut.Sync:
                         ContentResolver.MasterSyncAutomatically = !ContentResolver.MasterSyncAutomatically;
 
                         // AutoSync and Flashlight are the only toggles that return the new state
@@ -758,31 +759,31 @@ namespace BatteryStatusXamarin.Droid.Services
 
             switch (id)
             {
-                case SettingShortcut.Today:
+                case SettingShortcut.BatteryUsage:
                     action = Intent.ActionPowerUsageSummary;
                     break;
 
-                case SettingShortcut.NFC:
+                case SettingShortcut.Nfc:
                     action = Android.Provider.Settings.ActionNfcSettings;
                     break;
 
-                case SettingShortcut.Plane:
+                case SettingShortcut.AirplaneMode:
                     action = Android.Provider.Settings.ActionAirplaneModeSettings;
                     break;
 
-                case SettingShortcut.Location:
+                case SettingShortcut.LocationServices:
                     action = Android.Provider.Settings.ActionLocationSourceSettings;
                     break;
 
-                case SettingShortcut.Storage:
+                case SettingShortcut.InternalStorage:
                     action = Android.Provider.Settings.ActionInternalStorageSettings;
                     break;
 
-                case SettingShortcut.Apps:
+                case SettingShortcut.ManageApplications:
                     action = Android.Provider.Settings.ActionManageApplicationsSettings;
                     break;
 
-                case SettingShortcut.Data:
+                case SettingShortcut.DataConnection:
                     action = Android.Provider.Settings.ActionDataRoamingSettings;
                     break;
 
@@ -790,7 +791,7 @@ namespace BatteryStatusXamarin.Droid.Services
                     action = Android.Provider.Settings.ActionAccessibilitySettings;
                     break;
 
-                case SettingShortcut.Screensaver:
+                case SettingShortcut.Dream:
                     action = Android.Provider.Settings.ActionDreamSettings;
                     break;
 
@@ -810,11 +811,11 @@ namespace BatteryStatusXamarin.Droid.Services
                     action = Android.Provider.Settings.ActionSoundSettings;
                     break;
 
-                case SettingShortcut.AutoSync:
+                case SettingShortcut.Sync:
                     action = Android.Provider.Settings.ActionSyncSettings;
                     break;
 
-                case SettingShortcut.PowerSaving:
+                case SettingShortcut.BatterySaver:
                     action = Android.Provider.Settings.ActionBatterySaverSettings;
                     break;
 
@@ -827,7 +828,7 @@ namespace BatteryStatusXamarin.Droid.Services
 
             // Tethering has no public settings action, so the intent targets the system Settings
             // activity by class name.
-            if (id == SettingShortcut.HotspotTethering)
+            if (id == SettingShortcut.Tethering)
             {
 #pragma warning disable CS0618
                 intent.SetClassName("com.android.settings", "com.android.settings.TetherSettings");
@@ -1000,7 +1001,7 @@ namespace BatteryStatusXamarin.Droid.Services
                         }
                         break;
 
-                    case SettingShortcut.AutoSync:
+                    case SettingShortcut.Sync:
                         if (ContentResolver.MasterSyncAutomatically != value)
                         {
                             ContentResolver.MasterSyncAutomatically = value;
@@ -1158,7 +1159,7 @@ namespace BatteryStatusXamarin.Droid.Services
 
             SetSetting(SettingShortcut.AutoRotate, mode.AutoRotate);
 
-            SetSetting(SettingShortcut.AutoSync, mode.AutoSync);
+            SetSetting(SettingShortcut.Sync, mode.AutoSync);
 
             SetSetting(SettingShortcut.Bluetooth, mode.Bluetooth);
 

@@ -7,6 +7,8 @@ using BatteryStatusXamarin.Helpers;
 using Application = Android.App.Application;
 using Environment = System.Environment;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BatteryStatusXamarin.Services.Battery))]
+
 namespace BatteryStatusXamarin.Services
 {
     /// <summary>
@@ -77,7 +79,7 @@ namespace BatteryStatusXamarin.Services
                 // Counts as connected only with a known power source that is also charging or
                 // full.
                 chargerConnected =
-                    powerSource != PowerSource.Undefined &&
+                    powerSource != PowerSource.Unknown &&
                     (chargingState == ChargingState.Charging || chargingState == ChargingState.Full);
             }
         }

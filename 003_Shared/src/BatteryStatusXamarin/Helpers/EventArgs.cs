@@ -10,6 +10,11 @@ namespace BatteryStatusXamarin.Helpers
         {
             Value = value;
         }
+
+        public static implicit operator EventArgs<T>(T value)
+        {
+            return new EventArgs<T>(value);
+        }
     }
 
     public class EventArgs<T1, T2, T3, T4> : EventArgs
@@ -25,6 +30,14 @@ namespace BatteryStatusXamarin.Helpers
             Value2 = value2;
             Value3 = value3;
             Value4 = value4;
+        }
+    }
+
+    public static class EventExtensions
+    {
+        public static void Invoke<T>(EventHandler<EventArgs<T>> handler, object sender, T value)
+        {
+            handler?.Invoke(sender, new EventArgs<T>(value));
         }
     }
 }

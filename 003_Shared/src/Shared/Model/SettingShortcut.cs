@@ -38,6 +38,7 @@ namespace Shared.Model
         Mode8,
         Mode9,
         Mode10,
-        Reminders
+        Reminders,
+        Notifications
     }
 }

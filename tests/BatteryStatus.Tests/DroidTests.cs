@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using Android.App;
+using Android.Content;
+using BatteryStatusXamarin.Droid.Helpers;
+using BatteryStatusXamarin.Services;
+using Shared.Helpers;
+using Xunit;
+
+namespace BatteryStatus.Tests
+{
+    /// <summary>
+    /// The Android part's own rules on the stand-in device. The app's database lives in
+    /// $HOME/Documents, so HOME points at a fresh folder before DbConnection is first used.
+    /// </summary>
+    public class DroidTests
+    {
+        static DroidTests()
+        {
+            var home = Path.Combine(Path.GetTempPath(), "bs-droid-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
+            Environment.SetEnvironmentVariable("HOME", home);
+            DbHelper.Connection = DbConnection.Connection;
+            DbHelper.InitializeDb();
+        }
+
+        static Intent SetBattery(int level, int scale, int plugged, int temperature, int voltage)
+        {
+            DeviceState.SetBattery(level: level, scale: scale, plugged: plugged, temperature: temperature, voltage: voltage);
+            return Application.Context.RegisterReceiver(null, new IntentFilter(Intent.ActionBatteryChanged));
+        }
+
+        [Fact]
+        public void BatteryInfoReadsTheBatteryIntent()
+        {
+            DeviceState.Reset();
+            var intent = SetBattery(37, 50, 4, 315, 4200);
+            Assert.Equal(74, BatteryInfo.GetMonitorLevel(intent));
+            Assert.Equal(31.5, BatteryInfo.GetTemperature(intent), 6);
+            Assert.Equal(4.2, BatteryInfo.GetVoltage(intent), 6);
+            Assert.Equal(PowerSource.Wireless, BatteryInfo.GetPowerSource(intent));
+
+            Assert.Equal(PowerSource.AC, BatteryInfo.GetPowerSource(SetBattery(100, 100, 1, 250, 4350)));
+            Assert.Equal(PowerSource.USB, BatteryInfo.GetPowerSource(SetBattery(5, 100, 2, 250, 3600)));
+            Assert.Equal(PowerSource.Battery, BatteryInfo.GetPowerSource(SetBattery(5, 100, 0, 250, 3600)));
+        }
+    }
+}
