@@ -573,8 +573,8 @@ namespace BatteryStatusXamarin.ViewModel
             });
 
             // The flashlight state is not read at creation, so its shortcut keeps the default look
-            // until it is toggled.
-            if (s != SettingShortcut.Flashlight)
+            // until it is toggled. Link-only shortcuts have no state (null).
+            if (s != SettingShortcut.Flashlight && b != null)
             {
                 SetShortcutState(ShortcutsList.Count - 1, b.Item2);
             }
