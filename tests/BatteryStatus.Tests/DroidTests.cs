@@ -10,16 +10,13 @@ using Xunit;
 namespace BatteryStatus.Tests
 {
     /// <summary>
-    /// The Android part's own rules on the stand-in device. The app's database lives in
-    /// $HOME/Documents, so HOME points at a fresh folder before DbConnection is first used.
+    /// The Android part's own rules on the stand-in device.
     /// </summary>
     public class DroidTests
     {
         static DroidTests()
         {
-            var home = Path.Combine(Path.GetTempPath(), "bs-droid-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(home, "Documents"));
-            Environment.SetEnvironmentVariable("HOME", home);
+            StartedApp.UseHome();
             DbHelper.Connection = DbConnection.Connection;
             DbHelper.InitializeDb();
         }
@@ -33,7 +30,6 @@ namespace BatteryStatus.Tests
         [Fact]
         public void BatteryInfoReadsTheBatteryIntent()
         {
-            DeviceState.Reset();
             var intent = SetBattery(37, 50, 4, 315, 4200);
             Assert.Equal(74, BatteryInfo.GetMonitorLevel(intent));
             Assert.Equal(31.5, BatteryInfo.GetTemperature(intent), 6);

@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Android.App;
+using BatteryStatusXamarin.Droid.Helpers;
+using Shared.Helpers;
+using Xamarin.Forms;
+
+namespace BatteryStatus.Tests
+{
+    /// <summary>
+    /// The app started once in the test process, as the host starts it, with HOME at a fresh folder
+    /// (the app keeps its database in $HOME/Documents). Tests drive it as the device and the user do.
+    /// </summary>
+    static class StartedApp
+    {
+        static bool _started;
+
+        static StartedApp()
+        {
+            var home = Path.Combine(Path.GetTempPath(), "bs-app-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
+            Environment.SetEnvironmentVariable("HOME", home);
+        }
+
+        /// <summary>Sets HOME only: for tests of parts that need the database but not the running app.</summary>
+        public static void UseHome() { }
+
+        public static void Start()
+        {
+            if (_started)
+            {
+                // Tests of the shared parts point the database and the log elsewhere: back to the app's own.
+                DbHelper.Connection = DbConnection.Connection;
+                LogHelper.LoadWholeLog().Wait();
+                return;
+            }
+            _started = true;
+            Host.Program.Start(new string[0]);
+        }
+
+        /// <summary>Runs the action on the main thread, as a tap does, and lets the app settle.</summary>
+        public static void Run(Action action)
+        {
+            Start();
+            Device.BeginInvokeOnMainThread(action);
+            DeviceState.RunUntilIdle();
+        }
+
+        public static List<string> Screen()
+        {
+            Start();
+            return Host.Program.Screen();
+        }
+    }
+}
