@@ -262,10 +262,8 @@ namespace BatteryStatusXamarin.Droid
                 }
                 else
                 {
-                    // Only this branch lets the system handle back, and it skips selection fixing
-                    // and tracking.
+                    // Only this branch lets the system handle back.
                     base.OnBackPressed();
-                    return;
                 }
             }
 

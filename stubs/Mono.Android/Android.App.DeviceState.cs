@@ -24,7 +24,7 @@ namespace Android.App
 {
     /// <summary>
     /// The device: battery, settings, radios, screen, receivers, services, activities, notifications, widgets and alarms.
-    /// Host/test API: SetBattery, RunUntilIdle, Launch, Home, AddWidget/RemoveWidget, FireDueAlarms, Shown/ShownIntents/Notifications/Widgets/Alarms, Reset.
+    /// Host/test API: SetBattery, PutSetting, RunUntilIdle, Launch, Home, Swipe, Boot, AddWidget/RemoveWidget, FireDueAlarms, Shown/ShownIntents/Notifications/Widgets/Alarms/RunningServices, Reset.
     /// </summary>
     public static class DeviceState
     {
@@ -108,7 +108,8 @@ namespace Android.App
 
         internal static string Setting(string table, string name) { lock (Sync) return Settings.TryGetValue(table + "/" + name, out var v) ? v : null; }
 
-        internal static void PutSetting(string table, string name, string value)
+        /// <summary>A setting changes (as from the device's own settings screens): its observers are notified.</summary>
+        public static void PutSetting(string table, string name, string value)
         {
             List<ContentObserver> notify;
             var uri = "content://settings/" + table + "/" + name;
@@ -217,6 +218,17 @@ namespace Android.App
             if (Running.TryGetValue(type, out var service) && Running.Remove(type)) service.OnDestroy();
         }
 
+        /// <summary>The app's services that are running.</summary>
+        public static IReadOnlyList<Type> RunningServices => Running.Keys.ToList();
+
+        /// <summary>The device has restarted, as the app's background part sees it: its services no longer run and its alarms are gone; BOOT_COMPLETED goes to the receivers that declare it.</summary>
+        public static void Boot()
+        {
+            foreach (var type in Running.Keys.ToList()) StopService(type);
+            lock (Sync) AlarmList.Clear();
+            SendBroadcast(new Intent(Intent.ActionBootCompleted));
+        }
+
         // ---------- activities ----------
         static readonly List<Activity> Stack = new List<Activity>();
 
@@ -237,6 +249,14 @@ namespace Android.App
             var top = Foreground;
             if (top?.LifecycleState == Activity.State.Resumed) top.Pause();
             if (top?.LifecycleState == Activity.State.Paused) top.Stop();
+        });
+
+        /// <summary>The user drags a finger across the screen (pixels) in the given time: down, move and up go to the activity on top.</summary>
+        public static void Swipe(float fromX, float fromY, float toX, float toY, long millis = 100) => Looper.MainLooper.OnMainThread(() =>
+        {
+            var start = Looper.UptimeMillis;
+            foreach (var (action, part) in new[] { (Views.MotionEventActions.Down, 0f), (Views.MotionEventActions.Move, 0.5f), (Views.MotionEventActions.Up, 1f) })
+                Foreground?.DispatchTouchEvent(new Views.MotionEvent(action, fromX + (toX - fromX) * part, fromY + (toY - fromY) * part, start + (long)(millis * part)));
         });
 
         static Activity Start(Intent intent, bool launcher)

@@ -218,6 +218,7 @@ namespace Android.App
         public RemoteViews Content { get; private set; }
         public PendingIntent ContentIntent { get; private set; }
         public Uri Sound { get; private set; }
+        public NotificationDefaults Defaults { get; private set; }
         public string IconName => ResourceTable.NameOf(SmallIcon)?.Name ?? SmallIcon.ToString();
 
         public override string ToString() =>
@@ -238,7 +239,7 @@ namespace Android.App
             public virtual Builder SetPriority(int pri) => this;
             public virtual Builder SetCategory(string category) => this;
             public virtual Builder SetVisibility(NotificationVisibility visibility) => this;
-            public virtual Builder SetDefaults(NotificationDefaults defaults) => this;
+            public virtual Builder SetDefaults(NotificationDefaults defaults) { _n.Defaults = defaults; return this; }
             public virtual Builder SetColor(int argb) => this;
             public virtual Builder SetSound(Uri sound) { _n.Sound = sound; return this; }
 

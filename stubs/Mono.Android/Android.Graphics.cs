@@ -1,4 +1,5 @@
-// Stand-in for Mono.Android's Android.Graphics and Android.Graphics.Drawables: the types the code builds; nothing is drawn.
+// Stand-in for Mono.Android's Android.Graphics and Android.Graphics.Drawables: the types the code builds; a bitmap keeps the fills made on it, nothing is drawn.
+using System.Collections.Generic;
 using Android.Views;
 
 namespace Android.Graphics
@@ -24,6 +25,8 @@ namespace Android.Graphics
         Bitmap(int width, int height) { Width = width; Height = height; }
         public int Width { get; }
         public int Height { get; }
+        /// <summary>What canvases filled on it, in order: the area and its colour (nothing is drawn).</summary>
+        public List<(float Left, float Top, float Right, float Bottom, Color Color)> Fills { get; } = new List<(float, float, float, float, Color)>();
         public static Bitmap CreateBitmap(int width, int height, Config config) => new Bitmap(width, height);
 
         public sealed class Config : Java.Lang.Object
@@ -35,9 +38,10 @@ namespace Android.Graphics
 
     public class Canvas : Java.Lang.Object
     {
-        public Canvas(Bitmap bitmap) { }
-        public virtual void DrawRect(float left, float top, float right, float bottom, Paint paint) { }
-        public virtual void DrawColor(Color color) { }
+        readonly Bitmap _bitmap;
+        public Canvas(Bitmap bitmap) { _bitmap = bitmap; }
+        public virtual void DrawRect(float left, float top, float right, float bottom, Paint paint) => _bitmap.Fills.Add((left, top, right, bottom, paint.Color));
+        public virtual void DrawColor(Color color) => _bitmap.Fills.Add((0, 0, _bitmap.Width, _bitmap.Height, color));
         public virtual void DrawPath(Path path, Paint paint) { }
         public virtual void DrawRoundRect(RectF rect, float rx, float ry, Paint paint) { }
     }

@@ -144,11 +144,24 @@ namespace Android.Views
 
     public class GestureDetector : Java.Lang.Object
     {
-        public GestureDetector(Context context, IOnGestureListener listener) { }
-        public GestureDetector(IOnGestureListener listener) { }
+        readonly IOnGestureListener _listener;
+        MotionEvent _down;
 
-        // No touches reach the stand-in device, so nothing is recognised.
-        public virtual bool OnTouchEvent(MotionEvent ev) => false;
+        public GestureDetector(Context context, IOnGestureListener listener) { _listener = listener; }
+        public GestureDetector(IOnGestureListener listener) { _listener = listener; }
+
+        // When the finger lifts: a tap if it stayed within the touch slop (8 dp), else a fling if it moved faster than 50 dp/s.
+        public virtual bool OnTouchEvent(MotionEvent ev)
+        {
+            if (ev.Action == MotionEventActions.Down) { _down = ev; return _listener.OnDown(ev); }
+            if (ev.Action != MotionEventActions.Up || _down == null) return false;
+            var down = _down;
+            _down = null;
+            float dx = ev.RawX - down.RawX, dy = ev.RawY - down.RawY, density = DeviceState.Metrics.Density;
+            if (dx * dx + dy * dy <= 64 * density * density) return _listener.OnSingleTapUp(ev);
+            float seconds = Math.Max(1, ev.EventTime - down.EventTime) / 1000f, vx = dx / seconds, vy = dy / seconds;
+            return Math.Max(Math.Abs(vx), Math.Abs(vy)) >= 50 * density && _listener.OnFling(down, ev, vx, vy);
+        }
 
         public interface IOnGestureListener
         {
@@ -181,10 +194,11 @@ namespace Android.Views
 
     public sealed class MotionEvent : Java.Lang.Object
     {
-        MotionEvent() { }
+        internal MotionEvent(MotionEventActions action, float x, float y, long eventTime) { Action = action; RawX = x; RawY = y; EventTime = eventTime; }
         public float RawX { get; }
         public float RawY { get; }
         public MotionEventActions Action { get; }
+        public long EventTime { get; }
     }
 
     public class Surface : Java.Lang.Object

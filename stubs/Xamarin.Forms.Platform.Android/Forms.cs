@@ -235,6 +235,12 @@ namespace Xamarin.Forms.Platform.Android
             foreach (var child in ((IElementController)element).LogicalChildren) EnablePlatform(child);
         }
 
+        // Back goes to the page on top (a modal page pops itself unless it handles it); the activity closes only when no page takes it.
+        public override void OnBackPressed()
+        {
+            if (CurrentPage?.SendBackButtonPressed() != true) base.OnBackPressed();
+        }
+
         protected override void OnStart()
         {
             base.OnStart();

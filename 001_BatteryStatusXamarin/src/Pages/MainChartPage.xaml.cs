@@ -157,9 +157,9 @@ namespace BatteryStatusXamarin.Pages
                 // level on the left axis.
                 fastLineSeries.YAxis = RightAxis;
                 fastLineSeries.YAxis.SetBinding(NumericalAxis.MinimumProperty,
-                    new Binding("ChartRateMinValue", BindingMode.OneWay, source: this));
+                    new Binding("ChartRateMinValue", BindingMode.OneWay, source: App.Locator.MainChart));
                 fastLineSeries.YAxis.SetBinding(NumericalAxis.MaximumProperty,
-                    new Binding("ChartRateMaxValue", BindingMode.OneWay, source: this));
+                    new Binding("ChartRateMaxValue", BindingMode.OneWay, source: App.Locator.MainChart));
 
                 fastLineSeries.YAxis.Title.SetBinding(ChartAxisTitle.TextProperty,
                     new Binding("RightAxisTitle", BindingMode.OneWay, source: App.Locator.MainChart));

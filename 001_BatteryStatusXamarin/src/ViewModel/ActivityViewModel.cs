@@ -193,7 +193,7 @@ namespace BatteryStatusXamarin.ViewModel
                 ProgressBarIsVisible = true;
                 CalibratedOrNotText = AppResources.CalibrationNotYetText;
             }
-            else if (arg.Item4 == 1)
+            else if (arg.Item4 == 2)
             {
                 CalibratedOrNotText = AppResources.CalibrationAlreadyText;
             }
@@ -1076,9 +1076,9 @@ namespace BatteryStatusXamarin.ViewModel
             if (_testList.Count == 0)
             {
                 LoadFinishedTests();
-                if (FinishedTests.Select(x => x.Name == "Video").Count() > 0)
-                    if (FinishedTests.Select(x => x.Name == "Music").Count() > 0)
-                        if (FinishedTests.Select(x => x.Name == "Internet").Count() > 0)
+                if (FinishedTests.Where(x => x.Name == AppResources.ActivityVideo).Count() > 0)
+                    if (FinishedTests.Where(x => x.Name == AppResources.ActivityMusic).Count() > 0)
+                        if (FinishedTests.Where(x => x.Name == AppResources.ActivityInternet).Count() > 0)
                             CalibratedOrNotText = AppResources.CalibrationAlreadyText;
                 await App.Locator.Main.MainPage.Navigation.PopModalAsync();
                 await App.Locator.Main.MainPage.Navigation.PushModalAsync(new CalibrationResults());

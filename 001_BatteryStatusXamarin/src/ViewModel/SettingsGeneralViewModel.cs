@@ -585,8 +585,8 @@ namespace BatteryStatusXamarin.ViewModel
                 ReferenceLevelMinStart != ReferenceLevelMin)
             {
                 // A change in data source or minimum reference level reloads stats only when the
-                // power source is Unknown. The charging case is handled in the block below.
-                if (App.Battery.PowerSource == PowerSource.Unknown)
+                // power source is the battery. The charging case is handled in the block below.
+                if (App.Battery.PowerSource == PowerSource.Battery)
                     App.Locator.Main.LoadMainBatteryStats(false);
             }
             // A format change always reloads stats, so the time-left text on the main screen
@@ -604,7 +604,7 @@ namespace BatteryStatusXamarin.ViewModel
                 App.Locator.Main.ReloadBatteryImage(true);
             }
             // update while charging
-            if (App.Battery.PowerSource != PowerSource.Unknown)
+            if (App.Battery.PowerSource != PowerSource.Battery)
             {
                 if (ReferenceLevelMaxStart != ReferenceLevelMax)
                 {
