@@ -122,9 +122,14 @@ namespace Android.OS
             catch (Exception e) { AndroidEnvironment.Raise(e); }
         }
 
+        // The main thread is the one pumping the queue now, else the one that pumped it last.
+        Thread _thread;
+        public bool IsCurrentThread => _thread == null || _thread == Thread.CurrentThread;
+
         /// <summary>Runs host-side work as main-thread work: awaits inside it continue on this queue.</summary>
         internal void OnMainThread(Action work)
         {
+            _thread = Thread.CurrentThread;
             var old = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(_context);
             try { work(); }

@@ -75,7 +75,7 @@ namespace Xamarin.Forms
         {
             static readonly Handler MainThread = new Handler(Looper.MainLooper);
 
-            public bool IsInvokeRequired => false;
+            public bool IsInvokeRequired => !Looper.MainLooper.IsCurrentThread;
             public string RuntimePlatform => Device.Android;
             public OSAppTheme RequestedTheme => OSAppTheme.Light;
 
@@ -128,8 +128,14 @@ namespace Xamarin.Forms
 
             public void QuitApplication() => (Context as Activity)?.Finish();
 
-            // Nothing is measured on the stand-in device: views have no native size.
-            public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(Size.Zero);
+            // Nothing is drawn, but a native view measures: text by its length and font size, any other view 48 x 48 dp.
+            public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)
+            {
+                var label = view as Label;
+                var fontSize = label != null && label.FontSize > 0 ? label.FontSize : 14;
+                var size = label == null ? new Size(48, 48) : new Size((label.Text ?? "").Length * fontSize / 2, fontSize * 1.2);
+                return new SizeRequest(new Size(Math.Min(size.Width, widthConstraint), Math.Min(size.Height, heightConstraint)));
+            }
         }
 
         /// <summary>Animation frames every 16 ms on the main queue while an animation runs.</summary>
