@@ -27,19 +27,6 @@ namespace BatteryStatus.Tests
     {
         static readonly FieldInfo AppBattery = typeof(App).GetField("_battery", BindingFlags.NonPublic | BindingFlags.Static);
 
-        class TestBattery : IBattery
-        {
-            public int Level { get; set; }
-            public bool Charging { get; set; }
-            public ChargingState ChargingState { get; set; }
-            public PowerSource PowerSource { get; set; }
-            public string Technology { get; set; }
-            public BatteryHealth Health { get; set; }
-            public int GetBatteryPercentFromHack() => -1;
-            public event EventHandler<EventArgs<int>> OnLevelChange;
-            public event EventHandler<EventArgs<Tuple<PowerSource, ChargingState>>> OnChargerStatusChanged;
-        }
-
         public FormsAppTests()
         {
             DbHelper.Connection = new SQLiteConnection(Path.Combine(Path.GetTempPath(), "bs-forms-" + Guid.NewGuid().ToString("N") + ".db"));

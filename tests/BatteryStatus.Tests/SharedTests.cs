@@ -14,22 +14,23 @@ using Xunit;
 
 namespace BatteryStatus.Tests
 {
+    /// <summary>A battery the tests of the shared parts set by hand.</summary>
+    class TestBattery : IBattery
+    {
+        public int Level { get; set; }
+        public bool Charging { get; set; }
+        public ChargingState ChargingState { get; set; }
+        public PowerSource PowerSource { get; set; }
+        public string Technology { get; set; }
+        public BatteryHealth Health { get; set; }
+        public int GetBatteryPercentFromHack() => Level;
+        public event EventHandler<EventArgs<int>> OnLevelChange;
+        public event EventHandler<EventArgs<Tuple<PowerSource, ChargingState>>> OnChargerStatusChanged;
+    }
+
     public class SharedTests
     {
         const string Nbsp = "\u00A0";
-
-        class TestBattery : IBattery
-        {
-            public int Level { get; set; }
-            public bool Charging { get; set; }
-            public ChargingState ChargingState { get; set; }
-            public PowerSource PowerSource { get; set; }
-            public string Technology { get; set; }
-            public BatteryHealth Health { get; set; }
-            public int GetBatteryPercentFromHack() => Level;
-            public event EventHandler<EventArgs<int>> OnLevelChange;
-            public event EventHandler<EventArgs<Tuple<PowerSource, ChargingState>>> OnChargerStatusChanged;
-        }
 
         static void NewDb()
         {
