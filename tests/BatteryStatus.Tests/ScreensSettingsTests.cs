@@ -444,6 +444,8 @@ namespace BatteryStatus.Tests
         [Fact]
         public void SoundChoicesAreStoredAndPreviewedAndTheSpeechSettingsOpen()
         {
+            // Other tests store sound choices behind the page's back: load them as a fresh start would.
+            StartedApp.Run(() => App.Locator.SettingsSounds.LoadSettings());
             var page = OpenSettings(AppResources.SettingsSounds);
             var pickers = All<Picker>(page).ToList();
             // The page loads the stored choices in the background.
