@@ -52,13 +52,19 @@ namespace Host
             DeviceState.RunUntilIdle();
             Device.BeginInvokeOnMainThread(() =>
             {
-                var app = Xamarin.Forms.Application.Current;
-                Page page = app.MainPage.Navigation.ModalStack.LastOrDefault() ?? app.MainPage;
+                var page = Top();
                 lines.Add("[screen] " + page.GetType().FullName);
                 Texts(page, lines);
             });
             DeviceState.RunUntilIdle();
             return lines;
+        }
+
+        /// <summary>The page on screen: the last modal page, else the main page.</summary>
+        public static Page Top()
+        {
+            var app = Xamarin.Forms.Application.Current;
+            return app.MainPage.Navigation.ModalStack.LastOrDefault() ?? app.MainPage;
         }
 
         static void Texts(Element element, List<string> lines)

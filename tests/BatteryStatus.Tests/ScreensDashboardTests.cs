@@ -24,6 +24,7 @@ using Syncfusion.SfChart.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using static BatteryStatus.Tests.StartedApp;
 using Application = Xamarin.Forms.Application;
 using Settings = Android.Provider.Settings;
 
@@ -39,26 +40,10 @@ namespace BatteryStatus.Tests
 
         // ---------- driving the app ----------
 
-        static Page Top() => Application.Current.MainPage.Navigation.ModalStack.LastOrDefault() ?? Application.Current.MainPage;
-
-        static IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
-
         static void Settle(int millis = 150)
         {
             System.Threading.Thread.Sleep(millis);
             StartedApp.Run(() => { });
-        }
-
-        static void WaitFor(Func<bool> done)
-        {
-            for (var clock = Stopwatch.StartNew(); !done() && clock.ElapsedMilliseconds < 5000;)
-                Settle(50);
-        }
-
-        static void Back()
-        {
-            StartedApp.Run(() => ((MainActivity)DeviceState.Foreground).OnBackPressed());
-            Settle();
         }
 
         /// <summary>The started app on its bare dashboard: loaded, every page, panel and the drawer closed.</summary>

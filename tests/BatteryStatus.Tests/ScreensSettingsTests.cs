@@ -12,6 +12,7 @@ using Shared.Model;
 using Shared.Resources;
 using Xamarin.Forms;
 using Xunit;
+using static BatteryStatus.Tests.StartedApp;
 using Switch = Xamarin.Forms.Switch;
 
 namespace BatteryStatus.Tests
@@ -27,7 +28,7 @@ namespace BatteryStatus.Tests
         static void Ready()
         {
             StartedApp.Start();
-            Settle(() => App.Locator.NavigationBar.View != null);
+            WaitFor(() => App.Locator.NavigationBar.View != null);
         }
 
         static Page Open(MenuType type)
@@ -40,37 +41,17 @@ namespace BatteryStatus.Tests
             return Top();
         }
 
-        static Page Top() => App.Locator.Main.MainPage.Navigation.ModalStack.LastOrDefault() ?? App.Locator.Main.MainPage;
+        // The elements below root, parents first.
+        static IEnumerable<T> All<T>(Element root) => StartedApp.All(root).Skip(1).OfType<T>();
 
-        static IEnumerable<T> All<T>(Element root)
-        {
-            foreach (var child in ((IElementController)root).LogicalChildren)
-            {
-                if (child is T found) yield return found;
-                foreach (var inner in All<T>(child)) yield return inner;
-            }
-        }
-
-        static void Tap(View view) => StartedApp.Run(() => All<View>(view).Prepend(view).SelectMany(v => v.GestureRecognizers).OfType<TapGestureRecognizer>().First().SendTapped(view));
+        static void Tap(View view) => StartedApp.Run(() => StartedApp.All(view).OfType<View>().SelectMany(v => v.GestureRecognizers).OfType<TapGestureRecognizer>().First().SendTapped(view));
 
         static void Click(Page page, string text) => StartedApp.Run(() => ((IButtonController)All<Button>(page).First(b => b.Text == text)).SendClicked());
 
         static void Settle(Func<bool> done)
         {
-            for (int i = 0; i < 300 && !done(); i++)
-            {
-                System.Threading.Thread.Sleep(10);
-                StartedApp.Run(() => { });
-            }
+            WaitFor(done);
             System.Threading.Thread.Sleep(20);
-        }
-
-        // After a page is closed the app re-selects its drawer item 100 ms later: let that pass.
-        static void Back()
-        {
-            StartedApp.Run(() => DeviceState.Foreground.OnBackPressed());
-            System.Threading.Thread.Sleep(150);
-            DeviceState.RunUntilIdle();
         }
 
         static List<string> Screen() => StartedApp.Screen().Select(l => l.Trim()).ToList();

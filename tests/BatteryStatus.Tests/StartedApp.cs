@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using Android.App;
 using BatteryStatusXamarin.Droid.Helpers;
 using Shared.Helpers;
@@ -51,6 +54,29 @@ namespace BatteryStatus.Tests
         {
             Start();
             return Host.Program.Screen();
+        }
+
+        public static Page Top() => Host.Program.Top();
+
+        /// <summary>The element and every element below it, parents first.</summary>
+        public static IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
+
+        /// <summary>Back on the device. After a page is closed the app re-selects its drawer item 100 ms later: that is let pass.</summary>
+        public static void Back()
+        {
+            Run(() => DeviceState.Foreground.OnBackPressed());
+            Thread.Sleep(150);
+            DeviceState.RunUntilIdle();
+        }
+
+        /// <summary>Lets the app run until done holds, 5 seconds at most.</summary>
+        public static void WaitFor(Func<bool> done)
+        {
+            for (var clock = Stopwatch.StartNew(); !done() && clock.ElapsedMilliseconds < 5000;)
+            {
+                Thread.Sleep(50);
+                Run(() => { });
+            }
         }
     }
 }
