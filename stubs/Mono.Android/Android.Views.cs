@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Android.Views: a view tree built from the app's layout XML (ids, children, layout params); no measuring or drawing.
+// Stand-in for Mono.Android's Android.Views: a view tree built from the app's layout XML (ids, children, layout params) and placed by Layout; no measuring or drawing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,6 +24,9 @@ namespace Android.Views
         public virtual int Id { get; set; }
         public virtual Java.Lang.Object Tag { get; set; }
         public virtual ViewGroup.LayoutParams LayoutParameters { get; set; }
+        public ViewGroup Parent { get; internal set; }
+        public int Left { get; private set; }
+        public int Top { get; private set; }
         public int MeasuredWidth { get; protected set; }
         public int MeasuredHeight { get; protected set; }
         public virtual int PaddingTop => _paddingTop;
@@ -48,8 +51,16 @@ namespace Android.Views
         public virtual void SetPadding(int left, int top, int right, int bottom) { _paddingTop = top; _paddingBottom = bottom; }
         public virtual void ScrollBy(int x, int y) { }
         public virtual void SetWillNotCacheDrawing(bool willNotCacheDrawing) { }
-        public virtual void GetLocationOnScreen(int[] outLocation) { }
-        public virtual void GetLocationInWindow(int[] outLocation) { }
+        /// <summary>Places the view in its parent, in pixels.</summary>
+        public void Layout(int l, int t, int r, int b) { Left = l; Top = t; }
+
+        // The window fills the screen: both are the sum of the positions up the view tree.
+        public virtual void GetLocationOnScreen(int[] outLocation) => GetLocationInWindow(outLocation);
+        public virtual void GetLocationInWindow(int[] outLocation)
+        {
+            outLocation[0] = outLocation[1] = 0;
+            for (var view = this; view != null; view = view.Parent) { outLocation[0] += view.Left; outLocation[1] += view.Top; }
+        }
         public void Measure(int widthMeasureSpec, int heightMeasureSpec) => OnMeasure(widthMeasureSpec, heightMeasureSpec);
         protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec) { }
         protected virtual void OnDraw(Canvas canvas) { }
@@ -84,8 +95,19 @@ namespace Android.Views
 
         public int ChildCount => Children.Count;
         public View GetChildAt(int index) => Children[index];
-        public virtual void AddView(View child) => Children.Add(child);
-        public virtual void RemoveViewAt(int index) => Children.RemoveAt(index);
+        public virtual void AddView(View child)
+        {
+            Children.Add(child);
+            child.Parent = this;
+        }
+
+        public virtual void RemoveView(View view) => RemoveViewAt(Children.IndexOf(view));
+        public virtual void RemoveViewAt(int index)
+        {
+            Children[index].Parent = null;
+            Children.RemoveAt(index);
+        }
+        public virtual void RemoveAllViews() { while (Children.Count > 0) RemoveViewAt(0); }
 
         public class LayoutParams : Java.Lang.Object
         {

@@ -14,7 +14,11 @@ using Android.Views;
 
 namespace Android.Widget
 {
-    public interface IListAdapter { }
+    public interface IListAdapter
+    {
+        int Count { get; }
+        View GetView(int position, View convertView, ViewGroup parent);
+    }
 
     public abstract class BaseAdapter : Java.Lang.Object, IListAdapter
     {
@@ -38,6 +42,14 @@ namespace Android.Widget
         public IOnItemClickListener OnItemClickListener { get; set; }
         public event EventHandler<ItemClickEventArgs> ItemClick;
 
+        /// <summary>Taps a row: OnItemClickListener and ItemClick hear it.</summary>
+        public virtual bool PerformItemClick(View view, int position, long id)
+        {
+            OnItemClickListener?.OnItemClick(this, view, position, id);
+            ItemClick?.Invoke(this, new ItemClickEventArgs(this, view, position, id));
+            return OnItemClickListener != null || ItemClick != null;
+        }
+
         public interface IOnItemClickListener
         {
             void OnItemClick(AdapterView parent, View view, int position, long id);
@@ -52,8 +64,22 @@ namespace Android.Widget
 
     public abstract class AbsListView : AdapterView
     {
+        IListAdapter _adapter;
+
         protected AbsListView(Context context) : base(context) { }
-        public IListAdapter Adapter { get; set; }
+
+        /// <summary>The list asks its adapter for the view of each row; every row is on the stand-in's screen.</summary>
+        public IListAdapter Adapter
+        {
+            get => _adapter;
+            set
+            {
+                _adapter = value;
+                RemoveAllViews();
+                for (int i = 0; i < (value?.Count ?? 0); i++)
+                    AddView(value.GetView(i, null, this));
+            }
+        }
 
         public new class LayoutParams : ViewGroup.LayoutParams
         {

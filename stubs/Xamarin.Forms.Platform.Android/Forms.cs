@@ -34,6 +34,7 @@ namespace Xamarin.Forms
             Device.SetIdiom(Math.Min(config.ScreenWidthDp, config.ScreenHeightDp) >= 600 ? TargetIdiom.Tablet : TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
             DependencyService.Register<IDeserializer, Deserializer>();
+            Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
             IsInitialized = true;
         }
 
@@ -212,11 +213,15 @@ namespace Xamarin.Forms.Platform.Android
 
         bool Resumed { get; set; }
 
-        // The platform enables the page's elements (as their renderers would), gives the page the whole screen and tells it that it appears.
+        // The platform gives the page's elements their renderers, gives the page the whole screen and tells it that it appears.
         void Appear(Page page)
         {
             if (page == null) return;
-            if (!page.IsPlatformEnabled) page.DescendantAdded += (s, e) => EnablePlatform(e.Element);
+            if (!page.IsPlatformEnabled)
+            {
+                page.DescendantAdded += (s, e) => EnablePlatform(e.Element);
+                page.DescendantRemoved += (s, e) => { var view = (e.Element is VisualElement visual ? Platform.GetRenderer(visual) : null)?.View; view?.Parent?.RemoveView(view); };
+            }
             EnablePlatform(page);
             Fill(page);
             page.SendAppearing();
@@ -235,9 +240,15 @@ namespace Xamarin.Forms.Platform.Android
             set { base.RequestedOrientation = value; if (Resumed) Fill(CurrentPage); }
         }
 
-        static void EnablePlatform(Element element)
+        // Each element gets its renderer once; its view joins the parent's again when the element comes back.
+        void EnablePlatform(Element element)
         {
-            if (element is VisualElement visual) visual.IsPlatformEnabled = true;
+            if (element is VisualElement visual)
+            {
+                visual.IsPlatformEnabled = true;
+                var renderer = Platform.GetRenderer(visual) ?? Platform.CreateRendererWithContext(visual, this);
+                if (renderer != null) Platform.Attach(renderer);
+            }
             foreach (var child in ((IElementController)element).LogicalChildren) EnablePlatform(child);
         }
 

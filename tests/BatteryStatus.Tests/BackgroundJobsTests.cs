@@ -114,7 +114,8 @@ namespace BatteryStatus.Tests
                 Time = now.AddMinutes(-endsAgo - stepMinutes * (from - to - i)),
                 Percent = from - i,
                 WifiOn = true,
-                CellularOn = true
+                CellularOn = true,
+                Network = ""
             }).ToList();
         }
 

@@ -10,6 +10,8 @@ using Android.Net.Wifi;
 using BatteryStatusXamarin;
 using BatteryStatusXamarin.CustomControls;
 using BatteryStatusXamarin.Droid;
+using BatteryStatusXamarin.Droid.Adapters;
+using BatteryStatusXamarin.Droid.Renderers;
 using BatteryStatusXamarin.Model;
 using BatteryStatusXamarin.Pages;
 using BatteryStatusXamarin.Pages.Controls;
@@ -26,6 +28,8 @@ using Xamarin.Forms.Platform.Android;
 using Xunit;
 using static BatteryStatus.Tests.StartedApp;
 using Application = Xamarin.Forms.Application;
+using ListView = Android.Widget.ListView;
+using TextView = Android.Widget.TextView;
 using Settings = Android.Provider.Settings;
 
 namespace BatteryStatus.Tests
@@ -92,7 +96,7 @@ namespace BatteryStatus.Tests
         }
 
         static LogItem Row(double minutesAgo, int percent, int source = 0, int state = 0, double temperature = 25) =>
-            new LogItem { Time = DateTime.Now.AddMinutes(-minutesAgo), Percent = percent, PowerSource = source, ChargingState = state, Temperature = temperature, Voltage = 4 };
+            new LogItem { Time = DateTime.Now.AddMinutes(-minutesAgo), Percent = percent, PowerSource = source, ChargingState = state, Temperature = temperature, Voltage = 4, Network = "" };
 
         /// <summary>On battery at 76 % two hours ago after a full charge, falling 1 % every 10 minutes to 64 % now.</summary>
         static void SeedDischargeFrom76To64()
@@ -502,6 +506,44 @@ namespace BatteryStatus.Tests
         }
     
         // ---------- the rules and error paths the jobs rest on ----------
+
+        [Fact]
+        public void TheChartHintOpensATooltipWithItsTextAndATapOnItClosesIt()
+        {
+            Dashboard();
+            Drawer(MenuType.Charts);
+            for (int i = 0; i < 7 && App.Locator.Charts.GetChartHint() == ""; i++)
+            {
+                StartedApp.Run(() => DeviceState.Swipe(900, 1000, 200, 1000));
+                Settle(400);
+            }
+            Tap(All(Named<GridEx>("HintGridOuter")).OfType<View>().First(v => v.GestureRecognizers.Count > 0));
+            Tooltip tooltip = null;
+            WaitFor(() => (tooltip = All(Top()).OfType<Tooltip>().FirstOrDefault())?.Opacity == 1);
+
+            var bubble = ((TooltipRenderer)Platform.GetRenderer(tooltip)).Control;
+            Assert.Equal(App.Locator.Charts.GetChartHint(), ((TextView)((Android.Views.ViewGroup)bubble).GetChildAt(1)).Text);
+            StartedApp.Run(() => bubble.PerformClick());
+            WaitFor(() => tooltip.Parent == null);
+            Assert.Empty(All(Top()).OfType<Tooltip>());
+            Dashboard();
+        }
+
+        [Fact]
+        public void AClickOnADrawerRowOpensItsPage()
+        {
+            Dashboard();
+            var list = (ListView)((ListNavExRenderer)Platform.GetRenderer(All(App.Locator.NavigationBar.View).OfType<ListNavEx>().Single())).Control;
+            var position = Enumerable.Range(0, list.ChildCount).Single(i => ((NavAdapter)list.Adapter)[i].MenuType == MenuType.Statistics);
+            var row = list.GetChildAt(position);
+            Assert.Equal(((NavAdapter)list.Adapter)[position].Name, row.FindViewById<TextView>(Resource.Id.navigationMenuItemText).Text);
+
+            StartedApp.Run(() => list.PerformItemClick(row, position, position));
+            Settle();
+            Assert.Equal(nameof(BatteryStatusXamarin.Pages.Statistics), Top().GetType().Name);
+            Dashboard();
+        }
+
 
         [Fact]
         public void DashboardColourFollowsTheThresholdsAndAChargerShowsTimeToFull()

@@ -308,7 +308,7 @@ namespace BatteryStatus.Tests
             Set(old.Item1, old.Item2, old.Item3, old.Item4, old.Item5, old.Item6);
 
             // Keep data for 1 day: after the warning, rows older than that go.
-            LogHelper.AddEntries(new List<LogItem> { new LogItem { Time = DateTime.Now.AddDays(-3), Percent = 90 }, new LogItem { Time = DateTime.Now.AddHours(-1), Percent = 60 } });
+            LogHelper.AddEntries(new List<LogItem> { new LogItem { Time = DateTime.Now.AddDays(-3), Percent = 90, Network = "" }, new LogItem { Time = DateTime.Now.AddHours(-1), Percent = 60, Network = "" } });
             StartedApp.Run(() => vm.OpenChangeDataPeriod.Execute(null));
             StartedApp.Run(() => { All<Entry>(page).First().Text = "1"; All<Picker>(page).Last().SelectedIndex = 0; });
             var shown = DeviceState.Shown.Count;
@@ -338,7 +338,7 @@ namespace BatteryStatus.Tests
             var source = DbHelper.GetSetting("TimeLeftDataSourceSelectedIndex", 0);
             StartedApp.Run(() => DeviceState.SetBattery(level: 64, plugged: 0, status: 3));
             LogHelper.DeleteAllData();
-            LogHelper.AddEntries(Enumerable.Range(0, 13).Select(i => new LogItem { Time = DateTime.Now.AddMinutes(-120 + 10 * i), Percent = 76 - i }).ToList());
+            LogHelper.AddEntries(Enumerable.Range(0, 13).Select(i => new LogItem { Time = DateTime.Now.AddMinutes(-120 + 10 * i), Percent = 76 - i, Network = "" }).ToList());
             string Hours(int h, int m) => h + "\u00A0" + AppResources.Hour3 + AppResources.Comma + m + "\u00A0" + AppResources.Minute3;
             void SetSource(int index)
             {
