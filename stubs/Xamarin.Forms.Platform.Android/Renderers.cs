@@ -67,11 +67,13 @@ namespace Xamarin.Forms.Platform.Android
         void UpdateLayout()
         {
             double x = 0, y = 0;
-            for (Element e = Element; e is VisualElement visual && (e == Element || Platform.GetRenderer(visual) == null); e = e.Parent)
-            {
-                x += visual.X;
-                y += visual.Y;
-            }
+            var parent = Platform.RenderedParent(Element);
+            for (Element e = Element; e != parent; e = e.Parent)
+                if (e is VisualElement visual)
+                {
+                    x += visual.X;
+                    y += visual.Y;
+                }
             var density = Resources.DisplayMetrics.Density;
             Layout((int)(x * density), (int)(y * density), (int)((x + Element.Width) * density), (int)((y + Element.Height) * density));
         }
@@ -149,12 +151,19 @@ namespace Xamarin.Forms.Platform.Android
             return renderer;
         }
 
-        /// <summary>Joins the renderer's view to the view of the nearest parent element that has a renderer.</summary>
+        /// <summary>The nearest parent element that has a renderer, or null.</summary>
+        internal static VisualElement RenderedParent(Element element)
+        {
+            for (var parent = element.Parent; parent != null; parent = parent.Parent)
+                if (parent is VisualElement visual && GetRenderer(visual) != null) return visual;
+            return null;
+        }
+
+        /// <summary>Joins the renderer's view to the view of its rendered parent.</summary>
         internal static void Attach(IVisualElementRenderer renderer)
         {
-            var parent = renderer.Element.Parent;
-            while (parent != null && !(parent is VisualElement visual && GetRenderer(visual) != null)) parent = parent.Parent;
-            if (parent != null && renderer.View.Parent == null) ((AViewGroup)GetRenderer((VisualElement)parent).View).AddView(renderer.View);
+            var parent = RenderedParent(renderer.Element);
+            if (parent != null && renderer.View.Parent == null) ((AViewGroup)GetRenderer(parent).View).AddView(renderer.View);
         }
     }
 

@@ -274,12 +274,7 @@ namespace BatteryStatus.Tests
                 widgetSettings.BackgroundColorSelectedItem = "#2196f3";
                 widgetSettings.BackgroundOpacity = 50;
                 widgetSettings.FillColorSelectedIndex = 1;
-                var general = App.Locator.SettingsGeneral;
-                general.BatteryLevelThresholdHigh = 70;
-                general.BatteryLevelThresholdMedium = 35;
-                general.TimeLeftFormatSelectedIndex = 0;
-                general.TimeLeftDataSourceSelectedIndex = 0;
-                general.ReferenceLevelMin = 0;
+                StartedApp.DefaultSettings();
             });
 
             // 76 % two hours ago, 1 % less every 10 minutes: 12 h 48 min left at 64 % (as on the dashboard).

@@ -105,18 +105,6 @@ namespace BatteryStatus.Tests
             DeviceState.SetBattery(level: 64, plugged: 0, status: 3);
         }
 
-        static void DefaultSettings()
-        {
-            var settings = App.Locator.SettingsGeneral;
-            settings.TimeLeftFormatSelectedIndex = 0;
-            settings.TimeLeftDataSourceSelectedIndex = 0;
-            settings.ReferenceLevelMin = 0;
-            settings.ReferenceLevelMax = 100;
-            settings.BatteryLevelThresholdHigh = 70;
-            settings.BatteryLevelThresholdMedium = 35;
-            settings.TemperatureScaleSelectedIndex = 0;
-        }
-
         static void Tick(bool internet, bool video, bool music)
         {
             var boxes = All(Top()).OfType<BatteryStatusXamarin.CustomControls.CheckBox>().ToList();

@@ -69,6 +69,19 @@ namespace BatteryStatus.Tests
             DeviceState.RunUntilIdle();
         }
 
+        /// <summary>The general settings that time left and the level colours rest on, at their defaults.</summary>
+        public static void DefaultSettings()
+        {
+            var settings = BatteryStatusXamarin.App.Locator.SettingsGeneral;
+            settings.TimeLeftFormatSelectedIndex = 0;
+            settings.TimeLeftDataSourceSelectedIndex = 0;
+            settings.ReferenceLevelMin = 0;
+            settings.ReferenceLevelMax = 100;
+            settings.BatteryLevelThresholdHigh = 70;
+            settings.BatteryLevelThresholdMedium = 35;
+            settings.TemperatureScaleSelectedIndex = 0;
+        }
+
         /// <summary>Lets the app run until done holds, 5 seconds at most.</summary>
         public static void WaitFor(Func<bool> done)
         {
