@@ -70,9 +70,13 @@ namespace BatteryStatusXamarin.ViewModel
         bool _activitiesLoaded;
         /// <summary>
         /// This is -1 right after a test starts, until the first battery level change is seen.
-        /// After that it holds the elapsed whole seconds at the most recent percent drop.
+        /// After that it holds the whole seconds from that change to the most recent percent drop.
         /// </summary>
         int _realDuration = 0;
+        /// <summary>
+        /// Elapsed seconds of the test at the first battery level change, where measurement begins.
+        /// </summary>
+        double _measureStart;
         /// <summary>
         /// Results are keyed by test name and hold value and duration in that order.
         /// </summary>
@@ -225,7 +229,7 @@ namespace BatteryStatusXamarin.ViewModel
 
         /// <summary>
         /// Returns the newest stored result for testName if it has a positive value and duration.
-        /// Otherwise it uses calibrationResults when either number there is positive, and the given
+        /// Otherwise it uses calibrationResults when both numbers there are positive, and the given
         /// defaults when not. Only the stored-result branch sets Name.
         /// </summary>
         CalibrationTestItemSmall SetTestDefaultValue(List<CalibrationTestItem> acts, Dictionary<string, Tuple<long, long>> calibrationResults, string testName, int defaultValue, int defaultDuration)
@@ -239,7 +243,7 @@ namespace BatteryStatusXamarin.ViewModel
             {
                 if (calibrationResults != null && calibrationResults.ContainsKey(testName))
                 {
-                    if (calibrationResults[testName].Item1 > 0 || calibrationResults[testName].Item2 > 0)
+                    if (calibrationResults[testName].Item1 > 0 && calibrationResults[testName].Item2 > 0)
                     {
                         test = new CalibrationTestItemSmall { Value = calibrationResults[testName].Item1, Duration = calibrationResults[testName].Item2 };
                     }
@@ -986,15 +990,16 @@ namespace BatteryStatusXamarin.ViewModel
                         {
                             _batteryStart = current;
                             _realDuration = 0;
+                            _measureStart = _oneTestTime * 60.0 - _testTimeLeft.TotalSeconds;
                         }
                         else
                         {
                             BatteryUsed = diff;
-                            // The elapsed seconds are rounded to the nearest whole second, so
-                            // 612.6 becomes 613. The value is captured at each drop, so the saved
-                            // duration ends at the last full percent used, not at the end of the
-                            // test.
-                            var nekiDeljenik = _oneTestTime * 60.0 - _testTimeLeft.TotalSeconds;
+                            // The seconds since the first level change are rounded to the nearest
+                            // whole second, so 612.6 becomes 613. The value is captured at each
+                            // drop, so the saved duration ends at the last full percent used, not
+                            // at the end of the test.
+                            var nekiDeljenik = _oneTestTime * 60.0 - _testTimeLeft.TotalSeconds - _measureStart;
                             if (nekiDeljenik - (int)nekiDeljenik < 0.5)
                                 _realDuration = (int)nekiDeljenik;
                             else
