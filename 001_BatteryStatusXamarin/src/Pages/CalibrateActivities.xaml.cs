@@ -21,10 +21,12 @@ namespace BatteryStatusXamarin.Pages
 
         protected override void OnAppearing()
         {
-            // Handlers attach on each appearance and detach only on the hardware back button, so
-            // leaving the page another way keeps them attached and a later OnAppearing adds a
-            // second subscription.
+            // Handlers attach on each appearance and detach on the hardware back button. They stay
+            // attached while the test page is on top, so any earlier subscription is removed first
+            // and returning to this page does not add a second one.
+            App.Battery.OnChargerStatusChanged -= App.Locator.Activity.ActivityViewModel_OnChargerStatusChanged;
             App.Battery.OnChargerStatusChanged += App.Locator.Activity.ActivityViewModel_OnChargerStatusChanged;
+            App.Locator.Activity._connectivity.OnNetworkChanged -= App.Locator.Activity.NetworkChanged;
             App.Locator.Activity._connectivity.OnNetworkChanged += App.Locator.Activity.NetworkChanged;
             base.OnAppearing();
         }
