@@ -245,9 +245,9 @@ namespace BatteryStatusXamarin.Helpers
             {
                 if (calibrationResults != null && calibrationResults.ContainsKey(testName))
                 {
-                    // Accepted when either item is positive, so a zero value reaches
-                    // GetActivityTimeLeftInternal, where it is clamped to 1.
-                    if (calibrationResults[testName].Item1 > 0 || calibrationResults[testName].Item2 > 0)
+                    // Accepted only when both items are positive, as for stored tests; otherwise
+                    // the defaults are used.
+                    if (calibrationResults[testName].Item1 > 0 && calibrationResults[testName].Item2 > 0)
                     {
                         result = new CalibrationTestItemSmall
                         {
