@@ -444,6 +444,9 @@ namespace BatteryStatus.Tests
             Click("CalibrationStartBtn");
             Assert.Equal(nameof(CalibrationTests), Top().GetType().Name);
             Assert.Contains("  " + AppResources.CalibrationTestMusic, StartedApp.Screen());
+            var testTimeLeft = typeof(BatteryStatusXamarin.ViewModel.ActivityViewModel).GetField("_testTimeLeft", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            // Ten minutes pass before the first drop, where the measurement begins.
+            StartedApp.Run(() => testTimeLeft.SetValue(activity, TimeSpan.FromMinutes(20)));
             DeviceState.SetBattery(level: 59);
             Settle(1200);
             DeviceState.SetBattery(level: 55);
@@ -451,8 +454,7 @@ namespace BatteryStatus.Tests
             Assert.Contains("  4%", StartedApp.Screen());
 
             // The 30 minutes of the test pass.
-            typeof(BatteryStatusXamarin.ViewModel.ActivityViewModel).GetField("_testTimeLeft", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .SetValue(activity, TimeSpan.FromSeconds(1));
+            testTimeLeft.SetValue(activity, TimeSpan.FromSeconds(1));
             WaitFor(() => Top() is CalibrationResults);
             Assert.Contains("  " + AppResources.ActivityMusic, StartedApp.Screen());
             var saved = DbHelper.GetCalibrationTests().Single();
@@ -636,6 +638,10 @@ namespace BatteryStatus.Tests
             Back();
             Assert.Equal("[alert] : " + AppResources.CancelTests + " [" + AppResources.Ok + "/" + AppResources.cancelLoweCase + "]", LastAlert());
             Assert.Equal(nameof(CalibrateActivities), Top().GetType().Name);
+
+            // Back on this page after the test page, its charger handler is attached once.
+            var handlers = (Delegate)App.Battery.GetType().GetField("onChargerStatusChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            Assert.Single(handlers.GetInvocationList(), d => d.Target == App.Locator.Activity);
 
             Click("CalibrationStartBtn");
             DeviceState.SetBattery(plugged: 1, status: 2);
