@@ -59,8 +59,10 @@ namespace BatteryStatusXamarin.Droid.Receivers
                     UpdateMode(ss, allModes, fallbackModeId);
                 }
             }
-            catch
-            { }
+            catch (System.Exception ex)
+            {
+                new AppInfo().ExceptionReport(ex, "ScheduledModeReceiver");
+            }
 
         }
 
@@ -73,14 +75,19 @@ namespace BatteryStatusXamarin.Droid.Receivers
             CustomMode modeToDisable = allModes.FirstOrDefault(s => s.IsEnabled);
             CustomMode modeToEnable = allModes.FirstOrDefault(s => s.Id == newModeId);
 
-            modeToDisable.IsEnabled = false;
+            // A mode that no longer exists is not applied; none enabled leaves nothing to switch off.
+            if (modeToEnable == null)
+                return;
+            if (modeToDisable != null)
+                modeToDisable.IsEnabled = false;
             modeToEnable.IsEnabled = true;
 
             ss.SetSettingsFromMode(modeToEnable);
 
             lock (DbConnection.Connection)
             {
-                DbHelper.UpdateCustomMode(DbConnection.Connection, modeToDisable);
+                if (modeToDisable != null)
+                    DbHelper.UpdateCustomMode(DbConnection.Connection, modeToDisable);
                 DbHelper.UpdateCustomMode(DbConnection.Connection, modeToEnable);
             }
 
