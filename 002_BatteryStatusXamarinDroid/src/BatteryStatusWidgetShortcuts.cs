@@ -171,10 +171,11 @@ namespace BatteryStatusXamarin.Droid
         {
             // When instances of the widget are removed from the home screen this code is executed for each of their Ids
             var fo = new FileOperations();
-            // The flag is cleared whenever any instance is removed, even if others remain.
+            // The flag stays set while other instances remain on the home screen.
+            var remaining = AppWidgetManager.GetInstance(context).GetAppWidgetIds(new Android.Content.ComponentName(context, "batterystatusxamarin.droid.BatteryStatusWidgetShortcuts"));
             lock (DbConnection.Connection)
             {
-                DbHelper.SetSetting(DbConnection.Connection, "WidgetShortcutsEnabled", false);
+                DbHelper.SetSetting(DbConnection.Connection, "WidgetShortcutsEnabled", remaining.Length > 0);
             }
             // Removes the three per-widget files the configuration activity writes, so a reused id
             // starts clean.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Android.Content;
 using Android.Graphics;
 using Android.OS;
@@ -33,10 +34,9 @@ namespace BatteryStatusXamarin.Droid.Adapters
             ShortcutsHelper.Init(context);
         }
         /// <summary>
-        /// Async void: OnDataSetChanged returns before the awaits finish, so GetViewAt and Count
-        /// can run against a partly filled or empty list.
+        /// OnDataSetChanged waits for it, so GetViewAt and Count see the whole list.
         /// </summary>
-        async void PopulateList()
+        async Task PopulateList()
         {
             items = new List<Shortcut>();
             var count = ShortcutsHelper.GetShortcutsCount(context);
@@ -223,7 +223,7 @@ namespace BatteryStatusXamarin.Droid.Adapters
 
         public void OnDataSetChanged()
         {
-            PopulateList();
+            PopulateList().Wait();
         }
 
         public void OnDestroy()

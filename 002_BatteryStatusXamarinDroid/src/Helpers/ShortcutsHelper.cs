@@ -281,7 +281,7 @@ namespace BatteryStatusXamarin.Droid.Helpers
         {
             try
             {
-                if (!Settings.System.CanWrite(context))
+                if (!SettingsServiceInstance.CanWriteSettings(context))
                 {
                     var intent = new Intent(global::Android.App.Application.Context, typeof(MainActivity));
                     intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.SingleTop);
