@@ -10,14 +10,15 @@ using ConnectivityType = BatteryStatusXamarin.Services.ConnectivityType;
 namespace BatteryStatusXamarin.Droid.Services
 {
     /// <summary>
-    /// Network state queries and a change event. The event handler list is static and shared by all
-    /// instances, while the receiver belongs to the instance.
+    /// Network state queries and a change event. The event handler list and the receiver are static
+    /// and shared by all instances.
     /// </summary>
     public class Connectivity : IConnectivity
     {
         private ConnectivityManager _connectivityManager;
-        private ConnectivityChangeReceiver _networkMonitor;
+        private static ConnectivityChangeReceiver _networkMonitor;
         private bool _connected = false;
+        private bool _connectedChanged;
         private ConnectivityType _connType;
 
         public Connectivity()
@@ -75,14 +76,15 @@ namespace BatteryStatusXamarin.Droid.Services
                 return _connected;
             }
 
-            // Setting Connected alone never raises the event. Only a change of ConnType does, and
-            // that event carries the current Connected value.
+            // Setting Connected alone never raises the event. The next ConnType set does, also when
+            // the type stays the same, and that event carries the current Connected value.
             set
             {
                 if (_connected == value)
                     return;
 
                 _connected = value;
+                _connectedChanged = true;
             }
         }
 
@@ -95,10 +97,11 @@ namespace BatteryStatusXamarin.Droid.Services
 
             set
             {
-                if (_connType == value)
+                if (_connType == value && !_connectedChanged)
                     return;
 
                 _connType = value;
+                _connectedChanged = false;
                 // The receiver sets Connected before ConnType, so the tuple carries the new
                 // connection state.
                 onNetworkChanged(this, new EventArgs<Tuple<bool, ConnectivityType>>(new Tuple<bool, ConnectivityType>(_connected, _connType)));

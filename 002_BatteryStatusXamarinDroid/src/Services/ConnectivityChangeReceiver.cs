@@ -25,15 +25,15 @@ namespace BatteryStatusXamarin.Droid.Services
                 return true;
             }
 
-            // RegisterReceiver returns null when no sticky broadcast exists. In that case
-            // registration is kept but _started stays false, so Stop will never unregister it.
+            // RegisterReceiver returns null when no sticky broadcast exists. The receiver is
+            // registered all the same, so _started is set and Stop unregisters it.
             var intent = Application.Context.RegisterReceiver(this, this.Filter);
+            _started = true;
             if (intent == null)
             {
                 return false;
             }
 
-            _started = true;
             return true;
         }
 
