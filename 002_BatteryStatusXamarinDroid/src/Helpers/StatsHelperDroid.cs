@@ -102,14 +102,13 @@ namespace BatteryStatusXamarin.Droid.Helpers
 
                 // Walks back to the first entry that ends the run: a charging entry, the oldest
                 // entry, an entry at least one hour before the newest, or a point where the level
-                // rose. The span's start percent is taken from entry i+1, but its time is taken
-                // from entry i.
+                // rose. The span starts at entry i+1, for both its percent and its time.
                 for (var i = LogHelperDroid.LogLastEntries.Count - 2; i >= 0; i--)
                 {
                     if ((LogHelperDroid.LogLastEntries[i].IsCharging || i == 0)
                         || (lastLog.Time.Subtract(LogHelperDroid.LogLastEntries[i].Time).Duration().TotalHours >= 1 || LogHelperDroid.LogLastEntries[i].Percent < LogHelperDroid.LogLastEntries[i + 1].Percent))
                     {
-                        var time = lastLog.Time - LogHelperDroid.LogLastEntries[i].Time;
+                        var time = lastLog.Time - LogHelperDroid.LogLastEntries[i + 1].Time;
                         var diffTime = time.Duration();
 
                         var percentLost = LogHelperDroid.LogLastEntries[i + 1].Percent - lastLog.Percent;
