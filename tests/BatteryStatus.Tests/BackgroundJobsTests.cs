@@ -277,7 +277,7 @@ namespace BatteryStatus.Tests
                 StartedApp.DefaultSettings();
             });
 
-            // 76 % two hours ago, 1 % less every 10 minutes: 12 h 48 min left at 64 % (as on the dashboard).
+            // 76 % two hours ago, 1 % less every 10 minutes: 6 % an hour, so 10 h 40 min left at 64 %.
             WithLog(Falling(76, 65, 10, 10), () =>
             {
                 Battery(64);
@@ -291,7 +291,7 @@ namespace BatteryStatus.Tests
                     Assert.Equal("#7f2196f3", Fill(widget, Resource.Id.widget_background));
                     Assert.Equal("#ffffc83d", Fill(widget, Resource.Id.widget_battery));
                 }
-                Assert.Equal("12" + AppResources.HourFirstLetter + ", 48" + AppResources.MinuteFirstLetter, widgets[0].Views.GetText(Resource.Id.widgetBatteryTimeLeft));
+                Assert.Equal("10" + AppResources.HourFirstLetter + ", 40" + AppResources.MinuteFirstLetter, widgets[0].Views.GetText(Resource.Id.widgetBatteryTimeLeft));
                 Assert.Equal(AppResources.StatsTimeLeft, widgets[2].Views.GetText(Resource.Id.widgetBatteryTimeLeftLabel));
 
                 Battery(30);
@@ -349,7 +349,15 @@ namespace BatteryStatus.Tests
             StartedApp.Run(() => widget.ClickCell(Cell(widget, SettingShortcut.Wifi)));
             Assert.Equal(Android.Provider.Settings.ActionWifiSettings, DeviceState.ShownIntents.Skip(opened).Single().Action);
 
+            // Removing one of two keeps the widget enabled; removing the last clears it.
+            var other = DeviceState.AddWidget(typeof(BatteryStatusWidgetShortcuts));
+            StartedApp.Back();
             DeviceState.RemoveWidget(widget.Id);
+            DeviceState.RunUntilIdle();
+            Assert.True(Flag("WidgetShortcutsEnabled"));
+            DeviceState.RemoveWidget(other.Id);
+            DeviceState.RunUntilIdle();
+            Assert.False(Flag("WidgetShortcutsEnabled"));
             audio.RingerMode = RingerMode.Normal;
             DeviceState.RunUntilIdle();
         }
@@ -403,7 +411,8 @@ namespace BatteryStatus.Tests
             Assert.Equal(new DateTimeOffset(startsAt).ToUnixTimeMilliseconds(), alarms.Min(a => a.TriggerAtMillis));
             Assert.All(alarms, a => Assert.Equal(7 * AlarmManager.IntervalDay, a.IntervalMillis));
 
-            // Quiet (2) at the start: vibrate, 30 s, automatic brightness.
+            // Quiet (2) at the start, also with no mode enabled: vibrate, 30 s, automatic brightness.
+            lock (Db) foreach (var mode in DbHelper.GetAllCustomModes(Db)) { mode.IsEnabled = false; DbHelper.UpdateCustomMode(Db, mode); }
             DeviceState.FireDueAlarms(startsAt.AddSeconds(30));
             DeviceState.RunUntilIdle();
             Assert.Equal((1, 30000, 2), (Ringer, SleepTimeout, EnabledMode()));
