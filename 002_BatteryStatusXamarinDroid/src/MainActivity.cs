@@ -204,7 +204,7 @@ namespace BatteryStatusXamarin.Droid
 
             // swipe on the left side with right directino for opening the bar (if closed)
             if (e.Value1.RawX <= App.Locator.NavigationBar.BarOpenHandleWidthPx &&
-                e.Value2.RawX > e.Value1.RawX && e.Value3 > e.Value4)
+                e.Value2.RawX > e.Value1.RawX && Math.Abs(e.Value3) > Math.Abs(e.Value4))
             {
                 App.Locator.NavigationBar.OpenBar(true, false);
             }

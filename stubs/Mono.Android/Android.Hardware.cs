@@ -227,6 +227,7 @@ namespace Android.Speech.Tts
 
         public OperationResult Speak(string text, QueueMode queueMode, Bundle @params, string utteranceId) => Say(text);
         public virtual OperationResult Speak(string text, QueueMode queueMode, IDictionary<string, string> @params) => Say(text);
+        public virtual void Shutdown() { }
 
         static OperationResult Say(string text)
         {

@@ -14,16 +14,21 @@ namespace BatteryStatusXamarin.Droid.Helpers
         private static string _sqliteFilename = "Database.db3";
         private static string _documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
         private static SQLiteConnection _connection;
+        private static readonly object _connectionLock = new object();
 
         public static SQLiteConnection Connection 
         { 
             get
             {
-                if (_connection==null)
+                // Two threads reading it first at once still get the one connection.
+                lock (_connectionLock)
                 {
-                    if (string.IsNullOrEmpty(_dbPath)) _dbPath = Path.Combine(_documentsPath, _sqliteFilename);
-                    // The second argument asks SQLite-net to store DateTime values as ticks.
-                    _connection=new SQLiteConnection(_dbPath,true);
+                    if (_connection==null)
+                    {
+                        if (string.IsNullOrEmpty(_dbPath)) _dbPath = Path.Combine(_documentsPath, _sqliteFilename);
+                        // The second argument asks SQLite-net to store DateTime values as ticks.
+                        _connection=new SQLiteConnection(_dbPath,true);
+                    }
                 }
                 return _connection;
             }

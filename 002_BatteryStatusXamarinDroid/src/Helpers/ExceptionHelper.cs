@@ -70,12 +70,11 @@ namespace BatteryStatusXamarin.Droid.Helpers
         }
 
         /// <summary>
-        /// The bounds check applies to index alone. With a positive numMethodsToSkip, an index near
-        /// the end still reads past the array and throws.
+        /// The frame at index + numMethodsToSkip, or null when that is outside the array.
         /// </summary>
         public static StackFrame GetFrame(int index, StackFrame[] frames, int numMethodsToSkip)
         {
-            if(frames != null && index < frames.Count() && index >= 0)
+            if(frames != null && index + numMethodsToSkip < frames.Count() && index >= 0)
                 return frames[index + numMethodsToSkip];
             return null;
         }

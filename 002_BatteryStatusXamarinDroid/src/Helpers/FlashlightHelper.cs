@@ -17,7 +17,7 @@ namespace BatteryStatusXamarin.Droid.Helpers
 
         /// <summary>
         /// Opens the camera once and keeps it held until FlashlightOff. Torch mode is preferred,
-        /// with flash-on as the fallback.
+        /// with flash-on as the fallback; without either the camera is released again.
         /// </summary>
         public static void FlashlightOn()
         {
@@ -36,6 +36,7 @@ namespace BatteryStatusXamarin.Droid.Helpers
                 Camera.Parameters p = _camera.GetParameters();
                 if (p == null || p.SupportedFlashModes == null)
                 {
+                    FlashlightOff();
                     return;
                 }
 
@@ -51,7 +52,10 @@ namespace BatteryStatusXamarin.Droid.Helpers
                 }
 
                 if (string.IsNullOrEmpty(flashMode))
+                {
+                    FlashlightOff();
                     return;
+                }
 
                 // workaround for Moto X on Lollipop bug where openings e.g. Chrome previously didn't allow flashlight to be used
                 p.FlashMode = Camera.Parameters.FlashModeOff;
@@ -62,13 +66,13 @@ namespace BatteryStatusXamarin.Droid.Helpers
 
                 p.FlashMode = flashMode;
                 _camera.SetParameters(p);
-                // Any exception leaves the state off, but the opened camera remains held in
-                // _camera.
+                // Any exception leaves the state off and releases the opened camera.
                 _isFlashlightOn = true;
             }
             catch (Exception)
             {
                 _isFlashlightOn = false;
+                FlashlightOff();
             }
         }
 

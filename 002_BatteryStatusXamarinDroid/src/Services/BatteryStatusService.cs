@@ -34,13 +34,17 @@ namespace BatteryStatusXamarin.Droid.Services
             return StartCommandResult.Sticky;
         }
 
+        static SettingsContentObserver _settingsObserver;
+
         /// <summary>
-        /// A new observer is registered on every start command and is never unregistered here, so
-        /// repeated starts add duplicate observers.
+        /// The observer is registered on the first start command only and is never unregistered
+        /// here, so repeated starts keep the one observer.
         /// </summary>
         private void InitSettingsObserver()
         {
-            var observer = new SettingsContentObserver(new Handler());
+            if (_settingsObserver != null)
+                return;
+            var observer = _settingsObserver = new SettingsContentObserver(new Handler());
             ContentResolver.RegisterContentObserver(Android.Provider.Settings.System.ContentUri, true, observer);
             ContentResolver.RegisterContentObserver(Android.Provider.Settings.Secure.ContentUri, true, observer);
             // Settings.Global exists only from API 17.

@@ -29,9 +29,10 @@ namespace BatteryStatusXamarin.Droid.Services
 
         public void PlaySound(string name)
         {
-            // The previous player is stopped but not released before it is replaced.
+            // The previous player is stopped and released before it is replaced.
             if (_mp != null && _mp.IsPlaying)
                 _mp.Stop();
+            _mp?.Release();
 
             var rawId = Application.Context.Resources.GetIdentifier(name, "raw", Application.Context.PackageName);
             // MediaPlayer.Create returns null when the resource is missing or cannot be played, so
@@ -44,6 +45,7 @@ namespace BatteryStatusXamarin.Droid.Services
         {
             if (_mp != null && _mp.IsPlaying)
                 _mp.Stop();
+            _mp?.Release();
 
             var uri = RingtoneManager.GetDefaultUri(RingtoneType.Notification);
             _mp = MediaPlayer.Create(Application.Context, uri);
@@ -102,11 +104,12 @@ namespace BatteryStatusXamarin.Droid.Services
 
         /// <summary>
         /// Speech happens asynchronously in OnInit. A second call before initialisation finishes
-        /// replaces the shared text and engine.
+        /// replaces the shared text and engine; the previous engine is shut down.
         /// </summary>
         public void PlayVoice(string text)
         {
             _speechText = text;
+            _myTTS?.Shutdown();
             _myTTS = new Android.Speech.Tts.TextToSpeech(Application.Context, this);
         }
 
