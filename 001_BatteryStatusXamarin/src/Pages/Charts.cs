@@ -34,6 +34,15 @@ namespace BatteryStatusXamarin.Pages
 			App.Locator.Charts.InitializaChartPage();
 		}
 
+		protected override void OnAppearing()
+		{
+			// The page may come back after OnDisappearing cleared these, so they are set again.
+			_instance = this;
+			BindingContext = App.Locator.Charts;
+
+			base.OnAppearing();
+		}
+
 		protected override void OnDisappearing()
 		{
             // a picker left open will freeze navigation
@@ -42,7 +51,7 @@ namespace BatteryStatusXamarin.Pages
             _instance = null;
 
             // Clearing the binding context detaches the page from the shared view model, which
-            // outlives the page.
+            // outlives the page; OnAppearing binds it again.
             BindingContext = null;
 
 			base.OnDisappearing();

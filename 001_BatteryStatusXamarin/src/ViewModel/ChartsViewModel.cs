@@ -516,7 +516,8 @@ namespace BatteryStatusXamarin.ViewModel
         /// </summary>
         private void SetChargingSpeedChart()
         {
-            ChartTitle = AppResources.StatsAverageChargingRate.ToLower();
+            // The title follows the selected source, as CalculateChargingSpeedByPercent sets it.
+            ChartTitle = _chartChargingSpeedTypeSelectedIndex == 0 ? AppResources.StatsAverageDischargingRate.TrimEnd(AppResources.Colon.ToCharArray()).ToLower() : AppResources.StatsAverageChargingRate.ToLower();
             ChartSubtitle = "";
 
             var chart = new DischargeSpeedChart() { BackgroundColor = Color.Transparent };
@@ -688,14 +689,8 @@ namespace BatteryStatusXamarin.ViewModel
         public void LoadAllCharts()
 		{
 			try{
-                // The power source and charging speed collections are not nulled here because
-                // their calculations always assign new collections.
-                ChartBatteryDrainsItems = null;
-                ChartBatteryUsageComparisonItems = null;                
-                ChartDischargeByWeekdayItems = null;
-                ChartSettingsInfluenceItems = null;
-                ChartDischargeByHourItems = null;
-
+                // No collection is nulled here: each calculation assigns a new one when it
+                // succeeds.
                 CalculatePowerSourceChart();
                 CalculateBatteryDrainsChart();
                 _chartBatteryUsageComparisonCurrent = 0;
@@ -1423,7 +1418,6 @@ namespace BatteryStatusXamarin.ViewModel
 					if(item.Percent==99 && LogHelper.WholeLog[i].Percent==100 && item.ChargingState!=2 && LogHelper.WholeLog[i].ChargingState==2)
 					{
 						dict[101]=new Tuple<double, int>(dict[101].Item1+0,dict[101].Item2+1);
-						item=LogHelper.WholeLog[i];
 					}
 					if (percDif > 0)
 					{						
@@ -1508,8 +1502,9 @@ namespace BatteryStatusXamarin.ViewModel
 				maxPerc = speedItem.Key;
 				var minutes=speedItem.Value.Item1/speedItem.Value.Item2;
 				// Average minutes per percent turned into percent per hour. For example, 3 minutes
-				// per percent gives 20 %/h.
-				var percents=60/minutes;
+				// per percent gives 20 %/h. Zero minutes (full reached with 100%) gives 0, as an
+				// empty bucket does.
+				var percents=minutes>0 ? 60/minutes : 0;
                 var ourSpeed = (ChartChargingSpeedAxisTypeSelectedIndex == 0) ? minutes : percents;
 
 				results[speedItem.Key] = ourSpeed;
