@@ -90,7 +90,7 @@ namespace BatteryStatusXamarin.Pages
                 dateTimeAxis.MajorGridLineStyle.StrokeColor = Color.FromHex("#9f9fa0");
                 dateTimeAxis.MajorGridLineStyle.StrokeWidth = 1;
                 dateTimeAxis.MinorGridLineStyle.StrokeColor = Color.FromHex("#9f9fa0");
-                dateTimeAxis.MajorGridLineStyle.StrokeWidth = 1;
+                dateTimeAxis.MinorGridLineStyle.StrokeWidth = 1;
                 dateTimeAxis.MajorTickStyle.StrokeColor = Color.FromHex("#9f9fa0");
                 dateTimeAxis.MajorTickStyle.StrokeWidth = 1;
                 dateTimeAxis.LabelStyle.TextColor = Color.White;
@@ -111,7 +111,7 @@ namespace BatteryStatusXamarin.Pages
                 LeftAxis.MajorGridLineStyle.StrokeColor = Color.FromHex("#9f9fa0");
                 LeftAxis.MajorGridLineStyle.StrokeWidth = 1;
                 LeftAxis.MinorGridLineStyle.StrokeColor = Color.FromHex("#9f9fa0");
-                LeftAxis.MajorGridLineStyle.StrokeWidth = 1;
+                LeftAxis.MinorGridLineStyle.StrokeWidth = 1;
                 LeftAxis.MajorTickStyle.StrokeColor = Color.FromHex("#9f9fa0");
                 LeftAxis.MajorTickStyle.StrokeWidth = 1;
                 LeftAxis.LabelStyle.TextColor = Color.White;
@@ -170,7 +170,7 @@ namespace BatteryStatusXamarin.Pages
                 fastLineSeries.YAxis.MajorGridLineStyle.StrokeColor = Color.FromHex("#9f9fa0");
                 fastLineSeries.YAxis.MajorGridLineStyle.StrokeWidth = 1;
                 fastLineSeries.YAxis.MinorGridLineStyle.StrokeColor = Color.FromHex("#9f9fa0");
-                fastLineSeries.YAxis.MajorGridLineStyle.StrokeWidth = 1;
+                fastLineSeries.YAxis.MinorGridLineStyle.StrokeWidth = 1;
                 fastLineSeries.YAxis.MajorTickStyle.StrokeColor = Color.FromHex("#9f9fa0");
                 fastLineSeries.YAxis.MajorTickStyle.StrokeWidth = 1;
                 fastLineSeries.YAxis.LabelStyle.TextColor = Color.White;
