@@ -403,6 +403,10 @@ namespace BatteryStatusXamarin.ViewModel
                                                            // period value and the current unit index.
                                                            ParseTime.ParseStringToDaysOrMonths(out text, (int)GatherDataPeriodValue, GatherDataPeriodTypeSelectedIndex);
                                                            GatherDataPeriod = text;
+                                                           // The confirmed period is kept: the snapshots
+                                                           // are cleared so a later Cancel does not undo it.
+                                                           _dataPeriodTmp1 = -1;
+                                                           _dataPeriodTmp2 = -1;
                                                        }
                                                    }
                                                }
