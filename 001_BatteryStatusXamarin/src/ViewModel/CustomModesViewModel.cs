@@ -702,9 +702,9 @@ namespace BatteryStatusXamarin.ViewModel
         /// Two schedules conflict when they share at least one weekday and their time ranges
         /// overlap. Ranges are half-open: one ending at 10:00 and another starting at 10:00 do not
         /// conflict. Times that wrap past midnight were moved to 2 Jan 1970 before saving, so the
-        /// comparison is on full DateTime values. A range stored as 22:00 to 02:00 (next day) is
-        /// not compared against an early-morning range on 1 Jan, so 01:00 to 03:00 on the same
-        /// weekday is not caught.
+        /// comparison is on full DateTime values. A range stored as 22:00 to 02:00 (next day) on
+        /// Monday is also compared with the ranges of Tuesday, so 01:00 to 03:00 on Tuesday is
+        /// caught.
         /// </summary>
         bool HasConflicts(ScheduledCustomMode newMode, List<ScheduledCustomMode> modes)
         {
@@ -723,6 +723,14 @@ namespace BatteryStatusXamarin.ViewModel
                         {
                             return true;
                         }
+                    }
+                    // A range that crosses midnight also covers the start of the next weekday
+                    // (Sunday's runs into Monday), where the other range starts one day later.
+                    int next = (i + 1) % newMode.DaysOfWeekList.Count;
+                    if (newMode.DaysOfWeekList[i] && scm.DaysOfWeekList[next] && scm.StartTime.AddDays(1) < newMode.EndTime ||
+                        scm.DaysOfWeekList[i] && newMode.DaysOfWeekList[next] && newMode.StartTime.AddDays(1) < scm.EndTime)
+                    {
+                        return true;
                     }
                 }
             }
