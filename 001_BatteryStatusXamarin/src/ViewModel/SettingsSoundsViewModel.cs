@@ -16,7 +16,7 @@ namespace BatteryStatusXamarin.ViewModel
     public class SettingsSoundsViewModel : ViewModelBase
     {
         /// <summary>
-        /// Stays true from LoadSettings until the background load has assigned all five indexes, so
+        /// Stays true from LoadSettings until the loaded values are assigned to all five indexes, so
         /// those assignments are neither saved back nor played.
         /// </summary>
         private bool _loading;
@@ -30,7 +30,7 @@ namespace BatteryStatusXamarin.ViewModel
         public SettingsSoundsViewModel()
         {
             // Starts the load and returns at once; the indexes keep their zero defaults until the
-            // background task has set them.
+            // values read in the background have been set on the main thread.
             LoadSettings();
         }
 
@@ -43,15 +43,25 @@ namespace BatteryStatusXamarin.ViewModel
                 // Low, full and draining fall back to index 1, which PlaySound treats as the
                 // device's default notification sound; the two charging events fall back to index
                 // 0.
-                SoundBatteryLowSelectedIndex = DbHelper.GetSetting(nameof(SoundBatteryLowSelectedIndex), 1);
-                SoundBatteryFullSelectedIndex = DbHelper.GetSetting(nameof(SoundBatteryFullSelectedIndex), 1);
-                SoundBatteryDrainingSelectedIndex = DbHelper.GetSetting(nameof(SoundBatteryDrainingSelectedIndex), 1);
-                SoundStartedChargingSelectedIndex = DbHelper.GetSetting(nameof(SoundStartedChargingSelectedIndex), 0);
-                SoundFinishedChargingSelectedIndex = DbHelper.GetSetting(nameof(SoundFinishedChargingSelectedIndex), 0);
+                var low = DbHelper.GetSetting(nameof(SoundBatteryLowSelectedIndex), 1);
+                var full = DbHelper.GetSetting(nameof(SoundBatteryFullSelectedIndex), 1);
+                var draining = DbHelper.GetSetting(nameof(SoundBatteryDrainingSelectedIndex), 1);
+                var started = DbHelper.GetSetting(nameof(SoundStartedChargingSelectedIndex), 0);
+                var finished = DbHelper.GetSetting(nameof(SoundFinishedChargingSelectedIndex), 0);
 
-                // Cleared only after the last assignment. Clearing it earlier would let the
-                // remaining loaded values be written again and played as previews.
-                _loading = false;
+                // The values are set on the main thread, since the pickers are bound to them.
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    SoundBatteryLowSelectedIndex = low;
+                    SoundBatteryFullSelectedIndex = full;
+                    SoundBatteryDrainingSelectedIndex = draining;
+                    SoundStartedChargingSelectedIndex = started;
+                    SoundFinishedChargingSelectedIndex = finished;
+
+                    // Cleared only after the last assignment. Clearing it earlier would let the
+                    // remaining loaded values be written again and played as previews.
+                    _loading = false;
+                });
             });
         }
 
