@@ -181,7 +181,7 @@ namespace BatteryStatusXamarin.ViewModel
                                                      // Each choice carries 0 as its second constructor
                                                      // argument. That is the value later stored as the
                                                      // position when parsing, and the add command
-                                                     // overwrites it with the real position.
+                                                     // makes a new entry with the real position.
                                                      var list = new ObservableCollection<Activity>();
                                                      list.Add(new Activity(ActivityType.Video, 0));
                                                      list.Add(new Activity(ActivityType.Music, 0));
@@ -239,7 +239,9 @@ namespace BatteryStatusXamarin.ViewModel
                                                         
                                                  // The position is the count of entries before
                                                  // insertion, so positions stay contiguous from 0.
-                                                 a.Position = position;
+                                                 // A new entry, so that adding the same choice twice
+                                                 // keeps two positions.
+                                                 a = new Activity(a.ActivityType, position);
                                                  SelectedActivities.Add(a);
                                                  SettingsNotifications.Instance.ActivitiesForNotificationAdd(a);
 
@@ -357,9 +359,10 @@ namespace BatteryStatusXamarin.ViewModel
                                                      StatusBarIcon2Bg = GlobalConstants.SettingActiveColor;
                                                  }
                                                  
-                                                 // This is called even when the status bar
-                                                 // notification setting is off.
-                                                 DependencyService.Get<INotificationService>().StatusBarNotification(_statusBarIcon, (uint)App.Battery.PowerSource != 0);
+                                                 // The notification is posted again only while the
+                                                 // status bar notification setting is on.
+                                                 if (NotificationStatusBar)
+                                                     DependencyService.Get<INotificationService>().StatusBarNotification(_statusBarIcon, (uint)App.Battery.PowerSource != 0);
                                              }));
             }
         }
