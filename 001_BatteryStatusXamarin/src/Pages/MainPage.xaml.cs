@@ -27,6 +27,9 @@ namespace BatteryStatusXamarin.Pages {
         /* EVENTS */
         private async void InitPage() {
             if(!_initialized) {
+                // Set before the work starts, so an OnAppearing during startup does not start a
+                // second init.
+                _initialized = true;
                 // The work runs off the UI thread; every view change inside is posted back with
                 // BeginInvokeOnMainThread.
                 await Task.Run(async () => {
@@ -54,10 +57,6 @@ namespace BatteryStatusXamarin.Pages {
                         LoadingScreen.IsVisible = false;
 
                         SetupNavigationBar();
-
-                        // Set only after the posted block finishes, so an OnAppearing during
-                        // startup can start a second init.
-                        _initialized = true;
                     });
                 });
             }

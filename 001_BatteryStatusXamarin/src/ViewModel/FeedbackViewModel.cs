@@ -272,8 +272,8 @@ namespace BatteryStatusXamarin.ViewModel
 
         /// <summary>
         /// Builds a support e-mail that carries device, display, app and locale details and opens
-        /// it in the mail client. Failures are silent, so the caller cannot tell whether a mail
-        /// client opened.
+        /// it in the mail client. A failure is shown as an alert; the caller cannot tell whether a
+        /// mail client opened.
         /// </summary>
         public void SendSupportEmail()
         {
@@ -310,16 +310,18 @@ namespace BatteryStatusXamarin.ViewModel
                      $"{Environment.NewLine}" +
                      $"{info}";
 
-                // The subject and body go into the mailto URI without escaping, so the mail client
-                // receives the text exactly as built above. Any exception here, whether from a
-                // dependency service or from Uri parsing, is swallowed by the empty catch and the
-                // user sees nothing.
-                Device.OpenUri(new Uri($"mailto:{emailto}?subject={titlemail}&body={body}"));
+                // The subject and body are escaped, as their spaces and line breaks would make the
+                // mailto URI invalid or cut it short; the mail client receives the text exactly as
+                // built above. Any exception here, whether from a dependency service or from Uri
+                // parsing, is shown to the user as an alert.
+                Device.OpenUri(new Uri($"mailto:{emailto}?subject={Uri.EscapeDataString(titlemail)}&body={Uri.EscapeDataString(body)}"));
 
             }
             catch
             {
-                // ignored
+                App.Locator.Main.MainPage?.DisplayAlert(AppResources.SomethingWentWrong,
+                                string.Format(AppResources.FbAppErrorIsInstalled, AppResources.FbShareEmail),
+                                AppResources.okLowerCase);
             }
         }
 
@@ -392,8 +394,8 @@ namespace BatteryStatusXamarin.ViewModel
                     DependencyService.Get<IDevice>().OpenMarket(DependencyService.Get<IAppInfo>().PackageName);
                     break;
                 case ShareDestination.Twitter:
-                    // Text and link are inserted into the query unencoded. Only the WhatsApp and
-                    // Line branches run their text through UrlEncode.
+                    // Text and link are inserted into the query unencoded. Only the WhatsApp, Line
+                    // and Email branches encode their text.
                     string url = string.Format("https://twitter.com/intent/tweet?text={0}", (text + " " + link));
                     DependencyService.Get<IDevice>().OpenWebpage(url);
                     break;
@@ -433,7 +435,7 @@ namespace BatteryStatusXamarin.ViewModel
                     // Unlike the support mail, there is no recipient, so the user picks one in the
                     // mail client.
                     var body = $"{text}{Environment.NewLine}{Environment.NewLine}{link}";
-                    Device.OpenUri(new Uri($"mailto:{""}?subject={AppResources.FbShareEmailSubject}&body={body}"));
+                    Device.OpenUri(new Uri($"mailto:{""}?subject={Uri.EscapeDataString(AppResources.FbShareEmailSubject)}&body={Uri.EscapeDataString(body)}"));
                     break;
                 case ShareDestination.Apps:
                     // An empty target package leaves the choice of app to the system share sheet.

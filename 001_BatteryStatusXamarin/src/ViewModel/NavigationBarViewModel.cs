@@ -300,6 +300,7 @@ namespace BatteryStatusXamarin.ViewModel
                 case MenuType.Statistics: Grid.SetRowSpan(View, 2); Grid.SetColumnSpan(View, 1); break;
                 case MenuType.Log: Grid.SetRowSpan(View, 4); Grid.SetColumnSpan(View, 1); break;
                 case MenuType.Charts: Grid.SetRowSpan(View, 3); Grid.SetColumnSpan(View, 1); break;
+                case MenuType.CustomModes: Grid.SetRowSpan(View, 1); Grid.SetColumnSpan(View, 1); break;
                 case MenuType.Settings: Grid.SetRowSpan(View, 2); Grid.SetColumnSpan(View, 1); break;
                 case MenuType.Feedback: Grid.SetRowSpan(View, 1); Grid.SetColumnSpan(View, 1); break;
                 case MenuType.GoProPage: Grid.SetRowSpan(View, 1); Grid.SetColumnSpan(View, 1); break;
