@@ -204,7 +204,8 @@ namespace BatteryStatus.Tests
             Assert.Equal(0, Saved());
 
             // Against Monday and Wednesday 22:00–06:00: 23:00–23:30 on Monday overlaps; 06:00–22:00 touches only
-            // the ends (half-open ranges); 01:00–03:00 is not compared with the range that crossed midnight.
+            // the ends (half-open ranges); 01:00–03:00 is clear on Monday but not on Tuesday, where Monday's range runs on
+            // past midnight, and a Sunday 22:00–02:00 runs into Monday's 01:00–03:00.
             AddSchedule(2, new[] { 0, 2 }, new TimeSpan(22, 0, 0), new TimeSpan(6, 0, 0));
             AddSchedule(1, new[] { 0 }, new TimeSpan(23, 0, 0), new TimeSpan(23, 30, 0));
             Assert.Contains(AppResources.ConflictScheduleMsg, Alert());
@@ -213,20 +214,32 @@ namespace BatteryStatus.Tests
             AddSchedule(1, new[] { 0 }, new TimeSpan(6, 0, 0), new TimeSpan(22, 0, 0));
             AddSchedule(1, new[] { 0 }, new TimeSpan(1, 0, 0), new TimeSpan(3, 0, 0));
             Assert.IsType<CustomModes>(Top());
+            foreach (var (day, start, end) in new[] { (1, 1, 3), (6, 22, 2) })
+            {
+                AddSchedule(1, new[] { day }, new TimeSpan(start, 0, 0), new TimeSpan(end, 0, 0));
+                Assert.IsType<CustomModeSchedule>(Top());
+                Back();
+            }
             Assert.Equal(3, Saved());
+            void DeleteAdded()
+            {
+                foreach (var id in DbHelper.GetAllScheduledCustomModes().Select(m => m.Id).Except(existing))
+                    StartedApp.Run(() => App.Locator.CustomModes.DeleteScheduledModeCmd.Execute(id));
+                Assert.Equal(0, Saved());
+            }
+            DeleteAdded();
 
-            // Nearest times: a start already passed today goes to next week; an end after midnight on Sunday is on Monday.
+            // Nearest times, one schedule at a time (Sunday's runs into Monday): a start already passed today goes to
+            // next week; an end after midnight on Sunday is on Monday.
             var before = DeviceState.Alarms.Select(a => a.Operation).ToList();
+            List<DateTime> Alarms() => DeviceState.Alarms.Where(a => !before.Contains(a.Operation)).Select(Local).ToList();
             var today = ((int)DateTime.Today.DayOfWeek + 6) % 7;
             AddSchedule(0, new[] { today }, TimeSpan.Zero, new TimeSpan(0, 1, 0));
+            Assert.Contains(DateTime.Today.AddDays(7), Alarms());
+            DeleteAdded();
             AddSchedule(0, new[] { 6 }, new TimeSpan(23, 50, 0), new TimeSpan(0, 10, 0));
-            var alarms = DeviceState.Alarms.Where(a => !before.Contains(a.Operation)).Select(Local).ToList();
-            Assert.Contains(DateTime.Today.AddDays(7), alarms);
-            Assert.Contains(alarms, t => t.DayOfWeek == DayOfWeek.Monday && t.TimeOfDay == new TimeSpan(0, 10, 0));
-
-            foreach (var id in DbHelper.GetAllScheduledCustomModes().Select(m => m.Id).Except(existing))
-                StartedApp.Run(() => App.Locator.CustomModes.DeleteScheduledModeCmd.Execute(id));
-            Assert.Equal(0, Saved());
+            Assert.Contains(Alarms(), t => t.DayOfWeek == DayOfWeek.Monday && t.TimeOfDay == new TimeSpan(0, 10, 0));
+            DeleteAdded();
 
             // Without "modify system settings" a mode can't be switched on: the switch goes back, an alert asks for
             // the permission and its screen opens; the time-dependent toggle stays off the same way.
@@ -318,6 +331,10 @@ namespace BatteryStatus.Tests
             var rows = DbHelper.Connection.Table<LogItem>().ToList();
             Assert.DoesNotContain(rows, r => r.Time < DateTime.UtcNow.AddDays(-1));
             Assert.Contains(rows, r => r.Percent == 60);
+            // Opening the page again keeps the confirmed period.
+            Back();
+            page = OpenSettings(AppResources.SettingsGeneral);
+            Assert.Equal((1, 0), (DbHelper.GetSetting("GatherDataPeriodValue", 2), DbHelper.GetSetting("GatherDataPeriodType", 1)));
 
             // Delete all data: the log is empty and the dashboard has nothing to show.
             Click(page, AppResources.DeleteDataBtnText);
@@ -368,6 +385,9 @@ namespace BatteryStatus.Tests
             StartedApp.Run(() => statusBar.IsToggled = false);
             Assert.False(DeviceState.Notifications.ContainsKey(0));
             Assert.False(DbHelper.GetSetting("NotificationStatusBar", true));
+            // An icon chosen meanwhile posts nothing.
+            StartedApp.Run(() => vm.SetStatusBarIcon.Execute("2"));
+            Assert.False(DeviceState.Notifications.ContainsKey(0));
             StartedApp.Run(() => statusBar.IsToggled = true);
             Assert.True(DeviceState.Notifications.ContainsKey(0));
 
@@ -425,14 +445,21 @@ namespace BatteryStatus.Tests
         [Fact]
         public void SoundChoicesAreStoredAndPreviewedAndTheSpeechSettingsOpen()
         {
-            // Other tests store sound choices behind the page's back: load them as a fresh start would.
-            StartedApp.Run(() => App.Locator.SettingsSounds.LoadSettings());
+            // Other tests store sound choices behind the page's back: load them as a fresh start would. A changed one
+            // reaches the bound pickers from the main thread.
+            var vm = App.Locator.SettingsSounds;
+            var full = DbHelper.GetSetting("SoundBatteryFullSelectedIndex", 1);
+            DbHelper.SetSetting("SoundBatteryFullSelectedIndex", vm.SoundBatteryFullSelectedIndex == 2 ? 3 : 2);
+            var offMain = false;
+            vm.PropertyChanged += (s, e) => offMain |= Xamarin.Forms.Device.IsInvokeRequired;
+            StartedApp.Run(() => vm.LoadSettings());
             var page = OpenSettings(AppResources.SettingsSounds);
             var pickers = All<Picker>(page).ToList();
             // The page loads the stored choices in the background.
             var stored = new[] { ("SoundBatteryLowSelectedIndex", 1), ("SoundBatteryFullSelectedIndex", 1), ("SoundBatteryDrainingSelectedIndex", 1),
                                  ("SoundStartedChargingSelectedIndex", 0), ("SoundFinishedChargingSelectedIndex", 0) }.Select(k => DbHelper.GetSetting(k.Item1, k.Item2)).ToList();
             Settle(() => pickers.Select(p => p.SelectedIndex).SequenceEqual(stored));
+            Assert.False(offMain);
             var old = pickers.Select(p => p.SelectedIndex).ToList();
             Assert.Equal(stored, old);
             var shown = DeviceState.Shown.Count;
@@ -453,6 +480,7 @@ namespace BatteryStatus.Tests
             Click(page, AppResources.TextToSpeechBtn);
             Assert.Contains(Shown(shown), l => l.StartsWith("[shown]") && l.Contains("TTS_SETTINGS"));
             StartedApp.Run(() => { for (int i = 0; i < pickers.Count; i++) pickers[i].SelectedIndex = old[i]; });
+            DbHelper.SetSetting("SoundBatteryFullSelectedIndex", full);
             Back();
             Open(MenuType.MainPage);
         }
