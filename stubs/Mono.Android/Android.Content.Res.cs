@@ -134,6 +134,7 @@ namespace Android.Content.Res
         public Java.IO.FileDescriptor FileDescriptor { get; }
         public long StartOffset => 0;
         public long Length { get; }
+        public void Close() { }
     }
 
     /// <summary>The app's Assets folder copied beside the binaries.</summary>

@@ -532,6 +532,19 @@ namespace BatteryStatus.Tests
             Dashboard();
         }
 
+        [Fact]
+        public void RenderersTakeAListNotYetBoundAndAnElementThatLeaves()
+        {
+            StartedApp.Start();
+            var list = (ListExRenderer)Platform.CreateRendererWithContext(new ListEx(), Forms.Context);
+            Assert.Equal(0, ((ListView)list.Control).Adapter.Count);
+            new LeavingProgressBar().Leave();
+            new LeavingTooltip().Leave();
+        }
+
+        class LeavingProgressBar : ProgressBarExRenderer { public void Leave() => OnElementChanged(new ElementChangedEventArgs<ProgressBarEx>(null, null)); }
+        class LeavingTooltip : TooltipRenderer { public void Leave() => OnElementChanged(new ElementChangedEventArgs<View>(null, null)); }
+
 
         [Fact]
         public void DashboardColourFollowsTheThresholdsAndAChargerShowsTimeToFull()

@@ -18,6 +18,10 @@ namespace BatteryStatusXamarin.Droid.Renderers
         protected override void OnElementChanged(ElementChangedEventArgs<Button> e)
         {
             base.OnElementChanged(e);
+            if (Element == null)
+            {
+                return;
+            }
 
             if (Device.Idiom == TargetIdiom.Tablet)
             {

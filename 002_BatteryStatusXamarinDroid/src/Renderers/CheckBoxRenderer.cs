@@ -20,6 +20,11 @@ namespace BatteryStatusXamarin.Droid.Renderers
         {
             base.OnElementChanged(e);
 
+            if (Control != null)
+            {
+                Control.CheckedChange -= OnCheckedChange;
+            }
+
             global::Android.Widget.CheckBox checkBox = new global::Android.Widget.CheckBox(Context);
 
             if (Element != null)

@@ -21,6 +21,11 @@ namespace BatteryStatusXamarin.Droid.Renderers
 		/// </summary>
 		protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.WebView> e)
 		{
+			if(e.OldElement is CustomWebView old)
+			{
+				old.OnJsEval -= Vw_OnJsEval1;
+				old.OnScrollBy -= Vw_OnScrollBy;
+			}
 			if(Element != null)
 			{
 				var view = Element as CustomWebView;
@@ -33,8 +38,8 @@ namespace BatteryStatusXamarin.Droid.Renderers
 				_view.Settings.LoadsImagesAutomatically = true;
 				_view.SetWebViewClient(new MyWebViewClient());
 				_view.LoadUrl(view.Url);
-				// These handlers are never removed, so each element change adds another
-				// subscription.
+				// The old element's handlers are removed above, so only the current element
+				// reaches this view.
 				view.OnJsEval += Vw_OnJsEval1;
 				view.OnScrollBy += Vw_OnScrollBy;
 				SetNativeControl(_view);

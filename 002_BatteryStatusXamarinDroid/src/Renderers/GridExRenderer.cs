@@ -17,6 +17,10 @@ namespace BatteryStatusXamarin.Droid.Renderers
         protected override void OnElementChanged(ElementChangedEventArgs<Grid> e)
         {
             base.OnElementChanged(e);
+            if (Element == null)
+            {
+                return;
+            }
 
             (Element as BatteryStatusXamarin.CustomControls.GridEx).ViewGroup = ViewGroup;
         }

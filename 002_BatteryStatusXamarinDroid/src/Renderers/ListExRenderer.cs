@@ -24,14 +24,15 @@ namespace BatteryStatusXamarin.Droid.Renderers
 		{
 			base.OnElementChanged (e);
 			listex = e.NewElement as ListEx;
+			if (listex == null)
+				return;
 
 			list = new Android.Widget.ListView (Context);
 
 			list.DividerHeight = 0;
 
-			// A null ItemsSource throws here; only the property-change path below falls back to an
-			// empty array.
-			var logAdapter = new LogAdapter (Context as Android.App.Activity, ((IEnumerable)listex.ItemsSource).Cast<LogItem> ().ToArray (), list);
+			// A list not yet bound shows no rows until its ItemsSource is set.
+			var logAdapter = new LogAdapter (Context as Android.App.Activity, listex.ItemsSource == null ? new LogItem[]{ } : ((IEnumerable)listex.ItemsSource).Cast<LogItem> ().ToArray (), list);
 			list.Adapter = logAdapter;
 
 			SetNativeControl (list);

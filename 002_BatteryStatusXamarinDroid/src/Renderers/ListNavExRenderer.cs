@@ -25,6 +25,8 @@ namespace BatteryStatusXamarin.Droid.Renderers
 		{
 			base.OnElementChanged (e);
 			listex = e.NewElement as ListNavEx;
+			if (listex == null)
+				return;
 
 			list = new Android.Widget.ListView (Context);
 			list.OnItemClickListener = this;

@@ -25,6 +25,8 @@ namespace BatteryStatusXamarin.Droid.Renderers
 		{
 			base.OnElementChanged(e);
 			chart = e.NewElement as MainChartEx;
+			if (chart == null)
+				return;
 			if (Control != null && Control.PrimaryAxis != null && !chart.IsPreview)
 			{
 				Control.PrimaryAxis.LabelCreated+= PrimaryAxis_LabelUpdate;

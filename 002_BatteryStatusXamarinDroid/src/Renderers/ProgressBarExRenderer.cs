@@ -20,6 +20,10 @@ namespace BatteryStatusXamarin.Droid.Renderers
         protected override void OnElementChanged(ElementChangedEventArgs<ProgressBarEx> e)
         {
             base.OnElementChanged(e);
+            if (Element == null)
+            {
+                return;
+            }
 
             ProgressBar progressBar = new ProgressBar(Context);
 

@@ -35,7 +35,7 @@ namespace BatteryStatusXamarin.Droid.Renderers
             
             // Done guards against building the layout twice when the renderer is attached again to
             // the same Tooltip.
-            if(!_tooltip.Done)
+            if(_tooltip != null && !_tooltip.Done)
             {
                 layout = new RelativeLayout(Context);
 
@@ -127,7 +127,7 @@ namespace BatteryStatusXamarin.Droid.Renderers
 
             float widthPx = display.WidthPx;
 
-            double textWidth = _tooltip.Width;
+            double textWidth = _tooltip.Width * display.Density;
             // The width is held to the screen less two paddings; a zero or negative requested
             // width also falls back to that maximum.
             if (textWidth > widthPx - t24)
@@ -175,9 +175,10 @@ namespace BatteryStatusXamarin.Droid.Renderers
                 leftMargin = (int)(widthPx - textWidth - twelve);
             }
 
-            // When the text is taller than the room above the anchor, the bubble goes below it
-            // with the pointer facing up; otherwise it goes above with the pointer facing down.
-            if (_textSize[1] + 13 > offset[1])
+            // When the bubble, text plus two paddings, is taller than the room above the anchor, it
+            // goes below it with the pointer facing up; otherwise it goes above with the pointer
+            // facing down.
+            if (_textSize[1] + t24 > offset[1])
             {
                 pointer1.MoveTo(offset[0] + aligmentHorizontal - 0 + 10, offset[1] + aligmentVertical);
                 pointer1.LineTo(offset[0] + aligmentHorizontal - 0 + 10, offset[1] + aligmentVertical + 21);
@@ -207,7 +208,7 @@ namespace BatteryStatusXamarin.Droid.Renderers
         {
             base.OnDraw(canvas);
 
-            if (_textSize[1] + 13 > offset[1])
+            if (_textSize[1] + t24 > offset[1])
             {
                 canvas.DrawPath(pointer1, paint);
                 canvas.DrawRoundRect(new RectF(leftMargin, offset[1] + aligmentVertical + 20, leftMargin + _textSize[0] + t24, offset[1] + aligmentVertical + 20 + _textSize[1] + t24), 10, 10, paint);

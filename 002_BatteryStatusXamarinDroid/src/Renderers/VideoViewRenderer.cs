@@ -33,7 +33,7 @@ namespace BatteryStatusXamarin.Droid.Renderers
             SetNativeControl(mPreview);
             // Read after SetNativeControl; OnSurfaceTextureAvailable opens this name from the
             // app's Assets.
-            fileName = e.NewElement.FileSource;
+            fileName = e.NewElement?.FileSource;
         }
 
         public void OnSurfaceTextureAvailable(Android.Graphics.SurfaceTexture surface, int width, int height)
@@ -44,6 +44,7 @@ namespace BatteryStatusXamarin.Droid.Renderers
                 var afd = Context.Assets.OpenFd(fileName);
 
                 mMediaPlayer.SetDataSource(afd.FileDescriptor, afd.StartOffset, afd.Length);
+                afd.Close();
                 mMediaPlayer.SetSurface(new Surface(surface));
                 mMediaPlayer.Looping = true;
                 // The Prepared handler is attached after PrepareAsync, so playback starts only if
@@ -54,7 +55,11 @@ namespace BatteryStatusXamarin.Droid.Renderers
                     mMediaPlayer.Start();
                 };
             }
-            catch { }
+            catch
+            {
+                mMediaPlayer?.Release();
+                mMediaPlayer = null;
+            }
 
         }
 

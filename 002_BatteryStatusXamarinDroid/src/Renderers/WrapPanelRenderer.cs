@@ -26,6 +26,10 @@ namespace BatteryStatusXamarin.Droid.Renderers
             base.OnElementChanged(e);
 
             wrapPanel = Element as WrapPanel;
+            if (wrapPanel == null)
+            {
+                return;
+            }
 
             grid = new GridView(Context);
 
