@@ -50,7 +50,7 @@ namespace BatteryStatus.Tests
             Assert.Contains("[screen] BatteryStatusXamarin.Pages.MainPage", screen);
             Assert.Contains("64%", screen);
             Assert.Contains(AppResources.StatsTimeLeft, screen);
-            Assert.Contains("12\u00A0" + AppResources.Hour3 + AppResources.Comma + "48\u00A0" + AppResources.Minute3, screen);
+            Assert.Contains("10\u00A0" + AppResources.Hour3 + AppResources.Comma + "40\u00A0" + AppResources.Minute3, screen);
 
             screen = RunHost(home, "--level", "65", "--plugged", "ac");
             Assert.Contains("65%", screen);

@@ -173,7 +173,7 @@ namespace BatteryStatus.Tests
             var perHour = "% " + AppResources.StatsChargingRatePerHour;
             Assert.Equal(new[] { AppResources.StatsTimeSinceLastCharge, AppResources.StatsCurrentDischargingRate, AppResources.StatsAverageDischargingRate,
                 AppResources.StatsCurrentChargingRate, AppResources.StatsAverageChargingRate }, vm.Stats.Select(s => s.Key));
-            Assert.Equal(new[] { "5" + perHour, "6" + perHour, AppResources.NotAvailableShort, AppResources.NotAvailableShort },
+            Assert.Equal(new[] { "6" + perHour, "6" + perHour, AppResources.NotAvailableShort, AppResources.NotAvailableShort },
                 vm.Stats.Skip(1).Select(s => s.Value));
         }
     }

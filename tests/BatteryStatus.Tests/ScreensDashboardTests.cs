@@ -126,7 +126,7 @@ namespace BatteryStatus.Tests
             DefaultSettings();
             SeedDischargeFrom76To64();
             RefreshTap();
-            var timeLeft = "12" + Nb + AppResources.Hour3 + AppResources.Comma + "48" + Nb + AppResources.Minute3;
+            var timeLeft = "10" + Nb + AppResources.Hour3 + AppResources.Comma + "40" + Nb + AppResources.Minute3;
             WaitFor(() => App.Locator.Main.StatsTimeLeft == timeLeft);
 
             var screen = StartedApp.Screen();
@@ -136,7 +136,7 @@ namespace BatteryStatus.Tests
             Assert.Contains(AppResources.StatsTimeLeft, texts);
             Assert.Contains(timeLeft, texts);
             Assert.Contains(AppResources.StatsCurrentDischargingRate, texts);
-            Assert.Contains("5% " + AppResources.StatsChargingRatePerHour, texts);
+            Assert.Contains("6% " + AppResources.StatsChargingRatePerHour, texts);
             Assert.Contains("2" + Nb + AppResources.Hour2, texts);
             Assert.Equal(GlobalConstants.OrangeColor, App.Locator.Main.BatteryFillColor);
         }
@@ -396,11 +396,11 @@ namespace BatteryStatus.Tests
             SeedDischargeFrom76To64();
             Drawer(MenuType.Statistics);
             var perHour = "% " + AppResources.StatsChargingRatePerHour;
-            WaitFor(() => App.Locator.Stats.Stats.Count == 5 && App.Locator.Stats.Stats[1].Value == "5" + perHour);
+            WaitFor(() => App.Locator.Stats.Stats.Count == 5 && App.Locator.Stats.Stats[1].Value == "6" + perHour);
 
             var screen = StartedApp.Screen().Select(l => l.Trim()).ToList();
             Assert.Equal("[screen] BatteryStatusXamarin.Pages.Statistics", screen[0]);
-            Assert.Equal(new[] { AppResources.StatsTimeSinceLastCharge, "2" + Nb + AppResources.Hour2, AppResources.StatsCurrentDischargingRate, "5" + perHour,
+            Assert.Equal(new[] { AppResources.StatsTimeSinceLastCharge, "2" + Nb + AppResources.Hour2, AppResources.StatsCurrentDischargingRate, "6" + perHour,
                 AppResources.StatsAverageDischargingRate, "6" + perHour }, screen.Skip(1).Take(6));
             Dashboard();
         }

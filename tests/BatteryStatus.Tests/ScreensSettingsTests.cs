@@ -332,13 +332,15 @@ namespace BatteryStatus.Tests
         [Fact]
         public void OnBatteryTheDashboardFollowsTheTimeLeftSourceChosenInGeneralSettings()
         {
-            // 76 % two hours ago, falling 1 % every 10 minutes to 64 % now: 5 %/h now, 6 %/h on average.
+            // 79 % three hours ago, then 76 % two hours ago falling 1 % every 10 minutes to 64 % now:
+            // 6 %/h now, 5 %/h on average.
             Open(MenuType.MainPage);
             var level = DeviceState.BatteryLevel;
             var source = DbHelper.GetSetting("TimeLeftDataSourceSelectedIndex", 0);
             StartedApp.Run(() => DeviceState.SetBattery(level: 64, plugged: 0, status: 3));
             LogHelper.DeleteAllData();
-            LogHelper.AddEntries(Enumerable.Range(0, 13).Select(i => new LogItem { Time = DateTime.Now.AddMinutes(-120 + 10 * i), Percent = 76 - i, Network = "" }).ToList());
+            LogHelper.AddEntries(Enumerable.Range(0, 13).Select(i => new LogItem { Time = DateTime.Now.AddMinutes(-120 + 10 * i), Percent = 76 - i, Network = "" })
+                .Prepend(new LogItem { Time = DateTime.Now.AddMinutes(-180), Percent = 79, Network = "" }).ToList());
             string Hours(int h, int m) => h + "\u00A0" + AppResources.Hour3 + AppResources.Comma + m + "\u00A0" + AppResources.Minute3;
             void SetSource(int index)
             {
@@ -350,10 +352,10 @@ namespace BatteryStatus.Tests
             SetSource(0);
             // As the dashboard's refresh tap does.
             StartedApp.Run(() => App.Locator.Main.RefreshStatsAndBattery(false));
-            Settle(() => App.Locator.Main.StatsTimeLeft == Hours(12, 48));
-            Assert.Equal(Hours(12, 48), App.Locator.Main.StatsTimeLeft);
+            Settle(() => App.Locator.Main.StatsTimeLeft == Hours(10, 40));
+            Assert.Equal(Hours(10, 40), App.Locator.Main.StatsTimeLeft);
             SetSource(1);
-            Assert.Equal((AppResources.StatsAverageDischargingRate, Hours(10, 40)), (App.Locator.Main.CurrentRateLabel, App.Locator.Main.StatsTimeLeft));
+            Assert.Equal((AppResources.StatsAverageDischargingRate, Hours(12, 48)), (App.Locator.Main.CurrentRateLabel, App.Locator.Main.StatsTimeLeft));
             SetSource(source);
             StartedApp.Run(() => DeviceState.SetBattery(level: level));
             Open(MenuType.MainPage);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BatteryStatusXamarin.Helpers;
 using BatteryStatusXamarin.Services;
 using Shared.Helpers;
@@ -98,11 +99,11 @@ namespace BatteryStatus.Tests
             WriteDischargeLog();
             var battery = new TestBattery { Level = 64, PowerSource = PowerSource.Battery, ChargingState = ChargingState.Discharging };
 
-            Assert.Equal(5, StatsHelper.GetCurrentDischargingRate(battery), 3);
+            Assert.Equal(6, StatsHelper.GetCurrentDischargingRate(battery), 3);
             Assert.Equal(6, StatsHelper.AverageDischargingRate(), 3);
-            Assert.Equal(TimeSpan.FromMinutes(12 * 60 + 48), StatsHelper.RemainingTime(battery, 0));
-            Assert.Equal(TimeSpan.FromMinutes(8 * 60 + 48), StatsHelper.RemainingTime(battery, 20));
-            Assert.Equal("12" + Nbsp + AppResources.Hour3 + AppResources.Comma + "48" + Nbsp + AppResources.Minute3,
+            Assert.Equal(TimeSpan.FromMinutes(10 * 60 + 40), StatsHelper.RemainingTime(battery, 0));
+            Assert.Equal(TimeSpan.FromMinutes(7 * 60 + 20), StatsHelper.RemainingTime(battery, 20));
+            Assert.Equal("10" + Nbsp + AppResources.Hour3 + AppResources.Comma + "40" + Nbsp + AppResources.Minute3,
                 StatsHelper.RemainingTimeString(battery, false, 0, 0));
             Assert.Equal("10" + Nbsp + AppResources.Hour3 + AppResources.Comma + "40" + Nbsp + AppResources.Minute3,
                 StatsHelper.RemainingTimeString(battery, true, 0, 0));
@@ -119,6 +120,16 @@ namespace BatteryStatus.Tests
             var battery = new TestBattery { Level = 64, PowerSource = PowerSource.Battery };
             Assert.Equal(AppResources.NotAvailableShort, StatsHelper.RemainingTimeString(battery, false, 0, 0));
             Assert.Equal(AppResources.NotAvailableShort, StatsHelper.GetTimeSinceLastCharge(battery));
+        }
+
+        [Fact]
+        public void DeletingAllDataBeforeTheLogIsLoadedEmptiesIt()
+        {
+            WriteLog((10, 80, PowerSource.Battery, ChargingState.Discharging));
+            typeof(LogHelper).GetField("_wholeLog", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            LogHelper.DeleteAllData();
+            Assert.Empty(DbHelper.Connection.Table<LogItem>());
+            Assert.Empty(LogHelper.WholeLog);
         }
 
         [Fact]
@@ -150,6 +161,10 @@ namespace BatteryStatus.Tests
             Assert.Equal(AppResources.StatsTimeToFullChargeFull, StatsHelper.TimeToFullCharge(false, battery));
             battery.Level = 72;
             Assert.Equal(AppResources.UnplugNow.Substring(0, AppResources.UnplugNow.Length - 1), StatsHelper.TimeToFullCharge(false, battery, 0, 70));
+
+            // Trickling at 100 % for 10 minutes now, after an earlier 40-minute trickle: 30 minutes are left.
+            WriteLog((600, 100, PowerSource.AC, ChargingState.Charging), (560, 100, PowerSource.AC, ChargingState.Full), (10, 100, PowerSource.AC, ChargingState.Charging));
+            Assert.Equal(0.5, StatsHelper.GetTrickleChargingTime((int)PowerSource.AC), 2);
         }
 
         [Fact]

@@ -216,7 +216,7 @@ namespace Shared.Helpers
                 var items = Connection.Query<SettingItem>("select DateValue from SettingItem where Name = ?", name);
                 if (!items.Any())
                 {
-                    Connection.RunInTransaction(() => { Connection.Insert(new SettingItem { Name = name, DateValue = defaultValue }); });
+                    Connection.RunInTransaction(() => { Connection.Insert(new SettingItem { Name = name, DateValue = defaultValue.ToUniversalTime() }); });
                     value = defaultValue;
                     return value;
                 }
@@ -235,7 +235,7 @@ namespace Shared.Helpers
             if (!items.Any())
             {
 
-                db.RunInTransaction(() => { db.Insert(new SettingItem { Name = name, DateValue = defaultValue }); });
+                db.RunInTransaction(() => { db.Insert(new SettingItem { Name = name, DateValue = defaultValue.ToUniversalTime() }); });
                 value = defaultValue;
             }
             else

@@ -10,6 +10,7 @@ namespace Shared.Helpers
     public static class LogHelper
     {
         private static List<LogItem> _wholeLog;
+        private static readonly object _wholeLogLock = new object();
         public static List<LogItem> WholeLog { get { return _wholeLog; } }
 
         public static EventHandler LogUpdated;
@@ -28,7 +29,7 @@ namespace Shared.Helpers
                 InitLog(ref temp);
 
                 if (_wholeLog == null) _wholeLog = new List<LogItem>();
-                lock (_wholeLog)
+                lock (_wholeLogLock)
                 {
                     _wholeLog = temp;
                 }
@@ -63,7 +64,7 @@ namespace Shared.Helpers
         {
             if (_wholeLog != null)
             {
-                lock (_wholeLog)
+                lock (_wholeLogLock)
                 {
                     _wholeLog.Add(item);
                 }
@@ -88,7 +89,10 @@ namespace Shared.Helpers
                 item.Time = item.Time.ToLocalTime();
             }
 
-            if (_wholeLog != null) _wholeLog.AddRange(entries);
+            lock (_wholeLogLock)
+            {
+                if (_wholeLog != null) _wholeLog.AddRange(entries);
+            }
         }
 
         public static void DeleteEntries(List<LogItem> toDelete)
@@ -110,7 +114,7 @@ namespace Shared.Helpers
 
                     var tmp = DbHelper.Connection.Query<LogItem>("select * from LogItem order by Time");
                     InitLog(ref tmp);
-                    lock (_wholeLog)
+                    lock (_wholeLogLock)
                     {
                         _wholeLog = tmp;
                     }
@@ -131,7 +135,7 @@ namespace Shared.Helpers
             }
 
             InitLog(ref log);
-            lock (_wholeLog)
+            lock (_wholeLogLock)
             {
                 _wholeLog = log;
             }

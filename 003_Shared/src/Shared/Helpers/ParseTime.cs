@@ -40,6 +40,7 @@ namespace Shared.Helpers {
                 output += time.Minutes.ToString(CultureInfo.InvariantCulture) + "\u00A0";
                 output += GetResourcesForTime(time.Minutes, TimeType.Minute);
             } else if (exact) {
+                if (!String.IsNullOrEmpty(output)) output += AppResources.Comma;
                 output += time.Minutes.ToString(CultureInfo.InvariantCulture) + "\u00A0";
                 output += GetResourcesForTime(time.Minutes, TimeType.Minute);
             }

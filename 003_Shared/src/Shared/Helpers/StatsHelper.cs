@@ -132,7 +132,7 @@ namespace Shared.Helpers
             if (minutesToFull <= 0)
             {
                 // At or above the target, a charge to 100 that has not reached Full still shows
-                // the expected trickle time.
+                // the trickle time left.
                 if (refLevel == 100 && battery.ChargingState != ChargingState.Full)
                 {
                     double rate1 = GetTrickleChargingTime((int)battery.PowerSource);
@@ -184,7 +184,8 @@ namespace Shared.Helpers
         }
 
         /// <summary>
-        /// Finds out the approximate amount of time battery is charging with nearly full battery.
+        /// Finds out the approximate amount of time battery is charging with nearly full battery;
+        /// while such a phase is running, the time it still has left.
         /// </summary>
         /// <returns>Count in hours, -100 if not preset yet.</returns>
         public static double GetTrickleChargingTime(int powerSource)
@@ -246,6 +247,7 @@ namespace Shared.Helpers
                 // left, so -100 is returned.
                 if (averageChargingTime - difference.Duration().TotalHours <= 0)
                     return -100;
+                averageChargingTime -= difference.Duration().TotalHours;
             }
 
             return averageChargingTime;
@@ -441,7 +443,7 @@ namespace Shared.Helpers
                     }
                     var difference = start.Time - LogHelper.WholeLog[i].Time;
                     difference = difference.Duration();
-                    int differencePercent = LogHelper.WholeLog[i + 1].Percent - start.Percent;
+                    int differencePercent = LogHelper.WholeLog[i].Percent - start.Percent;
                     // Windows under 1 minute or with no drop leave rate at -1, which maps to -100.
                     if (difference.TotalMinutes >= 1 && differencePercent > 0)
                         rate = differencePercent / difference.TotalHours;
