@@ -311,6 +311,15 @@ namespace BatteryStatus.Tests
             });
         }
 
+        [Fact]
+        public void WidgetTrickleTimeCountsDownWhileTrickling()
+        {
+            // An earlier 40-minute trickle at 100 % on AC, and trickling again for 10 minutes now: 30 minutes are left.
+            var now = DateTime.UtcNow;
+            WithLog(new[] { (600, 1), (560, 2), (10, 1) }.Select(r => new LogItem { Time = now.AddMinutes(-r.Item1), Percent = 100, PowerSource = 1, ChargingState = r.Item2, Network = "" }),
+                () => Assert.Equal(0.5, StatsHelperDroid.GetTrickleChargingTime(1), 2));
+        }
+
         static void TapShortcut(Android.App.Activity configuration, SettingShortcut id)
         {
             var grid = configuration.FindViewById<ViewGroup>(Resource.Id.widget_settings_shortcuts_grid_bottom);

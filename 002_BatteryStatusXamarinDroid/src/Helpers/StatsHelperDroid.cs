@@ -102,16 +102,16 @@ namespace BatteryStatusXamarin.Droid.Helpers
 
                 // Walks back to the first entry that ends the run: a charging entry, the oldest
                 // entry, an entry at least one hour before the newest, or a point where the level
-                // rose. The span starts at entry i+1, for both its percent and its time.
+                // rose. The span starts at entry i, for both its percent and its time.
                 for (var i = LogHelperDroid.LogLastEntries.Count - 2; i >= 0; i--)
                 {
                     if ((LogHelperDroid.LogLastEntries[i].IsCharging || i == 0)
                         || (lastLog.Time.Subtract(LogHelperDroid.LogLastEntries[i].Time).Duration().TotalHours >= 1 || LogHelperDroid.LogLastEntries[i].Percent < LogHelperDroid.LogLastEntries[i + 1].Percent))
                     {
-                        var time = lastLog.Time - LogHelperDroid.LogLastEntries[i + 1].Time;
+                        var time = lastLog.Time - LogHelperDroid.LogLastEntries[i].Time;
                         var diffTime = time.Duration();
 
-                        var percentLost = LogHelperDroid.LogLastEntries[i + 1].Percent - lastLog.Percent;
+                        var percentLost = LogHelperDroid.LogLastEntries[i].Percent - lastLog.Percent;
 
                         // Spans under a minute would give huge rates, and no loss gives no rate.
                         // Either one leaves the -1 value, which becomes -100.
@@ -274,8 +274,9 @@ namespace BatteryStatusXamarin.Droid.Helpers
 
         /// <summary>
         /// Mean hours this charger spent at 100% before the log showed charging state 2. Pairs of 3
-        /// h or more are ignored. It returns -100 when there are no samples, or when the current
-        /// time at 100% already exceeds the mean.
+        /// h or more are ignored. While such a phase runs, the mean less the time it has lasted. It
+        /// returns -100 when there are no samples, or when the current time at 100% already exceeds
+        /// the mean.
         /// </summary>
         public static double GetTrickleChargingTime(int powerSource)
         {
@@ -363,6 +364,7 @@ namespace BatteryStatusXamarin.Droid.Helpers
                 {
                     return -100;
                 }
+                averageTrickleChargingTimes -= timeSinceTransition.Duration().TotalHours;
             }
 
             return averageTrickleChargingTimes;
