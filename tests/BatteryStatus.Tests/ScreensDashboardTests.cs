@@ -397,6 +397,12 @@ namespace BatteryStatus.Tests
             StartedApp.Run(() => DeviceState.Swipe(200, 1000, 900, 1000));
             WaitFor(() => charts.IsChartChargingSpeedTypePickerVisible);
             Assert.Equal(AppResources.StatsAverageDischargingRate.TrimEnd(AppResources.Colon.ToCharArray()).ToLower(), charts.ChartTitle);
+
+            // With the log unset, the charts keep what they showed.
+            var hourly = charts.ChartDischargeByHourItems;
+            var wholeLog = typeof(LogHelper).GetField("_wholeLog", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            StartedApp.Run(() => { var log = wholeLog.GetValue(null); wholeLog.SetValue(null, null); charts.LoadAllCharts(); wholeLog.SetValue(null, log); });
+            Assert.Same(hourly, charts.ChartDischargeByHourItems);
             StartedApp.Run(() => { Named<Picker>("chartChargingSpeedTypePicker").SelectedIndex = 1; Named<Picker>("chartChargingSpeedAxisTypePicker").SelectedIndex = 0; });
             Dashboard();
         }
