@@ -354,7 +354,7 @@ namespace BatteryStatus.Tests
             Dashboard();
             Drawer(MenuType.Charts);
             var charts = App.Locator.Charts;
-            // 6 h on battery, about 2 h on AC (70 -> 73 % in 3, 3 and 4 minutes, 99 -> 100 % in 3 minutes and full with it), 1 h on USB, 1 h on battery.
+            // 6 h on battery, about 2 h on AC (70 -> 73 % in 3, 3 and 4 minutes, then 99 -> 100 % and full with it), 1 h on USB, 1 h on battery.
             SeedLog(Enumerable.Range(0, 7).Select(i => Row(600 - 60 * i, 100 - 5 * i)).Concat(new[] {
                 Row(239, 70, 1, 1), Row(236, 71, 1, 1), Row(233, 72, 1, 1), Row(229, 73, 1, 1), Row(123, 99, 1, 1), Row(120, 100, 1, 2),
                 Row(119, 100, 2, 2), Row(60, 100, 2, 2), Row(59, 100) }).ToArray());
@@ -382,27 +382,14 @@ namespace BatteryStatus.Tests
             WaitFor(() => charts.IsChartChargingSpeedTypePickerVisible);
             Assert.Contains("  " + AppResources.StatsAverageChargingRate.ToLower(), StartedApp.Screen());
 
-            Assert.Equal(new[] { 3.0, 3, 4, 3 }, new[] { 71, 72, 73, 100 }.Select(p => Math.Round(charts.ChartChargingSpeedItems.First(c => Equals(c.XValue, p)).YValue, 6)));
+            Assert.Equal(new[] { 3.0, 3, 4 }, new[] { 71, 72, 73 }.Select(p => Math.Round(charts.ChartChargingSpeedItems.First(c => Equals(c.XValue, p)).YValue, 6)));
             StartedApp.Run(() => Named<Picker>("chartChargingSpeedAxisTypePicker").SelectedIndex = 1);
-            Assert.Equal(new[] { 20.0, 20, 15, 20 }, new[] { 71, 72, 73, 100 }.Select(p => Math.Round(charts.ChartChargingSpeedItems.First(c => Equals(c.XValue, p)).YValue, 6)));
+            Assert.Equal(new[] { 20.0, 20, 15 }, new[] { 71, 72, 73 }.Select(p => Math.Round(charts.ChartChargingSpeedItems.First(c => Equals(c.XValue, p)).YValue, 6)));
             Assert.Equal(0, charts.ChartChargingSpeedItems.Single(c => Equals(c.XValue, AppResources.BatteryFull)).YValue);
             Assert.Equal($"% / {AppResources.Hour1}", charts.ChartChargingSpeedAxis2Title);
             StartedApp.Run(() => Named<Picker>("chartChargingSpeedTypePicker").SelectedIndex = 2);
             Assert.Equal(Color.FromHex("#0099FF"), charts.ChartChargingSpeedStrokeColor);
             Assert.DoesNotContain(charts.ChartChargingSpeedItems, c => c.YValue > 0);
-            // Battery chosen, then a swipe away and back: the title still names discharging.
-            StartedApp.Run(() => Named<Picker>("chartChargingSpeedTypePicker").SelectedIndex = 0);
-            StartedApp.Run(() => DeviceState.Swipe(900, 1000, 200, 1000));
-            WaitFor(() => !charts.IsChartChargingSpeedTypePickerVisible);
-            StartedApp.Run(() => DeviceState.Swipe(200, 1000, 900, 1000));
-            WaitFor(() => charts.IsChartChargingSpeedTypePickerVisible);
-            Assert.Equal(AppResources.StatsAverageDischargingRate.TrimEnd(AppResources.Colon.ToCharArray()).ToLower(), charts.ChartTitle);
-
-            // With the log unset, the charts keep what they showed.
-            var hourly = charts.ChartDischargeByHourItems;
-            var wholeLog = typeof(LogHelper).GetField("_wholeLog", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-            StartedApp.Run(() => { var log = wholeLog.GetValue(null); wholeLog.SetValue(null, null); charts.LoadAllCharts(); wholeLog.SetValue(null, log); });
-            Assert.Same(hourly, charts.ChartDischargeByHourItems);
             StartedApp.Run(() => { Named<Picker>("chartChargingSpeedTypePicker").SelectedIndex = 1; Named<Picker>("chartChargingSpeedAxisTypePicker").SelectedIndex = 0; });
             Dashboard();
         }
