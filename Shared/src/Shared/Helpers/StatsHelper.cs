@@ -126,27 +126,26 @@ namespace Shared.Helpers
 
         public static string TimeToFullCharge(bool startup, IBattery battery, int format = 0, int refLevel = 100)
         {
-            // One percent is counted as one unit here, and this value is divided by a %/h rate, so
-            // the result is hours, not minutes.
-            int minutesToFull = refLevel - battery.Level;
-            if (minutesToFull <= 0)
+            // This value is divided by a %/h rate, so the result is hours.
+            int percentToFull = refLevel - battery.Level;
+            if (percentToFull <= 0)
             {
                 // At or above the target, a charge to 100 that has not reached Full still shows
                 // the trickle time left.
                 if (refLevel == 100 && battery.ChargingState != ChargingState.Full)
                 {
-                    double rate1 = GetTrickleChargingTime((int)battery.PowerSource);
-                    if (rate1 == -100)
+                    double trickleHours = GetTrickleChargingTime((int)battery.PowerSource);
+                    if (trickleHours == -100)
                         return "";
                     string time2 = "";
                     if (format == 0)
-                        ParseTime.ParseHours(rate1, out time2);
+                        ParseTime.ParseHours(trickleHours, out time2);
                     else if (format == 1)
-                        time2 = ParseTime.EmptyDateTime(TimeSpan.FromHours(rate1), false);
+                        time2 = ParseTime.EmptyDateTime(TimeSpan.FromHours(trickleHours), false);
                     else if (format == 2)
                     {
-                        ParseTime.ParseHours(rate1, out time2);
-                        time2 += string.Format(" ({0})", ParseTime.EmptyDateTime(TimeSpan.FromHours(rate1), false));
+                        ParseTime.ParseHours(trickleHours, out time2);
+                        time2 += string.Format(" ({0})", ParseTime.EmptyDateTime(TimeSpan.FromHours(trickleHours), false));
                     }
                     return time2;
                 }
@@ -166,19 +165,19 @@ namespace Shared.Helpers
             string time = "";
             // Example: 40 points at 20 %/h gives 2 hours, plus the average trickle time when one
             // is known.
-            double rate = minutesToFull / CurrentChargingRate;
+            double hours = percentToFull / CurrentChargingRate;
             double ttft = GetTrickleChargingTime((int)battery.PowerSource);
             if (ttft != -100)
-                rate += ttft;
+                hours += ttft;
 
             if (format == 0)
-                ParseTime.ParseHours(rate, out time);
+                ParseTime.ParseHours(hours, out time);
             else if (format == 1)
-                time = ParseTime.EmptyDateTime(TimeSpan.FromHours(rate), false);
+                time = ParseTime.EmptyDateTime(TimeSpan.FromHours(hours), false);
             else if (format == 2)
             {
-                ParseTime.ParseHours(rate, out time);
-                time += string.Format(" ({0})", ParseTime.EmptyDateTime(TimeSpan.FromHours(rate), false));
+                ParseTime.ParseHours(hours, out time);
+                time += string.Format(" ({0})", ParseTime.EmptyDateTime(TimeSpan.FromHours(hours), false));
             }
             return time;
         }
