@@ -362,10 +362,10 @@ namespace Shared.Helpers
                     else if (LogHelper.WholeLog[i].IsCharging && LogHelper.WholeLog[i].PowerSource == (int)battery.PowerSource)
                     {
                         int differencePercent = LogHelper.WholeLog[i + 1].Percent - LogHelper.WholeLog[i].Percent;
-                        int countCount = LogHelper.WholeLog.Count - i - 1;
+                        int newerCount = LogHelper.WholeLog.Count - i - 1;
                         // A percent drop while charging, with at least 5 newer entries, restarts
                         // the measurement after the drop.
-                        if (differencePercent < 0 && countCount >= 5)
+                        if (differencePercent < 0 && newerCount >= 5)
                         {
                             for (int j = i + 1; j < LogHelper.WholeLog.Count; j++)
                                 if (LogHelper.WholeLog[j].Percent == 100)
