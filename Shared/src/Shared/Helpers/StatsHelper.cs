@@ -291,18 +291,18 @@ namespace Shared.Helpers
             }
 
             var wholeTime = list.Sum(s => s.Item2);
-            double rate2 = 0;
-            foreach (var rate in list)
+            double rate = 0;
+            foreach (var r in list)
             {
                 // A time-weighted mean, which reduces to total percent gained divided by total
                 // hours. Example: (10%,1h) and (30%,1h) give 20 %/h.
-                rate2 += (rate.Item1 / rate.Item2)*(rate.Item2/wholeTime);
+                rate += (r.Item1 / r.Item2)*(r.Item2/wholeTime);
             }
 
             // Rates below 1 %/h are rejected as noise.
-            if (list.Count == 0 || rate2 < 1)
+            if (list.Count == 0 || rate < 1)
                 return -100;
-            return rate2;
+            return rate;
         }
 
         /// <summary>
