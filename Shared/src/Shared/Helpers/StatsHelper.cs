@@ -190,7 +190,7 @@ namespace Shared.Helpers
         public static double GetTrickleChargingTime(int powerSource)
         {
             // Power source 0 is Battery, and trickle charging needs a charger.
-            if (powerSource == 0)
+            if (powerSource == (int)PowerSource.Battery)
                 return -100;
             List<double> list = new List<double>();
             for (int i = 0; i < LogHelper.WholeLog.Count - 1; i++)
@@ -258,7 +258,7 @@ namespace Shared.Helpers
         /// <returns>-100 if not present yet</returns>
         public static double GetAverageChargingRate(int powerSource)
         {
-            if (powerSource == 0)
+            if (powerSource == (int)PowerSource.Battery)
                 return -100;
             if (LogHelper.WholeLog == null)
                 return -100;
