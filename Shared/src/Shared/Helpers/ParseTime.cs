@@ -223,13 +223,13 @@ namespace Shared.Helpers {
         /// Only exactly 1 is singular.
         /// </summary>
         public static string GetResourcesForTime(double timeValue, TimeType type) {
-            var num1 = (int) Math.Floor(timeValue);
-            int num2 = num1%10;
-            int num3 = num1%100;
+            var whole = (int) Math.Floor(timeValue);
+            int lastDigit = whole%10;
+            int lastTwoDigits = whole%100;
             if (timeValue == 1)
                 return GetTimeResourceByType(type, 1);
-            if (num2 > 1 && num2 < 5) {
-                if (num3 < 10 || num3 > 20)
+            if (lastDigit > 1 && lastDigit < 5) {
+                if (lastTwoDigits < 10 || lastTwoDigits > 20)
                     return GetTimeResourceByType(type, 2);
             }
 
