@@ -116,9 +116,9 @@ namespace Shared.Helpers {
 
                 for (var i = 0; i < modes.Count; i++) {
                     if (CustomModeList != null) {
-                        var criteria = CustomModeList.FirstOrDefault(s => s.Id == modes[i].ModeId);
-                        if (criteria != null) {
-                            modes[i].Name = criteria.Name;
+                        var customMode = CustomModeList.FirstOrDefault(s => s.Id == modes[i].ModeId);
+                        if (customMode != null) {
+                            modes[i].Name = customMode.Name;
                         } else {
                             // Removes orphans from storage and the list; i-- keeps the next item
                             // from being skipped.
