@@ -287,7 +287,7 @@ namespace Android.Text
     }
 }
 
-// Namespaces that 002 imports without using a type from them.
+// Namespaces that the Android part imports without using a type from them.
 namespace Android.Text.Format { internal static class NamespacePlaceholder { } }
 namespace Android.Text.Method { internal static class NamespacePlaceholder { } }
 

@@ -41,6 +41,6 @@ namespace Java.Util
     }
 }
 
-// Namespaces that 002 imports without using a type from them.
+// Namespaces that the Android part imports without using a type from them.
 namespace Java.Lang.Reflect { internal static class NamespacePlaceholder { } }
 namespace Java.Interop { internal static class NamespacePlaceholder { } }

@@ -58,5 +58,5 @@ namespace Com.Syncfusion.Charts
     }
 }
 
-// A namespace 002 imports without using a type from it.
+// A namespace the Android part imports without using a type from it.
 namespace Com.Syncfusion.Charts.Enums { internal static class NamespacePlaceholder { } }

@@ -22,5 +22,5 @@ namespace Android.Support.V4.Content
     }
 }
 
-// Namespace that 002 imports without using a type from it.
+// Namespace that the Android part imports without using a type from it.
 namespace Android.Support.V4.View { internal static class NamespacePlaceholder { } }

@@ -296,5 +296,5 @@ namespace Xamarin.Forms.Platform.Android
     }
 }
 
-// Namespace that 002 imports without using a type from it.
+// Namespace that the Android part imports without using a type from it.
 namespace Xamarin.PlatformConfiguration.AndroidSpecific { internal static class NamespacePlaceholder { } }
