@@ -35,7 +35,7 @@ using Settings = Android.Provider.Settings;
 namespace BatteryStatus.Tests
 {
     /// <summary>
-    /// The dashboard, the drawer and the pages behind it (jobs J1–J11), driven on the started app as the
+    /// The dashboard, the drawer and the pages behind it, driven on the started app as the
     /// user drives them: drawer taps, buttons, tiles, pickers, swipes and Back; the device plays the battery.
     /// </summary>
     public class ScreensDashboardTests
@@ -117,10 +117,8 @@ namespace BatteryStatus.Tests
             Settle(300);
         }
 
-        // ---------- one test a job ----------
-
         [Fact]
-        public void J1_DashboardShowsLevelTimeLeftRateAndSinceChargeFromTheLog()
+        public void DashboardShowsLevelTimeLeftRateAndSinceChargeFromTheLog()
         {
             Dashboard();
             DefaultSettings();
@@ -142,7 +140,7 @@ namespace BatteryStatus.Tests
         }
 
         [Fact]
-        public void J2_ShortcutTilesToggleTheDeviceAndShowItsState()
+        public void ShortcutTilesToggleTheDeviceAndShowItsState()
         {
             Dashboard();
             DeviceState.CanWriteSettings = true;
@@ -219,7 +217,7 @@ namespace BatteryStatus.Tests
         }
 
         [Fact]
-        public void J3_DrawerOpensEachPageBatteryUsageShowsTheSystemScreenAndBackCloses()
+        public void DrawerOpensEachPageBatteryUsageShowsTheSystemScreenAndBackCloses()
         {
             Dashboard();
             var bar = App.Locator.NavigationBar;
@@ -256,7 +254,7 @@ namespace BatteryStatus.Tests
         }
 
         [Fact]
-        public void J4_FullChartShowsTheChosenTypeAndRangeAndBackRestoresPortrait()
+        public void FullChartShowsTheChosenTypeAndRangeAndBackRestoresPortrait()
         {
             Dashboard();
             DefaultSettings();
@@ -293,7 +291,7 @@ namespace BatteryStatus.Tests
         }
 
         [Fact]
-        public void J5_CustomRangeRedrawsOnOkAndCancelRestoresTheRangeAndDates()
+        public void CustomRangeRedrawsOnOkAndCancelRestoresTheRangeAndDates()
         {
             Dashboard();
             SeedLog(Row(60 * 24 * 5, 90), Row(60 * 24 * 2, 80), Row(60 * 24, 70), Row(10, 60));
@@ -328,7 +326,7 @@ namespace BatteryStatus.Tests
         }
 
         [Fact]
-        public void J6_LogListsTheChosenRangeNewestFirstWithRates()
+        public void LogListsTheChosenRangeNewestFirstWithRates()
         {
             Dashboard();
             SeedLog(Row(60 * 24 * 3, 95), Row(70, 80), Row(60, 80), Row(40, 77), Row(39.75, 76), Row(10, 75));
@@ -349,7 +347,7 @@ namespace BatteryStatus.Tests
         }
 
         [Fact]
-        public void J7_ChartsSwipeThroughAllSevenAndThePickersChangeChargingSpeed()
+        public void ChartsSwipeThroughAllSevenAndThePickersChangeChargingSpeed()
         {
             Dashboard();
             Drawer(MenuType.Charts);
@@ -395,7 +393,7 @@ namespace BatteryStatus.Tests
         }
 
         [Fact]
-        public void J8_StatisticsShowTheRatesOfTheLog()
+        public void StatisticsShowTheRatesOfTheLog()
         {
             Dashboard();
             DefaultSettings();
@@ -412,7 +410,7 @@ namespace BatteryStatus.Tests
         }
 
         [Fact]
-        public void J9_ActivitiesShowTheTimeLeftAtTheLevelAndFollowIt()
+        public void ActivitiesShowTheTimeLeftAtTheLevelAndFollowIt()
         {
             Dashboard();
             DefaultSettings();
@@ -435,7 +433,7 @@ namespace BatteryStatus.Tests
         }
 
         [Fact]
-        public async System.Threading.Tasks.Task J10_CalibrationMeasuresTheDropSavesAndSharesTheResult()
+        public async System.Threading.Tasks.Task CalibrationMeasuresTheDropSavesAndSharesTheResult()
         {
             Dashboard();
             DbHelper.DeleteCalibrationTests();
@@ -476,7 +474,7 @@ namespace BatteryStatus.Tests
         }
 
         [Fact]
-        public void J11_CalibrationResultsListTheStoredTestsAndDeleteOne()
+        public void CalibrationResultsListTheStoredTestsAndDeleteOne()
         {
             Dashboard();
             DbHelper.DeleteCalibrationTests();
@@ -501,7 +499,7 @@ namespace BatteryStatus.Tests
             DbHelper.DeleteCalibrationTests();
         }
     
-        // ---------- the rules and error paths the jobs rest on ----------
+        // ---------- the rules and error paths the screens rest on ----------
 
         [Fact]
         public void TheChartHintOpensATooltipWithItsTextAndATapOnItClosesIt()

@@ -18,7 +18,7 @@ using Switch = Xamarin.Forms.Switch;
 namespace BatteryStatus.Tests
 {
     /// <summary>
-    /// The custom modes, settings, feedback, go-pro and about screens (jobs J12–J23), driven on the started
+    /// The custom modes, settings, feedback, go-pro and about screens, driven on the started
     /// app the way their XAML wires them: drawer selection, commands, bound properties, tap handlers.
     /// </summary>
     public class ScreensSettingsTests
@@ -55,8 +55,6 @@ namespace BatteryStatus.Tests
         }
 
         static List<string> Screen() => StartedApp.Screen().Select(l => l.Trim()).ToList();
-
-        // ---------- J12, J13 ----------
 
         static CustomModeItem ModeItem(string name) => All<CustomModeItem>(Top()).First(i => ((CustomMode)i.BindingContext).Name == name);
 
@@ -269,8 +267,6 @@ namespace BatteryStatus.Tests
             Assert.Equal(enabled, DbHelper.GetAllCustomModes().Single(m => m.IsEnabled).Id);
             Open(MenuType.MainPage);
         }
-
-        // ---------- J14–J18 ----------
 
         static Page OpenSettings(string button)
         {
@@ -514,8 +510,6 @@ namespace BatteryStatus.Tests
             Back();
             Open(MenuType.MainPage);
         }
-
-        // ---------- J19–J23 ----------
 
         // Taps an icon button (its whole area is one tap target).
         static void TapButton(Element root, string text) => Tap(All<IconButton>(root).First(b => b.Text == text && Visible(b)));
