@@ -79,8 +79,7 @@ namespace Shared.Helpers
             // divisor.
             if (hours <= 0 || Double.IsNaN(hours))
                 return TimeSpan.Zero;
-            TimeSpan timeSpan = TimeSpan.FromHours(hours);
-            return timeSpan;
+            return TimeSpan.FromHours(hours);
         }
 
         public static TimeSpan RemainingTimeAverage(int level, int refLevel)
@@ -94,8 +93,7 @@ namespace Shared.Helpers
             double hours = (level - refLevel) / averageDischargingRate;
             if (hours <= 0 || Double.IsNaN(hours))
                 return TimeSpan.Zero;
-            TimeSpan timeSpan = TimeSpan.FromHours(hours);
-            return timeSpan;
+            return TimeSpan.FromHours(hours);
         }
 
         /// <summary>
