@@ -17,9 +17,9 @@ namespace BatteryStatusXamarin.Pages
             BindingContext = App.Locator.MainChart;
 
 
-            var kkk = GetType().Name;
-            DependencyService.Get<IAppInfo>().Trait(kkk);
-            DependencyService.Get<IAnalyticsManager>().SetPage(kkk);
+            var pageName = GetType().Name;
+            DependencyService.Get<IAppInfo>().Trait(pageName);
+            DependencyService.Get<IAnalyticsManager>().SetPage(pageName);
 
             datePickerStart.MinimumDate = new DateTime(2015, 1, 1);
             datePickerStart.MaximumDate = DateTime.Now.AddDays(-1);
