@@ -381,10 +381,7 @@ namespace BatteryStatusXamarin.ViewModel
                 RaisePropertyChanged(() => CurrentRate);
             }
         }
-    }
 
-    public partial class MainViewModel
-    {
         RelayCommand<SettingShortcut> _shortcutCmd;
         public RelayCommand<SettingShortcut> ShortcutCmd
         {
@@ -770,10 +767,7 @@ namespace BatteryStatusXamarin.ViewModel
                 SetShortcutState(ShortcutsList.IndexOf(shortcut), e.Value.Item2);
             }
         }
-    }
 
-    public partial class MainViewModel
-    {
         bool _showFeedback = false;
         public bool ShowFeedback
         {
