@@ -243,15 +243,15 @@ namespace BatteryStatusXamarin.ViewModel
                     //time to full charge
                     int referenceLevelMax = SettingsHelper.GetSetting("ReferenceLevelMax", 100);
 
-                    string s = "";
+                    string timeLeftLabel = "";
                     // Only a reference maximum of exactly 100 uses the plain full-charge label.
                     if (referenceLevelMax == 100)
                     {
-                        s = timeLeftFormat == 0 ? AppResources.StatsTimeToFullCharge : AppResources.TimeLeftFullAt;
+                        timeLeftLabel = timeLeftFormat == 0 ? AppResources.StatsTimeToFullCharge : AppResources.TimeLeftFullAt;
                     }
                     else
                     {
-                        s = string.Format(timeLeftFormat == 0 ? AppResources.StatsTimeToFullChargeRefLevel : AppResources.TimeLeftFullAtRefLevel, referenceLevelMax);
+                        timeLeftLabel = string.Format(timeLeftFormat == 0 ? AppResources.StatsTimeToFullChargeRefLevel : AppResources.TimeLeftFullAtRefLevel, referenceLevelMax);
                     }
 
                     statsTimeLeft = StatsHelper.TimeToFullCharge(startup, App.Battery, timeLeftFormat, referenceLevelMax);
@@ -260,9 +260,9 @@ namespace BatteryStatusXamarin.ViewModel
                     // becomes "Full (note):".
                     if (App.Battery.Level == 100 && App.Battery.ChargingState != ChargingState.Charging)
                     {
-                        int pos = s.EndsWith(AppResources.Colon) ? s.Length - 1 : s.Length;
+                        int pos = timeLeftLabel.EndsWith(AppResources.Colon) ? timeLeftLabel.Length - 1 : timeLeftLabel.Length;
                         string msg = string.Format(" ({0})", AppResources.TrickleCharging);
-                        s = s.Insert(pos, msg);
+                        timeLeftLabel = timeLeftLabel.Insert(pos, msg);
                         // With no estimate left at full charge, a short "few minutes" text is
                         // shown rather than an empty value.
                         if (string.IsNullOrEmpty(statsTimeLeft))
@@ -270,7 +270,7 @@ namespace BatteryStatusXamarin.ViewModel
                             statsTimeLeft = AppResources.FewMinutes;
                         }
                     }
-                    StatsTimeLeftLabel = s;
+                    StatsTimeLeftLabel = timeLeftLabel;
 
                     CurrentRateLabel = AppResources.StatsCurrentChargingRate;
                     // -100 marks an unknown charging rate. The discharging rate, by contrast, is
@@ -557,23 +557,23 @@ namespace BatteryStatusXamarin.ViewModel
             });
         }
 
-        void SetShortcutSetting(ISettingsService service, SettingShortcut s)
+        void SetShortcutSetting(ISettingsService service, SettingShortcut id)
         {
-            Tuple<SettingShortcut, int> b = service.CheckSettingState(s);
+            Tuple<SettingShortcut, int> state = service.CheckSettingState(id);
 
             ShortcutsList.Add(new Shortcut
             {
-                Id = s,
-                Name = AppResources.ResourceManager.GetString("Shortcut" + s.ToString()),
-                Icon = string.Format("ic_{0}_white.png", s.ToString().ToLower()),
+                Id = id,
+                Name = AppResources.ResourceManager.GetString("Shortcut" + id.ToString()),
+                Icon = string.Format("ic_{0}_white.png", id.ToString().ToLower()),
                 Color = GlobalConstants.SettingBgColor
             });
 
             // The flashlight state is not read at creation, so its shortcut keeps the default look
             // until it is toggled. Link-only shortcuts have no state (null).
-            if (s != SettingShortcut.Flashlight && b != null)
+            if (id != SettingShortcut.Flashlight && state != null)
             {
-                SetShortcutState(ShortcutsList.Count - 1, b.Item2);
+                SetShortcutState(ShortcutsList.Count - 1, state.Item2);
             }
         }
 
