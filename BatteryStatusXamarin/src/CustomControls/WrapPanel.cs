@@ -48,7 +48,7 @@ namespace BatteryStatusXamarin.CustomControls
         {
             get
             {
-                return (object)GetValue(SelectedItemProperty);
+                return GetValue(SelectedItemProperty);
             }
             set { SetValue(SelectedItemProperty, value); }
         }

@@ -1106,7 +1106,7 @@ namespace BatteryStatusXamarin.ViewModel
             // To local database
             DbHelper.SetCalibrationTest(_currentTest.ToString(), BatteryUsed, _realDuration);
             // The stored duration is in seconds and the value is in percent.
-            RefreshActivities(_currentTest, BatteryUsed, (int)_realDuration);
+            RefreshActivities(_currentTest, BatteryUsed, _realDuration);
 
             try
             {
@@ -1256,7 +1256,7 @@ namespace BatteryStatusXamarin.ViewModel
                     // After this step the name holds the localized label rather than the test
                     // type. Any code that compares against "Video", "Music" or "Internet" must
                     // look at the raw name before this line.
-                    test.Name = (string)AppResources.ResourceManager.GetString("Activity" + test.Name); // localize label
+                    test.Name = AppResources.ResourceManager.GetString("Activity" + test.Name); // localize label
                 }
                 catch { }
             }
