@@ -9,8 +9,7 @@ namespace BatteryStatusXamarin.Converters {
 	using Xamarin.Forms;
 
 	public static class LogConverters {
-		public static Color PercentToColor(int value) {
-			var percentage = value;
+		public static Color PercentToColor(int percentage) {
 			// Above the high threshold is green, above the medium one orange, otherwise red; with
 			// defaults 71 is green, 36 orange, 35 red.
 			if (percentage > SettingsHelper.GetSetting("BatteryLevelThresholdHigh", 70)) {
@@ -22,8 +21,7 @@ namespace BatteryStatusXamarin.Converters {
 			return GlobalConstants.RedColor;
 		}
 
-		public static int PercentToWidth(int value) {
-			var percentage = value;
+		public static int PercentToWidth(int percentage) {
 			double maxWidth = DependencyService.Get<IDisplay>().WidthPx;
 			// Scales to screen width and clamps to 0..WidthPx, e.g. 150% on 1080 px gives 1080.
 			var width = maxWidth * percentage / 100;

@@ -528,8 +528,7 @@ namespace BatteryStatusXamarin.ViewModel
                 CustomMode defaultMode = CustomModeList.FirstOrDefault(s => s.Id == DbHelper.GetSetting("FallbackModeId", 1));
                 if (defaultMode == null)
                     defaultMode = CustomModeList.FirstOrDefault(s => s.Id == 1);
-                CustomMode currentMode = defaultMode;
-                FallbackModeSelectedIndex = CustomModeList.IndexOf(currentMode);
+                FallbackModeSelectedIndex = CustomModeList.IndexOf(defaultMode);
                 if (FallbackModeSelectedIndex < 0)
                     FallbackModeSelectedIndex = 0;
             }

@@ -56,10 +56,8 @@ namespace BatteryStatusXamarin.Pages.Controls
                     Maximum = 100,
                 };
 
-                var primaryAxis = axis;
-
                 //Set Secondary Axis
-                sfchart.SecondaryAxis = primaryAxis;
+                sfchart.SecondaryAxis = axis;
 
                 var areaSeries1 = new AreaSeries()
                 {
