@@ -65,7 +65,7 @@ namespace BatteryStatusXamarin.ViewModel
         /// <summary>
         /// Tolerance used to decide whether GatherDataPeriodValue already holds a whole number.
         /// </summary>
-        private double ePSILON = 0.00001;
+        private double _epsilon = 0.00001;
         private double _gatherDataPeriodValue = 2;
 
         private RelayCommand _openChangeDataPeriod;
@@ -77,8 +77,8 @@ namespace BatteryStatusXamarin.ViewModel
         /// A value of -1 means no snapshot was taken. ChangeDataPeriodCancel then leaves the
         /// current value untouched.
         /// </summary>
-        private int _dataPeriodTmp1 = -1;
-        private int _dataPeriodTmp2 = -1;
+        private int _dataPeriodValueSnapshot = -1;
+        private int _dataPeriodTypeSnapshot = -1;
         private string _gatherDataPeriod = "";
         
 
@@ -222,14 +222,14 @@ namespace BatteryStatusXamarin.ViewModel
                 // The example texts are built from random durations on every change, so the sample
                 // shown differs each time. The first format uses 10 to about 50 hours and the
                 // second about 5 to 60 hours. They serve only as illustrations.
-                var text1 = "";
-                var r = new Random();
-                ParseTime.ParseTimeToText(out text1, TimeSpan.FromHours(r.Next(10, 50) + r.NextDouble()), false);
-                var text2 = ParseTime.EmptyDateTime(TimeSpan.FromHours(r.Next(5, 60) + r.NextDouble()), false);
+                var toZeroExample = "";
+                var random = new Random();
+                ParseTime.ParseTimeToText(out toZeroExample, TimeSpan.FromHours(random.Next(10, 50) + random.NextDouble()), false);
+                var dateTimeExample = ParseTime.EmptyDateTime(TimeSpan.FromHours(random.Next(5, 60) + random.NextDouble()), false);
                 // Index 0 means "time until empty". Any other index means the predicted date and
                 // time.
                 TimeLeftFormatText1 = $"{AppResources.TimeLeftFormatLabel}: {(value == 0 ? AppResources.TimeLeftToZero : AppResources.TimeLeftDateTime)}";
-                TimeLeftFormatText2 = $"{AppResources.Example}: {(value == 0 ? text1 : text2)}";
+                TimeLeftFormatText2 = $"{AppResources.Example}: {(value == 0 ? toZeroExample : dateTimeExample)}";
                 
                 _timeLeftFormatSelectedIndex = value;
                 RaisePropertyChanged(() => TimeLeftFormatSelectedIndex);
@@ -320,7 +320,7 @@ namespace BatteryStatusXamarin.ViewModel
                     return;
                 // Fractional input is truncated toward zero rather than rounded, so 2.7 becomes 2.
                 // The result is then clamped to 1..100, and only the integer form is stored.
-                if (Math.Abs(value - (int)value) > ePSILON)
+                if (Math.Abs(value - (int)value) > _epsilon)
                     value = (int)value;
                 if (value < 1)
                     value = 1;
@@ -355,8 +355,8 @@ namespace BatteryStatusXamarin.ViewModel
                                                ChangeDataPeriodViewIsVisible = true;
                                                // Snapshot of the current period, so Cancel can
                                                // restore it if the user edits and then backs out.
-                                               _dataPeriodTmp1 = (int)GatherDataPeriodValue;
-                                               _dataPeriodTmp2 = GatherDataPeriodTypeSelectedIndex;
+                                               _dataPeriodValueSnapshot = (int)GatherDataPeriodValue;
+                                               _dataPeriodTypeSnapshot = GatherDataPeriodTypeSelectedIndex;
                                                SettingsGeneral.Instance.RefreshView();
                                            }));
             }
@@ -405,8 +405,8 @@ namespace BatteryStatusXamarin.ViewModel
                                                            GatherDataPeriod = text;
                                                            // The confirmed period is kept: the snapshots
                                                            // are cleared so a later Cancel does not undo it.
-                                                           _dataPeriodTmp1 = -1;
-                                                           _dataPeriodTmp2 = -1;
+                                                           _dataPeriodValueSnapshot = -1;
+                                                           _dataPeriodTypeSnapshot = -1;
                                                        }
                                                    }
                                                }
@@ -427,20 +427,20 @@ namespace BatteryStatusXamarin.ViewModel
                                                // Restoring goes through the setters, so the
                                                // reverted values are written back to the settings
                                                // store.
-                                               if (_dataPeriodTmp1 != -1)
+                                               if (_dataPeriodValueSnapshot != -1)
                                                {
-                                                   GatherDataPeriodValue = _dataPeriodTmp1;
+                                                   GatherDataPeriodValue = _dataPeriodValueSnapshot;
                                                }
-                                               if (_dataPeriodTmp2 != -1)
+                                               if (_dataPeriodTypeSnapshot != -1)
                                                {
-                                                   GatherDataPeriodTypeSelectedIndex = _dataPeriodTmp2;
+                                                   GatherDataPeriodTypeSelectedIndex = _dataPeriodTypeSnapshot;
                                                }
                                                ChangeDataPeriodViewIsVisible = false;
                                                // The snapshots are cleared so a later Cancel, such
                                                // as the one in SetStartProperties, does not restore
                                                // stale values.
-                                               _dataPeriodTmp1 = -1;
-                                               _dataPeriodTmp2 = -1;
+                                               _dataPeriodValueSnapshot = -1;
+                                               _dataPeriodTypeSnapshot = -1;
                                            }));
             }
         }
@@ -554,12 +554,12 @@ namespace BatteryStatusXamarin.ViewModel
 
             // Same random example texts as in the TimeLeftFormatSelectedIndex setter, built here
             // so the labels are filled even when that setter returned early.
-            var text1 = "";
-            Random r = new Random();
-            ParseTime.ParseTimeToText(out text1, TimeSpan.FromHours(r.Next(10, 50) + r.NextDouble()), false);
-            var text2 = ParseTime.EmptyDateTime(TimeSpan.FromHours(r.Next(5, 60) + r.NextDouble()), false);
+            var toZeroExample = "";
+            Random random = new Random();
+            ParseTime.ParseTimeToText(out toZeroExample, TimeSpan.FromHours(random.Next(10, 50) + random.NextDouble()), false);
+            var dateTimeExample = ParseTime.EmptyDateTime(TimeSpan.FromHours(random.Next(5, 60) + random.NextDouble()), false);
             TimeLeftFormatText1 = $"{AppResources.TimeLeftFormatLabel}: {(TimeLeftFormatSelectedIndex == 0 ? AppResources.TimeLeftToZero : AppResources.TimeLeftDateTime)}";
-            TimeLeftFormatText2 = $"{AppResources.Example}: {(TimeLeftFormatSelectedIndex == 0 ? text1 : text2)}";
+            TimeLeftFormatText2 = $"{AppResources.Example}: {(TimeLeftFormatSelectedIndex == 0 ? toZeroExample : dateTimeExample)}";
             var text = "";
             ParseTime.ParseStringToDaysOrMonths(out text, (int)GatherDataPeriodValue, GatherDataPeriodTypeSelectedIndex);
             GatherDataPeriod = text;
