@@ -943,10 +943,10 @@ namespace BatteryStatusXamarin.ViewModel
 		}
 		
 		/// <summary>
-		/// i selects the comparison: 0 last hour, 1 last 4 hours, 2 today against yesterday, 3 last
+		/// comparison selects the periods: 0 last hour, 1 last 4 hours, 2 today against yesterday, 3 last
 		/// 7 days against the 7 before. greyData and greenData are not read here.
 		/// </summary>
-		public void CalculateBatteryUsageComparisonChart(int i, double greyData=-2,double greenData=-2)
+		public void CalculateBatteryUsageComparisonChart(int comparison, double greyData=-2,double greenData=-2)
 		{
 			var now = DateTime.Now;
 			ChartBatteryUsageComparisonItems = new ObservableCollection<ChartDataPoint>();
@@ -959,7 +959,7 @@ namespace BatteryStatusXamarin.ViewModel
 			//1  -4hours
 			//2 -today
 			//3 -7days
-			switch (i) {
+			switch (comparison) {
 				case 0:
                         // The windows are 70 minutes back to now, and from 131 to 61 minutes back.
                         // They overlap slightly so that log entries near the boundary are not
