@@ -465,7 +465,7 @@ namespace BatteryStatusXamarin.ViewModel
             ChartTitle = AppResources.ChartDischargeByHourHeader;
             ChartSubtitle = "";
 
-            // HourlyChart is used here instead of a plain SfChart. Its code is not shown.
+            // HourlyChart is used here instead of a plain SfChart.
             var chart = new HourlyChart() { BackgroundColor = Color.Transparent };
             chart.PrimaryAxis = new CategoryAxis { ShowMajorGridLines = false };
             chart.PrimaryAxis.MajorTickStyle.TickSize = 0;
