@@ -1347,7 +1347,7 @@ namespace BatteryStatusXamarin.ViewModel
 
 		/// <summary>
 		/// type 0 measures discharge while on battery. Types 1 to 3 measure charging on AC, USB or
-		/// wireless. Key 101 collects the time from 100% until ChargingState changes to 2.
+		/// wireless. Key 101 collects the time from 100% until ChargingState changes to Full.
 		/// </summary>
 		private void CalculateChargingSpeedByPercent(int type)
 		{
@@ -1413,9 +1413,9 @@ namespace BatteryStatusXamarin.ViewModel
 					}
 					
 					var percDif = LogHelper.WholeLog[i].Percent-item.Percent;
-					// A 99 to 100 step that also changes ChargingState to 2 adds a count to 101
+					// A 99 to 100 step that also changes ChargingState to Full adds a count to 101
 					// with no minutes. The 100% step itself is still recorded below.
-					if(item.Percent==99 && LogHelper.WholeLog[i].Percent==100 && item.ChargingState!=2 && LogHelper.WholeLog[i].ChargingState==2)
+					if(item.Percent==99 && LogHelper.WholeLog[i].Percent==100 && item.ChargingState!=(int)Services.ChargingState.Full && LogHelper.WholeLog[i].ChargingState==(int)Services.ChargingState.Full)
 					{
 						dict[101]=new Tuple<double, int>(dict[101].Item1+0,dict[101].Item2+1);
 					}
@@ -1430,7 +1430,7 @@ namespace BatteryStatusXamarin.ViewModel
 						}
 						item=LogHelper.WholeLog[i];
 					}
-					else if(percDif==0 && item.Percent==100 && LogHelper.WholeLog[i].Percent==100 && item.ChargingState!=2 && LogHelper.WholeLog[i].ChargingState==2)
+					else if(percDif==0 && item.Percent==100 && LogHelper.WholeLog[i].Percent==100 && item.ChargingState!=(int)Services.ChargingState.Full && LogHelper.WholeLog[i].ChargingState==(int)Services.ChargingState.Full)
 					{
 						var timeDif = LogHelper.WholeLog[i].Time.Subtract(item.Time);
 						if (timeDif.TotalMinutes >= 0.5 && timeDif.TotalHours < 24)
