@@ -120,9 +120,9 @@ namespace BatteryStatusXamarin.ViewModel
                 DbHelper.SetSetting("NotificationStatusBar", value);
                 ActivitiesNotificationPanelIsVisible = value;
                 
-                // The second argument is true whenever PowerSource is non-zero.
+                // The second argument is true whenever the power source is not the battery.
                 if (value)
-                    DependencyService.Get<INotificationService>().StatusBarNotification( _statusBarIcon, (uint)App.Battery.PowerSource != 0);
+                    DependencyService.Get<INotificationService>().StatusBarNotification( _statusBarIcon, App.Battery.PowerSource != PowerSource.Battery);
                 else
                     DependencyService.Get<INotificationService>().RemoveStatusBarNotification();
 
@@ -235,7 +235,7 @@ namespace BatteryStatusXamarin.ViewModel
                                                  await ActivityHelper.LoadActivities(DbHelper.Connection,
                                                          DependencyService.Get<IDevice>(), App.Battery.Level,
                                                          SettingsHelper.GetSetting("ReferenceLevelMin", 0), true, true);
-                                                 DependencyService.Get<INotificationService>().StatusBarNotification(_statusBarIcon, (uint)App.Battery.PowerSource != 0);
+                                                 DependencyService.Get<INotificationService>().StatusBarNotification(_statusBarIcon, App.Battery.PowerSource != PowerSource.Battery);
                                                         
                                                  // The position is the count of entries before
                                                  // insertion, so positions stay contiguous from 0.
@@ -311,7 +311,7 @@ namespace BatteryStatusXamarin.ViewModel
                                                  await ActivityHelper.LoadActivities(DbHelper.Connection,
                                                          DependencyService.Get<IDevice>(), App.Battery.Level,
                                                          SettingsHelper.GetSetting("ReferenceLevelMin", 0), true, false);
-                                                 DependencyService.Get<INotificationService>().StatusBarNotification(_statusBarIcon, (uint)App.Battery.PowerSource != 0);
+                                                 DependencyService.Get<INotificationService>().StatusBarNotification(_statusBarIcon, App.Battery.PowerSource != PowerSource.Battery);
 
                                                  // Rebuilds SelectedActivities from storage instead
                                                  // of removing the item in memory, so the in-memory
@@ -362,7 +362,7 @@ namespace BatteryStatusXamarin.ViewModel
                                                  // The notification is posted again only while the
                                                  // status bar notification setting is on.
                                                  if (NotificationStatusBar)
-                                                     DependencyService.Get<INotificationService>().StatusBarNotification(_statusBarIcon, (uint)App.Battery.PowerSource != 0);
+                                                     DependencyService.Get<INotificationService>().StatusBarNotification(_statusBarIcon, App.Battery.PowerSource != PowerSource.Battery);
                                              }));
             }
         }
