@@ -502,7 +502,7 @@ namespace BatteryStatusXamarin.ViewModel
         {
             await Task.Run(() =>
             {
-                var log1 = SelectDateRange2();
+                var log1 = SelectDateRange();
                 CalculatePercentChanged(ref log1);
 
                 Logs = new ObservableCollection<LogItem>(log1);
@@ -584,7 +584,7 @@ namespace BatteryStatusXamarin.ViewModel
 
             await Task.Run(() =>
             {
-                var log1 = SelectDateRange2(true);
+                var log1 = SelectDateRange(true);
                 CalculatePercentChanged(ref log1);
 
                 LogsStart = new ObservableCollection<LogItem>(log1);
@@ -680,7 +680,7 @@ namespace BatteryStatusXamarin.ViewModel
         /// <summary>
         /// The start page always uses the last 24 hours up to now, whatever range is selected.
         /// </summary>
-        private List<LogItem> SelectDateRange2(bool mainpage = false)
+        private List<LogItem> SelectDateRange(bool mainpage = false)
         {
             if (mainpage)
             {
