@@ -502,10 +502,10 @@ namespace BatteryStatusXamarin.ViewModel
         {
             await Task.Run(() =>
             {
-                var log1 = SelectDateRange();
-                CalculatePercentChanged(ref log1);
+                var log = SelectDateRange();
+                CalculatePercentChanged(ref log);
 
-                Logs = new ObservableCollection<LogItem>(log1);
+                Logs = new ObservableCollection<LogItem>(log);
 
                 // The left axis and LogPercent hold the main value of the chosen chart type, and
                 // the right axis and LogRate hold its change, whatever the property names say.
@@ -517,10 +517,10 @@ namespace BatteryStatusXamarin.ViewModel
                         HistoryChartDataType = HistoryChartDataType.Percentage;
                         LogPercent =
                             new ObservableCollection<ChartDataPoint>(
-                                log1.Select(i => new ChartDataPoint(i.Time, i.Percent)));
+                                log.Select(i => new ChartDataPoint(i.Time, i.Percent)));
                         LogRate =
                             new ObservableCollection<ChartDataPoint>(
-                                log1.Select(i => new ChartDataPoint(i.Time, i.PercentChange)));
+                                log.Select(i => new ChartDataPoint(i.Time, i.PercentChange)));
                         break;
                     case 1:
                         LeftAxisTitle = AppResources.Temperature.ToLower();
@@ -532,19 +532,19 @@ namespace BatteryStatusXamarin.ViewModel
                         {
                             LogPercent =
                                 new ObservableCollection<ChartDataPoint>(
-                                    log1.Select(i => new ChartDataPoint(i.Time, i.Temperature)));
+                                    log.Select(i => new ChartDataPoint(i.Time, i.Temperature)));
                             LogRate =
                                 new ObservableCollection<ChartDataPoint>(
-                                    log1.Select(i => new ChartDataPoint(i.Time, i.TemperatreChange)));
+                                    log.Select(i => new ChartDataPoint(i.Time, i.TemperatreChange)));
                         }
                         else
                         {
                             LogPercent =
                                 new ObservableCollection<ChartDataPoint>(
-                                    log1.Select(i => new ChartDataPoint(i.Time, i.TemperatureF)));
+                                    log.Select(i => new ChartDataPoint(i.Time, i.TemperatureF)));
                             LogRate =
                                 new ObservableCollection<ChartDataPoint>(
-                                    log1.Select(i => new ChartDataPoint(i.Time, i.TemperatreFChange)));
+                                    log.Select(i => new ChartDataPoint(i.Time, i.TemperatreFChange)));
                         }
                         break;
                     case 2:
@@ -553,10 +553,10 @@ namespace BatteryStatusXamarin.ViewModel
                         HistoryChartDataType = HistoryChartDataType.Voltage;
                         LogPercent =
                             new ObservableCollection<ChartDataPoint>(
-                                log1.Select(i => new ChartDataPoint(i.Time, i.Voltage)));
+                                log.Select(i => new ChartDataPoint(i.Time, i.Voltage)));
                         LogRate =
                             new ObservableCollection<ChartDataPoint>(
-                                log1.Select(i => new ChartDataPoint(i.Time, i.VoltageChange)));
+                                log.Select(i => new ChartDataPoint(i.Time, i.VoltageChange)));
                         break;
                 }
 
@@ -584,17 +584,17 @@ namespace BatteryStatusXamarin.ViewModel
 
             await Task.Run(() =>
             {
-                var log1 = SelectDateRange(true);
-                CalculatePercentChanged(ref log1);
+                var log = SelectDateRange(true);
+                CalculatePercentChanged(ref log);
 
-                LogsStart = new ObservableCollection<LogItem>(log1);
+                LogsStart = new ObservableCollection<LogItem>(log);
 
                 LogStartPercent =
                     new ObservableCollection<ChartDataPoint>(
-                        log1.Select(i => new ChartDataPoint(i.Time, i.Percent)));
+                        log.Select(i => new ChartDataPoint(i.Time, i.Percent)));
                 LogStartRate =
                     new ObservableCollection<ChartDataPoint>(
-                        log1.Select(i => new ChartDataPoint(i.Time, i.PercentChange)));
+                        log.Select(i => new ChartDataPoint(i.Time, i.PercentChange)));
 
                 // With fewer than two points there is no line to draw, so the sample chart is
                 // shown in its place.
@@ -617,22 +617,22 @@ namespace BatteryStatusXamarin.ViewModel
         /// Fills the change fields of each item in place and sets the rate axis range. The list
         /// must be ordered by time, because each item is compared with earlier ones.
         /// </summary>
-        private void CalculatePercentChanged(ref List<LogItem> log1)
+        private void CalculatePercentChanged(ref List<LogItem> log)
         {
             // With zero or one item there is no rate to work out, and the rate axis keeps its last
             // range.
-            if (log1.Count <= 1)
+            if (log.Count <= 1)
                 return;
 
-            log1[0].PercentChange = 0;
-            var lastPercent = log1[0];
+            log[0].PercentChange = 0;
+            var lastPercent = log[0];
 
-            for (var i = 1; i < log1.Count; i++)
+            for (var i = 1; i < log.Count; i++)
             {
-                var change = log1[i].Percent - lastPercent.Percent;
+                var change = log[i].Percent - lastPercent.Percent;
                 if (change != 0)
                 {
-                    var diff = log1[i].Time.Subtract(lastPercent.Time).Duration();
+                    var diff = log[i].Time.Subtract(lastPercent.Time).Duration();
                     // A step counts only if at least 0.33 minutes (about 20 seconds) have passed
                     // since the last counted change; shorter steps are folded into the next one,
                     // because lastPercent is not moved.
@@ -645,31 +645,31 @@ namespace BatteryStatusXamarin.ViewModel
                             // The rate is percent per hour, taken against the last reading that
                             // changed the percentage, not the one just before it. Example: 80 to
                             // 77 over 30 minutes gives -3 / 0.5 = -6.
-                            log1[i].PercentChange = (double) change/diff.TotalHours;
+                            log[i].PercentChange = (double) change/diff.TotalHours;
                         }
                         else
                         {
-                            log1[i].PercentChange = 0;
+                            log[i].PercentChange = 0;
                         }
-                        lastPercent = log1[i];
+                        lastPercent = log[i];
                     }
                 }
                 // Temperature, Fahrenheit and voltage changes are the plain differences from the
                 // previous reading, with no time division, so they are computed for every item
                 // whatever the percentage did.
-                var change2 = log1[i].Temperature - log1[i - 1].Temperature;
-                log1[i].TemperatreChange = change2;
+                var change2 = log[i].Temperature - log[i - 1].Temperature;
+                log[i].TemperatreChange = change2;
 
-                change2 = log1[i].TemperatureF - log1[i - 1].TemperatureF;
-                log1[i].TemperatreFChange = change2;
+                change2 = log[i].TemperatureF - log[i - 1].TemperatureF;
+                log[i].TemperatreFChange = change2;
 
-                change2 = log1[i].Voltage - log1[i - 1].Voltage;
-                log1[i].VoltageChange = change2;
+                change2 = log[i].Voltage - log[i - 1].Voltage;
+                log[i].VoltageChange = change2;
             }
             // Items whose percentage did not change keep whatever PercentChange they already had,
             // and those values are part of this min and max.
-            var min = log1.Min(v => v.PercentChange);
-            var max = log1.Max(v => v.PercentChange);
+            var min = log.Min(v => v.PercentChange);
+            var max = log.Max(v => v.PercentChange);
 
             // The rate axis is padded by 5 on each side. Example: rates from -6 to 2 give an axis
             // from -11 to 7.
