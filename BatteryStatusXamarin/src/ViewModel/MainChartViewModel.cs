@@ -657,14 +657,11 @@ namespace BatteryStatusXamarin.ViewModel
                 // Temperature, Fahrenheit and voltage changes are the plain differences from the
                 // previous reading, with no time division, so they are computed for every item
                 // whatever the percentage did.
-                var change2 = log[i].Temperature - log[i - 1].Temperature;
-                log[i].TemperatreChange = change2;
+                log[i].TemperatreChange = log[i].Temperature - log[i - 1].Temperature;
 
-                change2 = log[i].TemperatureF - log[i - 1].TemperatureF;
-                log[i].TemperatreFChange = change2;
+                log[i].TemperatreFChange = log[i].TemperatureF - log[i - 1].TemperatureF;
 
-                change2 = log[i].Voltage - log[i - 1].Voltage;
-                log[i].VoltageChange = change2;
+                log[i].VoltageChange = log[i].Voltage - log[i - 1].Voltage;
             }
             // Items whose percentage did not change keep whatever PercentChange they already had,
             // and those values are part of this min and max.
