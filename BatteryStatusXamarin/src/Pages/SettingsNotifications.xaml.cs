@@ -38,8 +38,8 @@ namespace BatteryStatusXamarin.Pages
             BatteryDrainSensitivityPicker.Items.Add(AppResources.BatteryDischargingFastSensitivityHigh);
             // Binds to the locator's view model explicitly as the source, not through
             // BindingContext, so the picker index stays two-way with that same object.
-            var value = new Binding(nameof(App.Locator.SettingsNotifications.BatteryDischargingFastSensitivitySelectedIndex), BindingMode.TwoWay, null, null, null, App.Locator.SettingsNotifications);
-            BatteryDrainSensitivityPicker.SetBinding(Picker.SelectedIndexProperty, value);
+            var binding = new Binding(nameof(App.Locator.SettingsNotifications.BatteryDischargingFastSensitivitySelectedIndex), BindingMode.TwoWay, null, null, null, App.Locator.SettingsNotifications);
+            BatteryDrainSensitivityPicker.SetBinding(Picker.SelectedIndexProperty, binding);
 
             activitiesList.ItemTemplate = new DataTemplate(LoadDataTemplate);
             activitiesList.ItemSelected += ActivitiesList_ItemSelected;
