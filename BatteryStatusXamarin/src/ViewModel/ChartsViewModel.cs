@@ -349,13 +349,13 @@ namespace BatteryStatusXamarin.ViewModel
             chart.PrimaryAxis.LabelStyle.TextColor = Color.FromHex("#fefefe");
             chart.PrimaryAxis.LabelStyle.Font = Font.OfSize("sans-serif-light", 16);
             chart.PrimaryAxis.LabelStyle.Margin = new Thickness(0, 0, 6*_dens, 0);
-            var format = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern;
+            var timeFormat = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern;
             // Removes the AM/PM designator and shortens the full month name so that the two-line
             // time-and-date label fits beside the bar.
-            format = format.Replace("tt", "");
-            var format2 = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.MonthDayPattern;
-            format2 = format2.Replace("MMMM", "MMM");
-            chart.PrimaryAxis.LabelStyle.LabelFormat = format + Environment.NewLine + format2;
+            timeFormat = timeFormat.Replace("tt", "");
+            var dateFormat = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.MonthDayPattern;
+            dateFormat = dateFormat.Replace("MMMM", "MMM");
+            chart.PrimaryAxis.LabelStyle.LabelFormat = timeFormat + Environment.NewLine + dateFormat;
 
             chart.SecondaryAxis = new NumericalAxis();
             chart.SecondaryAxis.MajorTickStyle.TickSize = 0;
