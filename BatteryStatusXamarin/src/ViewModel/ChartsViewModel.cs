@@ -349,13 +349,13 @@ namespace BatteryStatusXamarin.ViewModel
             chart.PrimaryAxis.LabelStyle.TextColor = Color.FromHex("#fefefe");
             chart.PrimaryAxis.LabelStyle.Font = Font.OfSize("sans-serif-light", 16);
             chart.PrimaryAxis.LabelStyle.Margin = new Thickness(0, 0, 6*_dens, 0);
-            var format = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern;
+            var timeFormat = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern;
             // Removes the AM/PM designator and shortens the full month name so that the two-line
             // time-and-date label fits beside the bar.
-            format = format.Replace("tt", "");
-            var format2 = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.MonthDayPattern;
-            format2 = format2.Replace("MMMM", "MMM");
-            chart.PrimaryAxis.LabelStyle.LabelFormat = format + Environment.NewLine + format2;
+            timeFormat = timeFormat.Replace("tt", "");
+            var dateFormat = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.MonthDayPattern;
+            dateFormat = dateFormat.Replace("MMMM", "MMM");
+            chart.PrimaryAxis.LabelStyle.LabelFormat = timeFormat + Environment.NewLine + dateFormat;
 
             chart.SecondaryAxis = new NumericalAxis();
             chart.SecondaryAxis.MajorTickStyle.TickSize = 0;
@@ -465,7 +465,7 @@ namespace BatteryStatusXamarin.ViewModel
             ChartTitle = AppResources.ChartDischargeByHourHeader;
             ChartSubtitle = "";
 
-            // HourlyChart is used here instead of a plain SfChart. Its code is not shown.
+            // HourlyChart is used here instead of a plain SfChart.
             var chart = new HourlyChart() { BackgroundColor = Color.Transparent };
             chart.PrimaryAxis = new CategoryAxis { ShowMajorGridLines = false };
             chart.PrimaryAxis.MajorTickStyle.TickSize = 0;
@@ -943,10 +943,10 @@ namespace BatteryStatusXamarin.ViewModel
 		}
 		
 		/// <summary>
-		/// i selects the comparison: 0 last hour, 1 last 4 hours, 2 today against yesterday, 3 last
+		/// comparison selects the periods: 0 last hour, 1 last 4 hours, 2 today against yesterday, 3 last
 		/// 7 days against the 7 before. greyData and greenData are not read here.
 		/// </summary>
-		public void CalculateBatteryUsageComparisonChart(int i, double greyData=-2,double greenData=-2)
+		public void CalculateBatteryUsageComparisonChart(int comparison, double greyData=-2,double greenData=-2)
 		{
 			var now = DateTime.Now;
 			ChartBatteryUsageComparisonItems = new ObservableCollection<ChartDataPoint>();
@@ -959,7 +959,7 @@ namespace BatteryStatusXamarin.ViewModel
 			//1  -4hours
 			//2 -today
 			//3 -7days
-			switch (i) {
+			switch (comparison) {
 				case 0:
                         // The windows are 70 minutes back to now, and from 131 to 61 minutes back.
                         // They overlap slightly so that log entries near the boundary are not
@@ -1347,7 +1347,7 @@ namespace BatteryStatusXamarin.ViewModel
 
 		/// <summary>
 		/// type 0 measures discharge while on battery. Types 1 to 3 measure charging on AC, USB or
-		/// wireless. Key 101 collects the time from 100% until ChargingState changes to 2.
+		/// wireless. Key 101 collects the time from 100% until ChargingState changes to Full.
 		/// </summary>
 		private void CalculateChargingSpeedByPercent(int type)
 		{
@@ -1413,9 +1413,9 @@ namespace BatteryStatusXamarin.ViewModel
 					}
 					
 					var percDif = LogHelper.WholeLog[i].Percent-item.Percent;
-					// A 99 to 100 step that also changes ChargingState to 2 adds a count to 101
+					// A 99 to 100 step that also changes ChargingState to Full adds a count to 101
 					// with no minutes. The 100% step itself is still recorded below.
-					if(item.Percent==99 && LogHelper.WholeLog[i].Percent==100 && item.ChargingState!=2 && LogHelper.WholeLog[i].ChargingState==2)
+					if(item.Percent==99 && LogHelper.WholeLog[i].Percent==100 && item.ChargingState!=(int)Services.ChargingState.Full && LogHelper.WholeLog[i].ChargingState==(int)Services.ChargingState.Full)
 					{
 						dict[101]=new Tuple<double, int>(dict[101].Item1+0,dict[101].Item2+1);
 					}
@@ -1430,7 +1430,7 @@ namespace BatteryStatusXamarin.ViewModel
 						}
 						item=LogHelper.WholeLog[i];
 					}
-					else if(percDif==0 && item.Percent==100 && LogHelper.WholeLog[i].Percent==100 && item.ChargingState!=2 && LogHelper.WholeLog[i].ChargingState==2)
+					else if(percDif==0 && item.Percent==100 && LogHelper.WholeLog[i].Percent==100 && item.ChargingState!=(int)Services.ChargingState.Full && LogHelper.WholeLog[i].ChargingState==(int)Services.ChargingState.Full)
 					{
 						var timeDif = LogHelper.WholeLog[i].Time.Subtract(item.Time);
 						if (timeDif.TotalMinutes >= 0.5 && timeDif.TotalHours < 24)
