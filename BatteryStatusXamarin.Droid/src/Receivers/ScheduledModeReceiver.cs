@@ -34,7 +34,7 @@ namespace BatteryStatusXamarin.Droid.Receivers
 
                 int modeId = intent.GetIntExtra("ModeId", 1);
 
-                bool isItEnd = intent.GetBooleanExtra("IsItStart", true);
+                bool isItStart = intent.GetBooleanExtra("IsItStart", true);
 
                 List<CustomMode> allModes = null;
                 int fallbackModeId = 1;
@@ -44,13 +44,13 @@ namespace BatteryStatusXamarin.Droid.Receivers
                 {
                     allModes = DbHelper.GetAllCustomModes(DbConnection.Connection);
 
-                    if (!isItEnd)
+                    if (!isItStart)
                     {
                         fallbackModeId = DbHelper.GetSetting(DbConnection.Connection, "FallbackModeId", 1);
                     }
                 }
 
-                if (isItEnd)
+                if (isItStart)
                 {
                     UpdateMode(ss, allModes, modeId);
                 }
