@@ -226,10 +226,8 @@ namespace BatteryStatusXamarin.Droid.Services
                 else
                 {
                     LocationManager locationManager = context.GetSystemService(Context.LocationService) as LocationManager;
-                    // The variable names are swapped compared with the providers they query. This
-                    // has no effect on the result, because only their OR is used.
-                    bool networkEnabled = locationManager.IsProviderEnabled(LocationManager.GpsProvider);
-                    bool gpsEnabled = locationManager.IsProviderEnabled(LocationManager.NetworkProvider);
+                    bool gpsEnabled = locationManager.IsProviderEnabled(LocationManager.GpsProvider);
+                    bool networkEnabled = locationManager.IsProviderEnabled(LocationManager.NetworkProvider);
 
                     state = networkEnabled || gpsEnabled ? 1 : 0;
                 }
@@ -449,8 +447,8 @@ namespace BatteryStatusXamarin.Droid.Services
                         else
                         {
                             LocationManager locationManager = context.GetSystemService(Context.LocationService) as LocationManager;
-                            bool networkEnabled = locationManager.IsProviderEnabled(LocationManager.GpsProvider);
-                            bool gpsEnabled = locationManager.IsProviderEnabled(LocationManager.NetworkProvider);
+                            bool gpsEnabled = locationManager.IsProviderEnabled(LocationManager.GpsProvider);
+                            bool networkEnabled = locationManager.IsProviderEnabled(LocationManager.NetworkProvider);
 
                             state = networkEnabled || gpsEnabled ? 1 : 0;
                         }
