@@ -323,7 +323,7 @@ namespace BatteryStatusXamarin.Droid.Services
                 {
                     if (array[i] * 1000 >= timeout)
                     {
-                        min = (int)array[i] * 1000;
+                        min = array[i] * 1000;
                         break;
                     }
                 }
@@ -511,7 +511,7 @@ namespace BatteryStatusXamarin.Droid.Services
                     {
                         if (array[i] * 1000 >= timeout)
                         {
-                            min = (int)array[i] * 1000;
+                            min = array[i] * 1000;
                             break;
                         }
                     }
@@ -669,7 +669,7 @@ namespace BatteryStatusXamarin.Droid.Services
                             // 60000, and 1800000 or more wraps to 15000.
                             if (array[i] * 1000 > timeout)
                             {
-                                min = (int)array[i] * 1000;
+                                min = array[i] * 1000;
                                 break;
                             }
                         }
@@ -1121,7 +1121,7 @@ namespace BatteryStatusXamarin.Droid.Services
 
             // startTime is converted to epoch milliseconds in UTC. The alarm then repeats every 7
             // days (IntervalDay * 7) and wakes the device.
-            manager.SetRepeating(AlarmType.RtcWakeup, (long)((TimeSpan)(startTime.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc))).TotalMilliseconds,
+            manager.SetRepeating(AlarmType.RtcWakeup, (long)(startTime.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds,
                     AlarmManager.IntervalDay * 7, pendingIntent);
 
 
