@@ -121,15 +121,15 @@ namespace BatteryStatusXamarin.Droid.Services
         /// <param name="context">Context.</param>
         public void UpdateSettingsWidget(Context context)
         {
-            AppWidgetManager m = AppWidgetManager.GetInstance(context);
+            AppWidgetManager appWidgetManager = AppWidgetManager.GetInstance(context);
             // The component name is passed as a plain class-name string. If the widget provider's
             // registered name differs, no ids are returned and nothing is refreshed.
-            var widgetIDs = m.GetAppWidgetIds(new ComponentName(context, "batterystatusxamarin.droid.BatteryStatusWidgetShortcuts"));
+            var widgetIDs = appWidgetManager.GetAppWidgetIds(new ComponentName(context, "batterystatusxamarin.droid.BatteryStatusWidgetShortcuts"));
 
             // Both the list and the grid collection views are notified, because a widget instance
             // may use either layout.
-            m.NotifyAppWidgetViewDataChanged(widgetIDs, Resource.Id.widgetshortcuts_gridView_one_column);
-            m.NotifyAppWidgetViewDataChanged(widgetIDs, Resource.Id.widgetshortcuts_gridView);
+            appWidgetManager.NotifyAppWidgetViewDataChanged(widgetIDs, Resource.Id.widgetshortcuts_gridView_one_column);
+            appWidgetManager.NotifyAppWidgetViewDataChanged(widgetIDs, Resource.Id.widgetshortcuts_gridView);
         }
 
         /// <summary>
