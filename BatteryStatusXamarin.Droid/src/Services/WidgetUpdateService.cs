@@ -249,7 +249,6 @@ namespace BatteryStatusXamarin.Droid.Services
             int emptyDays = -1;
 
             string time_left_label;
-            string dateTimeFinalFormat;
             Android.Graphics.Color color;
             Bitmap backgroundBitmap;
             RemoteViews views;
@@ -283,7 +282,7 @@ namespace BatteryStatusXamarin.Droid.Services
                     // "100%" is three digits, so the small widget shrinks the level text to fit.
                     if (battery.Level == 100)
                     {
-                        textSizeLevel = (int)(8);
+                        textSizeLevel = 8;
                     }
                     break;
                 case WidgetLayout.Layout2x1:
@@ -317,7 +316,7 @@ namespace BatteryStatusXamarin.Droid.Services
                             // smaller font.
                             if (emptyDays > 0)
                             {
-                                textSizeBattery = (int)(10);
+                                textSizeBattery = 10;
                             }
                         }
                     }
