@@ -111,8 +111,8 @@ namespace BatteryStatusXamarin.Droid.Services
                     NotifyOnLowBatteryUntilPluggedIn &&
                     LastLowBatteryNotification < DateTime.Now.AddMinutes(-30))
                 {
-                    var notificationService2 = new NotificationService();
-                    notificationService2.NotificationBatteryLow(battery.Level);
+                    var notificationService = new NotificationService();
+                    notificationService.NotificationBatteryLow(battery.Level);
                     // Record sent state and time only after the notification has been shown so a
                     // failure leaves it re-armed.
                     lock (DbConnection.Connection)
