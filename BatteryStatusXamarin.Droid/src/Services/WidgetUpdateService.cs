@@ -700,8 +700,6 @@ namespace BatteryStatusXamarin.Droid.Services
     {
         public override RemoteViewsService.IRemoteViewsFactory OnGetViewFactory(Intent intent)
         {
-            // appWidgetId is read but the factory gets the whole intent.
-            int appWidgetId = intent.GetIntExtra("appWidgetId", 0);
             return new BatteryStatusXamarin.Droid.Adapters.ShortcutsWidgetProvider(Android.App.Application.Context, intent);
         }
     }
