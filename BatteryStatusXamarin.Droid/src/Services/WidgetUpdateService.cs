@@ -617,15 +617,15 @@ namespace BatteryStatusXamarin.Droid.Services
                         int idTimeLeft = context.Resources.GetIdentifier(string.Format("activity{0}_time_left", i + 1),
                                             "id", context.PackageName);
 
-                        Bitmap bitmap2 = Bitmap.CreateBitmap(1, 1, global::Android.Graphics.Bitmap.Config.Argb8888);
-                        Paint paint2 = new Paint()
+                        Bitmap emptyBitmap = Bitmap.CreateBitmap(1, 1, global::Android.Graphics.Bitmap.Config.Argb8888);
+                        Paint transparentPaint = new Paint()
                         {
                             AntiAlias = true,
                             StrokeWidth = 1,
                             Color = Android.Graphics.Color.Transparent
                         };
-                        new Canvas(bitmap2).DrawRect(0, 0, 1, 1, paint2);
-                        views.SetImageViewBitmap(idImg, bitmap2);
+                        new Canvas(emptyBitmap).DrawRect(0, 0, 1, 1, transparentPaint);
+                        views.SetImageViewBitmap(idImg, emptyBitmap);
                         views.SetTextViewText(idTimeLeft, "");
                         views.SetTextViewTextSize(idTimeLeft, 2, (float).1);
                     }
