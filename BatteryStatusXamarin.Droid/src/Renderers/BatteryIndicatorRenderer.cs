@@ -55,16 +55,16 @@ namespace BatteryStatusXamarin.Droid.Renderers
 
 			var relLayout = new RelativeLayout(Context);
 
-			ImageView im1 = new ImageView(Context);
+			ImageView frameImage = new ImageView(Context);
 			// The frame drawable sits at level 10000, the full range, so it is never clipped; the
 			// coloured bar is layered on top of it.
-			ClipDrawable drawable1 = new ClipDrawable(Resources.GetDrawable(Resource.Drawable.battery_immagine), GravityFlags.Bottom, ClipDrawableOrientation.Vertical);
-			drawable1.SetLevel(10000);
-			im1.SetBackgroundDrawable(drawable1);
+			ClipDrawable frameDrawable = new ClipDrawable(Resources.GetDrawable(Resource.Drawable.battery_immagine), GravityFlags.Bottom, ClipDrawableOrientation.Vertical);
+			frameDrawable.SetLevel(10000);
+			frameImage.SetBackgroundDrawable(frameDrawable);
 			int indWidth = (int)(Element.IndicatorWidth*scale);
 			int indHeight = (int)(Element.IndicatorHeight*scale);
 
-			ImageView im2 = new ImageView(Context);
+			ImageView barImage = new ImageView(Context);
 			int drawableId = 0;
 			// Bar colour thresholds come from settings: above 70 is green, above 35 is orange,
 			// anything else red.
@@ -74,20 +74,20 @@ namespace BatteryStatusXamarin.Droid.Renderers
 				drawableId = Resource.Drawable.bar_orange;
 			else
 				drawableId = Resource.Drawable.bar_red;
-			ClipDrawable drawable2 = new ClipDrawable(Resources.GetDrawable(drawableId), GravityFlags.Bottom, ClipDrawableOrientation.Vertical);
+			ClipDrawable barDrawable = new ClipDrawable(Resources.GetDrawable(drawableId), GravityFlags.Bottom, ClipDrawableOrientation.Vertical);
 			// ClipDrawable levels run from 0 to 10000, so 45 percent becomes level 4500 and the
 			// bar is clipped from the bottom.
-			drawable2.SetLevel((10000*Element.BatteryPercent)/100);
-			im2.SetBackgroundDrawable(drawable2);
+			barDrawable.SetLevel((10000*Element.BatteryPercent)/100);
+			barImage.SetBackgroundDrawable(barDrawable);
 
 			// Negative sizes keep the default layout parameters and skip the scaled pixel sizes.
 			if (Element.IndicatorWidth >= 0 && Element.IndicatorHeight >= 0)
 			{
-				im1.LayoutParameters = new ViewGroup.LayoutParams(indWidth, indHeight);
-				im2.LayoutParameters = new ViewGroup.LayoutParams(indWidth, indHeight);
+				frameImage.LayoutParameters = new ViewGroup.LayoutParams(indWidth, indHeight);
+				barImage.LayoutParameters = new ViewGroup.LayoutParams(indWidth, indHeight);
 			}
-			relLayout.AddView(im1);
-			relLayout.AddView(im2);
+			relLayout.AddView(frameImage);
+			relLayout.AddView(barImage);
 
 			// Every update builds a new layout and replaces the native control rather than
 			// changing the existing views.
