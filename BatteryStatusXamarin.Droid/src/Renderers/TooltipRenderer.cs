@@ -51,12 +51,12 @@ namespace BatteryStatusXamarin.Droid.Renderers
                 // instead of running past it.
                 textView.SetMaxWidth(shape._textSize[0]);
 
-                RelativeLayout.LayoutParams lp2 = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+                RelativeLayout.LayoutParams textLayoutParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
                 // The text sits one padding unit (12 dp in pixels) inside the bubble's top-left
                 // corner, which ShapeEx places in AbsoluteX and AbsoluteY.
-                lp2.SetMargins(shape.AbsoluteX + shape.twelve, shape.AbsoluteY + shape.twelve, 0, 0);
+                textLayoutParams.SetMargins(shape.AbsoluteX + shape.padding, shape.AbsoluteY + shape.padding, 0, 0);
 
-                textView.LayoutParameters = lp2;
+                textView.LayoutParameters = textLayoutParams;
 
                 layout.AddView(shape);
                 layout.AddView(textView);
@@ -93,10 +93,10 @@ namespace BatteryStatusXamarin.Droid.Renderers
         public int[] _textSize;
         private int[] offset;
 
-        private Android.Graphics.Path pointer1;
+        private Android.Graphics.Path pointer;
         private Paint paint;
-        public int twelve = 12;
-        private int t24 = 24;
+        public int padding = 12;
+        private int doublePadding = 24;
 
         float aligmentHorizontal;
         float aligmentVertical;
@@ -112,7 +112,7 @@ namespace BatteryStatusXamarin.Droid.Renderers
         public void Load()
         {
             paint = new Paint();
-            pointer1 = new Path();
+            pointer = new Path();
 
             paint.SetStyle(Paint.Style.Fill);
             paint.Color = Color.FromHex("#27aae1").ToAndroid();
@@ -120,37 +120,37 @@ namespace BatteryStatusXamarin.Droid.Renderers
             offset = new int[] { _tooltip.ParentElement.Location[0], _tooltip.ParentElement.Location[1] };
 
             IDisplay display = DependencyService.Get<IDisplay>();
-            // Padding is scaled by density; at density 2.0 twelve becomes 24 px and t24 becomes 48
-            // px.
-            twelve = (int)(12 * display.Density);
-            t24 = 2 * twelve;
+            // Padding is scaled by density; at density 2.0 padding becomes 24 px and
+            // doublePadding becomes 48 px.
+            padding = (int)(12 * display.Density);
+            doublePadding = 2 * padding;
 
             float widthPx = display.WidthPx;
 
             double textWidth = _tooltip.Width * display.Density;
             // The width is held to the screen less two paddings; a zero or negative requested
             // width also falls back to that maximum.
-            if (textWidth > widthPx - t24)
+            if (textWidth > widthPx - doublePadding)
             {
-                textWidth = widthPx - t24;
+                textWidth = widthPx - doublePadding;
             }
             else if(textWidth <= 0)
             {
-                textWidth = widthPx - t24;
+                textWidth = widthPx - doublePadding;
             }
 
             // At this point leftMargin and aligmentVertical still hold their defaults of zero, so
             // only the measured size is used from this call.
-            _textSize = DrawTextOnCanvas(_tooltip.Text, (int)textWidth - t24, display.HeightPx, leftMargin + twelve, offset[1] + (int)aligmentVertical + twelve + 20);
+            _textSize = DrawTextOnCanvas(_tooltip.Text, (int)textWidth - doublePadding, display.HeightPx, leftMargin + padding, offset[1] + (int)aligmentVertical + padding + 20);
 
-            textWidth = _textSize[0] + t24;
-            if (textWidth > widthPx - t24)
+            textWidth = _textSize[0] + doublePadding;
+            if (textWidth > widthPx - doublePadding)
             {
-                textWidth = widthPx - t24;
+                textWidth = widthPx - doublePadding;
             }
             else if (textWidth <= 0)
             {
-                textWidth = widthPx - t24;
+                textWidth = widthPx - doublePadding;
             }
             
             float parentWidth = (float)_tooltip.ParentElement.Width * display.Density;
@@ -158,45 +158,45 @@ namespace BatteryStatusXamarin.Droid.Renderers
 
             aligmentHorizontal = parentWidth * (float)_tooltip.HorizontalPosition;
 
-            // Right-aligns the bubble: on a 1080 px screen with twelve = 24 and text 400 px wide,
+            // Right-aligns the bubble: on a 1080 px screen with padding = 24 and text 400 px wide,
             // 1080 - 24 - 400 - 48 = 608.
-            leftMargin = (int)(widthPx - twelve - _textSize[0] - t24);
+            leftMargin = (int)(widthPx - padding - _textSize[0] - doublePadding);
             aligmentVertical = parentHeight * (float)_tooltip.VerticalPosition;
 
-            if (leftMargin < twelve)
+            if (leftMargin < padding)
             {
-                leftMargin = twelve;
+                leftMargin = padding;
             }
 
             // Pulls the bubble back left when its right edge would pass the screen edge less one
             // padding.
-            if (leftMargin + textWidth > widthPx - twelve)
+            if (leftMargin + textWidth > widthPx - padding)
             {
-                leftMargin = (int)(widthPx - textWidth - twelve);
+                leftMargin = (int)(widthPx - textWidth - padding);
             }
 
             // When the bubble, text plus two paddings, is taller than the room above the anchor, it
             // goes below it with the pointer facing up; otherwise it goes above with the pointer
             // facing down.
-            if (_textSize[1] + t24 > offset[1])
+            if (_textSize[1] + doublePadding > offset[1])
             {
-                pointer1.MoveTo(offset[0] + aligmentHorizontal - 0 + 10, offset[1] + aligmentVertical);
-                pointer1.LineTo(offset[0] + aligmentHorizontal - 0 + 10, offset[1] + aligmentVertical + 21);
-                pointer1.LineTo(offset[0] + aligmentHorizontal - 0 - 10, offset[1] + aligmentVertical + 21);
-                pointer1.Close();
+                pointer.MoveTo(offset[0] + aligmentHorizontal - 0 + 10, offset[1] + aligmentVertical);
+                pointer.LineTo(offset[0] + aligmentHorizontal - 0 + 10, offset[1] + aligmentVertical + 21);
+                pointer.LineTo(offset[0] + aligmentHorizontal - 0 - 10, offset[1] + aligmentVertical + 21);
+                pointer.Close();
 
                 AbsoluteX = leftMargin;
                 AbsoluteY = offset[1] + (int)aligmentVertical + 20;
             }
             else
             {
-                pointer1.MoveTo(offset[0] + aligmentHorizontal - 0 + 10, offset[1] + aligmentVertical - 2);
-                pointer1.LineTo(offset[0] + aligmentHorizontal - 0 + 10, offset[1] + aligmentVertical + 20);
-                pointer1.LineTo(offset[0] + aligmentHorizontal - 0 - 10, offset[1] + aligmentVertical - 2);
-                pointer1.Close();
+                pointer.MoveTo(offset[0] + aligmentHorizontal - 0 + 10, offset[1] + aligmentVertical - 2);
+                pointer.LineTo(offset[0] + aligmentHorizontal - 0 + 10, offset[1] + aligmentVertical + 20);
+                pointer.LineTo(offset[0] + aligmentHorizontal - 0 - 10, offset[1] + aligmentVertical - 2);
+                pointer.Close();
 
                 AbsoluteX = leftMargin;
-                AbsoluteY = offset[1] + (int)aligmentVertical - _textSize[1] - t24;
+                AbsoluteY = offset[1] + (int)aligmentVertical - _textSize[1] - doublePadding;
             }
 
             _tooltip.IsVisible = true;
@@ -208,15 +208,15 @@ namespace BatteryStatusXamarin.Droid.Renderers
         {
             base.OnDraw(canvas);
 
-            if (_textSize[1] + t24 > offset[1])
+            if (_textSize[1] + doublePadding > offset[1])
             {
-                canvas.DrawPath(pointer1, paint);
-                canvas.DrawRoundRect(new RectF(leftMargin, offset[1] + aligmentVertical + 20, leftMargin + _textSize[0] + t24, offset[1] + aligmentVertical + 20 + _textSize[1] + t24), 10, 10, paint);
+                canvas.DrawPath(pointer, paint);
+                canvas.DrawRoundRect(new RectF(leftMargin, offset[1] + aligmentVertical + 20, leftMargin + _textSize[0] + doublePadding, offset[1] + aligmentVertical + 20 + _textSize[1] + doublePadding), 10, 10, paint);
             }
             else
             {
-                canvas.DrawPath(pointer1, paint);
-                canvas.DrawRoundRect(new RectF(leftMargin, offset[1] + aligmentVertical - _textSize[1] - t24, leftMargin + _textSize[0] + t24, offset[1] + aligmentVertical), 10, 10, paint);
+                canvas.DrawPath(pointer, paint);
+                canvas.DrawRoundRect(new RectF(leftMargin, offset[1] + aligmentVertical - _textSize[1] - doublePadding, leftMargin + _textSize[0] + doublePadding, offset[1] + aligmentVertical), 10, 10, paint);
             }
 
             // The fade runs after every draw, so each redraw animates the opacity to 1 again.
