@@ -114,28 +114,28 @@ namespace BatteryStatusXamarin.Droid.Adapters
                 if (items[position].SettingValue > 0)
                 {
                     var paint = new Paint { AntiAlias = true, StrokeWidth = 1f, Color = origialColor };
-                    var b = Bitmap.CreateBitmap(50, 50, Bitmap.Config.Argb8888);
-                    var c = new Canvas(b);
-                    c.DrawRect(0, 0, (float)(items[position].SettingValue * 50 / 255.0), 50, paint);
+                    var bitmap = Bitmap.CreateBitmap(50, 50, Bitmap.Config.Argb8888);
+                    var canvas = new Canvas(bitmap);
+                    canvas.DrawRect(0, 0, (float)(items[position].SettingValue * 50 / 255.0), 50, paint);
 
-                    row.SetImageViewBitmap(Resource.Id.shortcutwitget_value, b);
+                    row.SetImageViewBitmap(Resource.Id.shortcutwitget_value, bitmap);
                 }
                 else
                 {
                     // A 1x1 transparent bitmap clears the value image, which matters because rows
                     // may be reused.
-                    var b = Bitmap.CreateBitmap(1, 1, Bitmap.Config.Argb8888);
-                    var c = new Canvas(b);
-                    c.DrawColor(Color.Transparent);
-                    row.SetImageViewBitmap(Resource.Id.shortcutwitget_value, b);
+                    var bitmap = Bitmap.CreateBitmap(1, 1, Bitmap.Config.Argb8888);
+                    var canvas = new Canvas(bitmap);
+                    canvas.DrawColor(Color.Transparent);
+                    row.SetImageViewBitmap(Resource.Id.shortcutwitget_value, bitmap);
                 }
             }
             else
             {
-                var bb = Bitmap.CreateBitmap(1, 1, Bitmap.Config.Argb8888);
-                var cc = new Canvas(bb);
-                cc.DrawColor(Color.Transparent);
-                row.SetImageViewBitmap(Resource.Id.shortcutwitget_value, bb);
+                var bitmap = Bitmap.CreateBitmap(1, 1, Bitmap.Config.Argb8888);
+                var canvas = new Canvas(bitmap);
+                canvas.DrawColor(Color.Transparent);
+                row.SetImageViewBitmap(Resource.Id.shortcutwitget_value, bitmap);
             }
 
             //SET SUBTEXT
