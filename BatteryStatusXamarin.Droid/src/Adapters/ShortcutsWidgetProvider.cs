@@ -48,11 +48,9 @@ namespace BatteryStatusXamarin.Droid.Adapters
             var itemsString =await op.LoadText("ShortcutWidgetItems" + appWidgetId.ToString());
             var labelsString = await op.LoadText("ShortcutWidgetLabels" + appWidgetId.ToString());
 
-            string value = labelsString;
-
             // Labels are shown only when the saved text is exactly "1"; null, empty or any other
             // value hides them.
-            _showLabels = value == "1";
+            _showLabels = labelsString == "1";
 
             if (!String.IsNullOrEmpty(itemsString))
                     selitems = itemsString.Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
