@@ -33,8 +33,8 @@ namespace BatteryStatusXamarin.Droid.Helpers
                     return;
                 }
 
-                Camera.Parameters p = _camera.GetParameters();
-                if (p == null || p.SupportedFlashModes == null)
+                Camera.Parameters parameters = _camera.GetParameters();
+                if (parameters == null || parameters.SupportedFlashModes == null)
                 {
                     FlashlightOff();
                     return;
@@ -42,11 +42,11 @@ namespace BatteryStatusXamarin.Droid.Helpers
 
                 string flashMode = "";
 
-                if (p.SupportedFlashModes.Contains(Camera.Parameters.FlashModeTorch))
+                if (parameters.SupportedFlashModes.Contains(Camera.Parameters.FlashModeTorch))
                 {
                     flashMode = Camera.Parameters.FlashModeTorch;
                 }
-                else if (p.SupportedFlashModes.Contains(Camera.Parameters.FlashModeOn))
+                else if (parameters.SupportedFlashModes.Contains(Camera.Parameters.FlashModeOn))
                 {
                     flashMode = Camera.Parameters.FlashModeOn;
                 }
@@ -58,14 +58,14 @@ namespace BatteryStatusXamarin.Droid.Helpers
                 }
 
                 // workaround for Moto X on Lollipop bug where openings e.g. Chrome previously didn't allow flashlight to be used
-                p.FlashMode = Camera.Parameters.FlashModeOff;
-                _camera.SetParameters(p);
+                parameters.FlashMode = Camera.Parameters.FlashModeOff;
+                _camera.SetParameters(parameters);
                 _camera.StartPreview();
 
                 // End workaround
 
-                p.FlashMode = flashMode;
-                _camera.SetParameters(p);
+                parameters.FlashMode = flashMode;
+                _camera.SetParameters(parameters);
                 // Any exception leaves the state off and releases the opened camera.
                 _isFlashlightOn = true;
             }
