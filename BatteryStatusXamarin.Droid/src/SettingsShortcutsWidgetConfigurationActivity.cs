@@ -87,15 +87,15 @@ namespace BatteryStatusXamarin.Droid
         {
             var display = new Services.Display();
             var widthDp = display.WidthDp;
-            var my = 12;
-            var all = 50 + my;
+            var gap = 12;
+            var itemWithGap = 50 + gap;
             var width = widthDp - 24 - 12;
-            var columnCount = width / all;
+            var columnCount = width / itemWithGap;
             // Caps the column count at the number of shortcuts so the columns are not left empty.
             if (columnCount > _bottomList.Count) columnCount = _bottomList.Count;
             _top_grid.ColumnCount = columnCount;
             _bottom_grid.ColumnCount = columnCount;
-            _itemWidth = (int)((width / columnCount - my) * display.Density);
+            _itemWidth = (int)((width / columnCount - gap) * display.Density);
 
             foreach (var bottomItem in _bottomList)
             {
