@@ -129,7 +129,7 @@ namespace BatteryStatusXamarin.Droid.Services
             PendingIntent pendingIntentBatteryLow = PendingIntent.GetActivity(Application.Context, 0, resultIntent, PendingIntentFlags.UpdateCurrent);
 
             // Colors
-            int colorWhite = unchecked((int)0xff27aae1);
+            int iconColor = unchecked((int)0xff27aae1);
 
             string battery = string.Format(AppResources.BatteryLowMessage, (batteryLevel));
 
@@ -151,7 +151,7 @@ namespace BatteryStatusXamarin.Droid.Services
             {
                 builder.SetCategory("status"); // Category            
                 builder.SetVisibility(NotificationVisibility.Public); // Lock screen visibility
-                builder.SetColor(colorWhite); // Icon color
+                builder.SetColor(iconColor); // Icon color
 
             }
 
@@ -214,7 +214,7 @@ namespace BatteryStatusXamarin.Droid.Services
             // The Pending intent for the notification
             PendingIntent pendingIntentBatteryLow = PendingIntent.GetActivity(Application.Context, 0, resultIntent, PendingIntentFlags.UpdateCurrent);
 
-            int colorWhite = unchecked((int)0xff27aae1);
+            int iconColor = unchecked((int)0xff27aae1);
 
             // Change message
             string toastTitle = refLevelMax == 100 ? AppResources.ToastTitleBatteryFull : AppResources.UnplugNow.Substring(0, AppResources.UnplugNow.Length - 1);
@@ -238,7 +238,7 @@ namespace BatteryStatusXamarin.Droid.Services
             {
                 builder.SetCategory("status"); // Category            
                 builder.SetVisibility(NotificationVisibility.Public); // Lock screen visibility
-                builder.SetColor(colorWhite); // Icon color
+                builder.SetColor(iconColor); // Icon color
 
             }
 
@@ -329,7 +329,7 @@ namespace BatteryStatusXamarin.Droid.Services
                 Battery b = new Battery();
 
                 // Colors
-                int colorWhite = unchecked((int)0xff27aae1);
+                int iconColor = unchecked((int)0xff27aae1);
 
                 // Change message and title
                 string batteryPercentMessage = String.Format(AppResources.ToastMessageBatteryDrain, battery.Item1, minutes, ParseTime.GetResourcesForTime(minutes, ParseTime.TimeType.Minute));
@@ -354,7 +354,7 @@ namespace BatteryStatusXamarin.Droid.Services
                 {
                     builder.SetCategory("status"); // Category            
                     builder.SetVisibility(NotificationVisibility.Public); // Lock screen visibility
-                    builder.SetColor(colorWhite); // Icon color
+                    builder.SetColor(iconColor); // Icon color
 
                 }
 
