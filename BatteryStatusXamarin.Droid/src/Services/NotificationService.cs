@@ -212,7 +212,7 @@ namespace BatteryStatusXamarin.Droid.Services
             resultIntent.SetFlags(ActivityFlags.ClearTop | ActivityFlags.SingleTop);
 
             // The Pending intent for the notification
-            PendingIntent pendingIntentBatteryLow = PendingIntent.GetActivity(Application.Context, 0, resultIntent, PendingIntentFlags.UpdateCurrent);
+            PendingIntent pendingIntentBatteryFull = PendingIntent.GetActivity(Application.Context, 0, resultIntent, PendingIntentFlags.UpdateCurrent);
 
             int iconColor = unchecked((int)0xff27aae1);
 
@@ -225,7 +225,7 @@ namespace BatteryStatusXamarin.Droid.Services
                 .SetContentTitle(toastTitle) // Set notification title
                 .SetContentText(toastMessage) // Set notification text
                 .SetTicker(toastMessage) // Set the "ticker text" which is sent to accessibility services
-                .SetContentIntent(pendingIntentBatteryLow) // The intent to perform when the notification is clicked
+                .SetContentIntent(pendingIntentBatteryFull) // The intent to perform when the notification is clicked
                 .SetSmallIcon(Resource.Drawable.full) // The icon of the notification
                 .SetDefaults(NotificationDefaults.All); // The different notification settings
 
@@ -322,7 +322,7 @@ namespace BatteryStatusXamarin.Droid.Services
                 resultIntent.SetFlags(ActivityFlags.ClearTop | ActivityFlags.SingleTop);
 
                 // The Pending intent for the notification
-                PendingIntent pendingIntentBatteryLow = PendingIntent.GetActivity(Application.Context, 0, resultIntent, PendingIntentFlags.UpdateCurrent);
+                PendingIntent pendingIntentBatteryDrain = PendingIntent.GetActivity(Application.Context, 0, resultIntent, PendingIntentFlags.UpdateCurrent);
 
                 // Rounded to whole minutes for the message; 10.6 minutes shows as 11.
                 int minutes = (int)Math.Round(battery.Item2.TotalMinutes, 0);
@@ -341,7 +341,7 @@ namespace BatteryStatusXamarin.Droid.Services
                     .SetContentTitle(AppResources.ToastTitleBatteryDrain) // Set notification title
                     .SetContentText(battString) // Set notification text
                     .SetTicker(battString) // Set the "ticker text" which is sent to accessibility services
-                    .SetContentIntent(pendingIntentBatteryLow) // The intent to perform when the notification is clicked
+                    .SetContentIntent(pendingIntentBatteryDrain) // The intent to perform when the notification is clicked
                     .SetSmallIcon(Resource.Drawable.Draining) // The icon of the notification
                     .SetDefaults(NotificationDefaults.All); // The different notification settings
 
@@ -386,10 +386,10 @@ namespace BatteryStatusXamarin.Droid.Services
                 }
 
                 // Build the notification
-                Notification notificationBatteryLow = builder.Build();
+                Notification notificationBatteryDrain = builder.Build();
 
                 // Notifies NotificationManager
-                (Application.Context.GetSystemService(Context.NotificationService) as NotificationManager).Notify(BroadcastManager.NotificationId++, notificationBatteryLow);
+                (Application.Context.GetSystemService(Context.NotificationService) as NotificationManager).Notify(BroadcastManager.NotificationId++, notificationBatteryDrain);
 
                 // Uppgrade the last time a notification was displayed
                 lock (DbConnection.Connection)
