@@ -313,9 +313,9 @@ namespace BatteryStatusXamarin.Droid.Services
 
             // Only readings newer than the last drain alert are considered, so one discharge does
             // not alert repeatedly.
-            Tuple<int, TimeSpan> battery = BatteryDrain(notificationLast, sensitivity);
+            Tuple<int, TimeSpan> drain = BatteryDrain(notificationLast, sensitivity);
 
-            if (battery.Item1 >= sensitivity)
+            if (drain.Item1 >= sensitivity)
             {
                 // The intent to be performed when the notification is active
                 Intent resultIntent = new Intent(Application.Context, typeof(MainActivity));
@@ -325,15 +325,15 @@ namespace BatteryStatusXamarin.Droid.Services
                 PendingIntent pendingIntentBatteryDrain = PendingIntent.GetActivity(Application.Context, 0, resultIntent, PendingIntentFlags.UpdateCurrent);
 
                 // Rounded to whole minutes for the message; 10.6 minutes shows as 11.
-                int minutes = (int)Math.Round(battery.Item2.TotalMinutes, 0);
-                Battery b = new Battery();
+                int minutes = (int)Math.Round(drain.Item2.TotalMinutes, 0);
+                Battery battery = new Battery();
 
                 // Colors
                 int iconColor = unchecked((int)0xff27aae1);
 
                 // Change message and title
-                string batteryPercentMessage = String.Format(AppResources.ToastMessageBatteryDrain, battery.Item1, minutes, ParseTime.GetResourcesForTime(minutes, ParseTime.TimeType.Minute));
-                string batteryLevel = String.Format(AppResources.BatteryLowMessage, b.Level);
+                string batteryPercentMessage = String.Format(AppResources.ToastMessageBatteryDrain, drain.Item1, minutes, ParseTime.GetResourcesForTime(minutes, ParseTime.TimeType.Minute));
+                string batteryLevel = String.Format(AppResources.BatteryLowMessage, battery.Level);
                 string battString = String.Format("{0}. {1}.", batteryPercentMessage, batteryLevel);
 
                 // Builder for the notification
@@ -375,7 +375,7 @@ namespace BatteryStatusXamarin.Droid.Services
                 {
                     MediaService mediaService = new MediaService();
                     // Set voice text depending on device language
-                    string voiceText = mediaService.GetTextForVoice(selectedIndexSoundDrain, NotificationType.BatteryDrain, b.Level, battery.Item1, minutes);
+                    string voiceText = mediaService.GetTextForVoice(selectedIndexSoundDrain, NotificationType.BatteryDrain, battery.Level, drain.Item1, minutes);
 
                     // Set notification in silence mode
                     int soundResourceId = new MediaService().GetSoundResourceId(0);
