@@ -428,19 +428,19 @@ namespace BatteryStatusXamarin.Droid.Helpers
 
             var totalTime = chargingRateList.Sum(s => s.Item2);
 
-            double avDischargingRate = 0;
+            double avChargingRate = 0;
 
             foreach (var dr in chargingRateList)
             {
-                avDischargingRate += (dr.Item1/dr.Item2)*(dr.Item2/totalTime);
+                avChargingRate += (dr.Item1/dr.Item2)*(dr.Item2/totalTime);
             }
 
-            if (chargingRateList.Count == 0 || avDischargingRate < 1)
+            if (chargingRateList.Count == 0 || avChargingRate < 1)
             {
                 return -100;
             }
 
-            return avDischargingRate;
+            return avChargingRate;
         }
 
         /// <summary>
