@@ -292,11 +292,11 @@ namespace BatteryStatusXamarin.Droid.Helpers
             for (var i = 0; i < LogHelperDroid.WholeLog.Count - 1; i++)
             {
                 if (LogHelperDroid.WholeLog[i].IsCharging && LogHelperDroid.WholeLog[i].Percent == 100 &&
-                    LogHelperDroid.WholeLog[i].ChargingState != 2 &&
+                    LogHelperDroid.WholeLog[i].ChargingState != (int)ChargingState.Full &&
 
                     //Test if the following logitem was in trickle charging state for less than 3 hours
                     LogHelperDroid.WholeLog[i + 1].IsCharging && LogHelperDroid.WholeLog[i + 1].Percent == 100 &&
-                    LogHelperDroid.WholeLog[i + 1].ChargingState == 2 &&
+                    LogHelperDroid.WholeLog[i + 1].ChargingState == (int)ChargingState.Full &&
                     // Check that the charger is the same
                     LogHelperDroid.WholeLog[i].PowerSource == powerSource && LogHelperDroid.WholeLog[i + 1].PowerSource == powerSource
                     )
@@ -309,11 +309,11 @@ namespace BatteryStatusXamarin.Droid.Helpers
                     }
                 }
                 else if (LogHelperDroid.WholeLog[i].IsCharging && LogHelperDroid.WholeLog[i].Percent == 99 &&
-                    LogHelperDroid.WholeLog[i].ChargingState != 2 &&
+                    LogHelperDroid.WholeLog[i].ChargingState != (int)ChargingState.Full &&
 
                     //Test if the following logitem was in trickle charging state for less than 3 hours
                     LogHelperDroid.WholeLog[i + 1].IsCharging && LogHelperDroid.WholeLog[i + 1].Percent == 100 &&
-                    LogHelperDroid.WholeLog[i + 1].ChargingState == 2 &&
+                    LogHelperDroid.WholeLog[i + 1].ChargingState == (int)ChargingState.Full &&
                     // Check that the charger is the same
                     LogHelperDroid.WholeLog[i].PowerSource == powerSource && LogHelperDroid.WholeLog[i + 1].PowerSource == powerSource
                     )
@@ -336,7 +336,7 @@ namespace BatteryStatusXamarin.Droid.Helpers
             // The walk back stops at the first entry that is not 100%, charging and state other
             // than 2. lastLog ends as the earliest entry of that streak, where elapsed time is
             // measured from.
-            if (lastLog.Percent == 100 && lastLog.IsCharging && lastLog.ChargingState != 2)
+            if (lastLog.Percent == 100 && lastLog.IsCharging && lastLog.ChargingState != (int)ChargingState.Full)
             {
                 LogItem prevItem = null;
                 var prevIndex = LogHelperDroid.WholeLog.Count - 1;
@@ -355,7 +355,7 @@ namespace BatteryStatusXamarin.Droid.Helpers
 
                     prevItem = LogHelperDroid.WholeLog[prevIndex];
 
-                } while (prevItem.Percent == 100 && prevItem.IsCharging && prevItem.ChargingState != 2); // Find previous LogItem at 100%
+                } while (prevItem.Percent == 100 && prevItem.IsCharging && prevItem.ChargingState != (int)ChargingState.Full); // Find previous LogItem at 100%
 
                 // Battery has been on trickle charging state for too long --> discard time
                 var timeSinceTransition = (DateTime.Now - lastLog.Time);
