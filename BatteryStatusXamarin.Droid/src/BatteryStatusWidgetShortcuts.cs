@@ -74,7 +74,7 @@ namespace BatteryStatusXamarin.Droid
 
             // This resize action does not go through OnAppWidgetOptionsChanged; it is translated
             // into an options bundle by HandleTouchWiz.
-            if (intent.Action.Equals("com.sec.android.widgetapp.APPWIDGET_RESIZE") && (int)Build.VERSION.SdkInt >= 16)
+            if (intent.Action.Equals("com.sec.android.widgetapp.APPWIDGET_RESIZE") && Build.VERSION.SdkInt >= BuildVersionCodes.JellyBean)
             {
                 HandleTouchWiz(context, intent);
             }

@@ -83,7 +83,7 @@ namespace BatteryStatusXamarin.Droid
         {
             base.OnCreate(bundle);
 
-            if ((int) Android.OS.Build.VERSION.SdkInt >= 21)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                 SetActionBar(new Android.Widget.Toolbar(this));
 
             // Fullscreen is turned on and ForceNotFullscreen cleared before Forms loads, so the

@@ -99,7 +99,7 @@ namespace BatteryStatusXamarin.Droid.Helpers
             foreach (SettingShortcut type in Enum.GetValues(typeof(SettingShortcut)))
             {
                 // API levels below 22 get no PowerSaving shortcut.
-                if (type == SettingShortcut.BatterySaver && (int)androidVersion < 22)
+                if (type == SettingShortcut.BatterySaver && androidVersion < BatteryStatusXamarin.Services.AndroidVersionCodes.LollipopMr1)
                 {
                     continue;
                 }

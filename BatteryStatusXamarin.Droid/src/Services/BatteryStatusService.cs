@@ -48,7 +48,7 @@ namespace BatteryStatusXamarin.Droid.Services
             ContentResolver.RegisterContentObserver(Android.Provider.Settings.System.ContentUri, true, observer);
             ContentResolver.RegisterContentObserver(Android.Provider.Settings.Secure.ContentUri, true, observer);
             // Settings.Global exists only from API 17.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 17)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.JellyBeanMr1)
                 ContentResolver.RegisterContentObserver(Android.Provider.Settings.Global.ContentUri, true, observer);
         }
     }

@@ -118,7 +118,7 @@ namespace BatteryStatusXamarin.Droid.Services
             if (status.Equals(OperationResult.Success))
             {
                 // API 21 added the Speak overload that takes a Bundle and an utterance id.
-                if ((int)Build.VERSION.SdkInt >= 21)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                     _myTTS.Speak(_speechText, QueueMode.Flush, null, null);
                 else
                     _myTTS.Speak(_speechText, QueueMode.Flush, null);

@@ -56,12 +56,12 @@ namespace BatteryStatusXamarin.Droid.Services
 
             // SetPriority needs API 16 and SetCategory, SetVisibility and SetColor need API 21, so
             // older devices skip them.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 16)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.JellyBean)
             {
                 builder.SetPriority(1); // Priority	
             }
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Lollipop)
             {
                 builder.SetCategory("status"); // Category            
                 builder.SetVisibility(NotificationVisibility.Public); // Lock screen visibility
@@ -142,12 +142,12 @@ namespace BatteryStatusXamarin.Droid.Services
                 .SetSmallIcon(Resource.Drawable.LowBattery) // The icon of the notification
                 .SetDefaults(NotificationDefaults.All); // The different notification settings
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 16)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.JellyBean)
             {
                 builder.SetPriority(1); // Priority	
             }
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Lollipop)
             {
                 builder.SetCategory("status"); // Category            
                 builder.SetVisibility(NotificationVisibility.Public); // Lock screen visibility
@@ -229,12 +229,12 @@ namespace BatteryStatusXamarin.Droid.Services
                 .SetSmallIcon(Resource.Drawable.full) // The icon of the notification
                 .SetDefaults(NotificationDefaults.All); // The different notification settings
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 16)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.JellyBean)
             {
                 builder.SetPriority(1); // Priority	
             }
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Lollipop)
             {
                 builder.SetCategory("status"); // Category            
                 builder.SetVisibility(NotificationVisibility.Public); // Lock screen visibility
@@ -345,12 +345,12 @@ namespace BatteryStatusXamarin.Droid.Services
                     .SetSmallIcon(Resource.Drawable.Draining) // The icon of the notification
                     .SetDefaults(NotificationDefaults.All); // The different notification settings
 
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 16)
+                if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.JellyBean)
                 {
                     builder.SetPriority(1); // Priority	
                 }
 
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+                if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Lollipop)
                 {
                     builder.SetCategory("status"); // Category            
                     builder.SetVisibility(NotificationVisibility.Public); // Lock screen visibility

@@ -55,7 +55,7 @@ namespace BatteryStatusXamarin.Droid.Services
 				default:
 					// Both SDK branches map the same four keys; the split by level changes nothing
 					// in the result.
-					if ((int)Build.VERSION.SdkInt < 17)
+					if (Build.VERSION.SdkInt < BuildVersionCodes.JellyBeanMr1)
 					{
 						if(uri.LastPathSegment == "wifi_on")
 							changedSetting = SettingShortcut.Wifi;
@@ -87,7 +87,7 @@ namespace BatteryStatusXamarin.Droid.Services
 							changedSetting = SettingShortcut.Bluetooth;
 					}
 					
-					if ((int)Build.VERSION.SdkInt >= 19)
+					if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
 					{
 						if(uri.LastPathSegment == "location_mode")
 							changedSetting = SettingShortcut.LocationServices;
@@ -97,7 +97,7 @@ namespace BatteryStatusXamarin.Droid.Services
 					// this check also covers names the explicit branches above never match.
 					if(uri.LastPathSegment.ToLower().Contains("location"))
 						changedSetting = SettingShortcut.LocationServices;
-					else if ((int)Build.VERSION.SdkInt >= 22 && uri.LastPathSegment.ToLower().Contains("power"))
+					else if (Build.VERSION.SdkInt >= BuildVersionCodes.LollipopMr1 && uri.LastPathSegment.ToLower().Contains("power"))
 						changedSetting = SettingShortcut.BatterySaver;
 					break;
 			}

@@ -148,7 +148,7 @@ namespace BatteryStatusXamarin.Droid.Services
             {
                 // From API 17 these radio flags live in Settings.Global. Before that they live in
                 // Settings.System.
-                if ((int)Android.OS.Build.VERSION.SdkInt < 17)
+                if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.JellyBeanMr1)
                 {
                     state = Settings.System.GetInt(context.ContentResolver, "wifi_on");
                 }
@@ -179,7 +179,7 @@ namespace BatteryStatusXamarin.Droid.Services
 
             try
             {
-                if ((int)Android.OS.Build.VERSION.SdkInt < 17)
+                if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.JellyBeanMr1)
                 {
                     state = Settings.System.GetInt(context.ContentResolver, "airplane_mode_on");
                 }
@@ -198,7 +198,7 @@ namespace BatteryStatusXamarin.Droid.Services
 
             try
             {
-                if ((int)Android.OS.Build.VERSION.SdkInt < 17)
+                if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.JellyBeanMr1)
                 {
                     state = Settings.System.GetInt(context.ContentResolver, "bluetooth_on");
                 }
@@ -219,7 +219,7 @@ namespace BatteryStatusXamarin.Droid.Services
                 state = 0;
                 // From API 19 this holds the raw LOCATION_MODE value (0 to 3). Before API 19 it is
                 // only 0 or 1, so callers see different ranges depending on the OS level.
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
+                if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
                 {
                     state = Settings.Secure.GetInt(context.ContentResolver, Settings.Secure.LocationMode);
                 }
@@ -338,7 +338,7 @@ namespace BatteryStatusXamarin.Droid.Services
             try
             {
                 // Power-save mode can only be queried from API 22. Older versions always report 0.
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 22)
+                if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.LollipopMr1)
                 {
                     PowerManager manager = context.GetSystemService(Context.PowerService) as PowerManager;
 
@@ -383,7 +383,7 @@ namespace BatteryStatusXamarin.Droid.Services
                 case SettingShortcut.Wifi:
                     try
                     {
-                        if ((int)Android.OS.Build.VERSION.SdkInt < 17)
+                        if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.JellyBeanMr1)
                         {
                             state = Settings.System.GetInt(context.ContentResolver, "wifi_on");
                         }
@@ -407,7 +407,7 @@ namespace BatteryStatusXamarin.Droid.Services
                 // Unlike CheckSettingsState, there is no try/catch here. A missing setting throws
                 // to the caller instead of defaulting to 0.
                 case SettingShortcut.AirplaneMode:
-                    if ((int)Android.OS.Build.VERSION.SdkInt < 17)
+                    if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.JellyBeanMr1)
                     {
                         state = Settings.System.GetInt(context.ContentResolver, "airplane_mode_on");
                     }
@@ -422,7 +422,7 @@ namespace BatteryStatusXamarin.Droid.Services
                     state = 0;
                     try
                     {
-                        if ((int)Android.OS.Build.VERSION.SdkInt < 17)
+                        if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.JellyBeanMr1)
                         {
                             state = Settings.System.GetInt(context.ContentResolver, "bluetooth_on");
                         }
@@ -440,7 +440,7 @@ namespace BatteryStatusXamarin.Droid.Services
                     state = 0;
                     try
                     {
-                        if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
+                        if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
                         {
                             state = Settings.Secure.GetInt(context.ContentResolver, Settings.Secure.LocationMode);
                         }
@@ -528,7 +528,7 @@ namespace BatteryStatusXamarin.Droid.Services
                     try
                     {
                         state = 0;
-                        if ((int)Android.OS.Build.VERSION.SdkInt >= 22)
+                        if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.LollipopMr1)
                         {
                             PowerManager powerManager = context.GetSystemService(Context.PowerService) as PowerManager;
                             state = powerManager != null && powerManager.IsPowerSaveMode ? 1 : 0;
@@ -589,7 +589,7 @@ namespace BatteryStatusXamarin.Droid.Services
                     case SettingShortcut.AirplaneMode:
                         // Writing the airplane flag is only attempted before API 17. On newer
                         // versions the case breaks and the method returns -100.
-                        if ((int)Android.OS.Build.VERSION.SdkInt < 17)
+                        if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.JellyBeanMr1)
                         {
                             int state = Settings.System.GetInt(context.ContentResolver, "airplane_mode_on");
                             Settings.System.PutInt(context.ContentResolver, "airplane_mode_on", state == 1 ? 0 : 1);
@@ -889,7 +889,7 @@ namespace BatteryStatusXamarin.Droid.Services
         {
             // Before API 23 the permission is granted at install time, so this always returns true
             // there. From API 23 the user must grant it explicitly.
-            return (int)Android.OS.Build.VERSION.SdkInt < 23 || Android.Provider.Settings.System.CanWrite(context);
+            return Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.M || Android.Provider.Settings.System.CanWrite(context);
         }
 
         /// <summary>
@@ -921,7 +921,7 @@ namespace BatteryStatusXamarin.Droid.Services
 
             // The "mobile_data" key is tried in Global, then Secure, then System. If none of them
             // can be read, the result is 0, meaning off.
-            if ((int)Android.OS.Build.VERSION.SdkInt < 17)
+            if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.JellyBeanMr1)
             {
                 try
                 {
