@@ -140,7 +140,7 @@ namespace BatteryStatusXamarin.Droid.Helpers
             if (rawTemp != -1)
             {
                 // The extra is in tenths of a degree Celsius: 315 gives 31.5.
-                return (double)(rawTemp/10.0);
+                return rawTemp/10.0;
             }
             
             return -1;
@@ -157,7 +157,7 @@ namespace BatteryStatusXamarin.Droid.Helpers
             if (rawVol != -1)
             {
                 // The extra is in millivolts: 4200 gives 4.2 V.
-                return (double)(rawVol/1000.0);
+                return rawVol/1000.0;
             }
 
             return -1;
