@@ -58,7 +58,7 @@ namespace BatteryStatusXamarin.Droid.Renderers
 			if (e.PropertyName == "SelectedItemColor")
 			{
 				var view = ((PickerEx)Element);
-				var nativeControl = (TextView) Control;
+				var nativeControl = Control;
 				nativeControl.SetTextColor(view.SelectedItemColor.ToAndroid());
 				nativeControl.SetHintTextColor (view.SelectedItemColor.ToAndroid ());
 			}
