@@ -50,7 +50,6 @@ namespace BatteryStatusXamarin.Droid.Renderers
 
 		public override bool OnTouchEvent (Android.Views.MotionEvent e)
 		{
-			var action = e.Action;
 			return base.OnTouchEvent (e);
 		}
 
