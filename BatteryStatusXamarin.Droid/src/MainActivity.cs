@@ -333,9 +333,9 @@ namespace BatteryStatusXamarin.Droid
             // Forms is initialized.
             if (BroadcastManager.BSReceiverInstance == null)
             {
-                Intent i = new Intent(this, typeof(BatteryStatusService));
+                Intent intent = new Intent(this, typeof(BatteryStatusService));
 
-                StartService(i);
+                StartService(intent);
             }
             else
                 BroadcastManager.BSReceiverInstance.Start(Xamarin.Forms.Forms.IsInitialized ? App.Battery : null);
@@ -364,9 +364,9 @@ namespace BatteryStatusXamarin.Droid
 
             if (BroadcastManager.BSReceiverInstance == null)
             {
-                Intent i = new Intent(this, typeof(BatteryStatusService));
+                Intent intent = new Intent(this, typeof(BatteryStatusService));
 
-                StartService(i);
+                StartService(intent);
             }
             
             // Tooltips are hidden only when the main page is showing with no modal over it,
