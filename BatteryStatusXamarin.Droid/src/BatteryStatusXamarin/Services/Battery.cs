@@ -181,16 +181,16 @@ namespace BatteryStatusXamarin.Services
                 return -1;
             
             text = text.Trim();
-            int num = -1;
+            int percent = -1;
 
-            if (!int.TryParse(text, out num))
+            if (!int.TryParse(text, out percent))
                 return -1;
 
             // allow only nomal charges
-            if (num <= 0 || num > 100)
+            if (percent <= 0 || percent > 100)
                 return -1;
 
-            return num;
+            return percent;
         }
 
         #endregion
