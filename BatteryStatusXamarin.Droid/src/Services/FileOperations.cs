@@ -53,8 +53,7 @@ namespace BatteryStatusXamarin.Droid.Services
             if (error.ToLower().Contains("sharing violation on path") && count < 5)
             {
                 await Task.Delay(20);
-                string txt = await LoadText(filename, count+1);
-                return txt;
+                return await LoadText(filename, count+1);
             }
             
             text = string.Empty;
