@@ -37,7 +37,7 @@ namespace BatteryStatusXamarin.Droid.Services
             bool NotifyOnLowBatteryUntilPluggedIn;
             bool NotifyOnLowBatteryLowBatterySent;
             DateTime LastLowBatteryNotification;
-            bool FullBatteryThresholdEnabled;
+            bool NotifyWhenBatteryFullTillUnplugged;
             int FullBatteryThreshold;
 
             // All settings are read under one lock on the shared connection so the reset writes
@@ -68,7 +68,7 @@ namespace BatteryStatusXamarin.Droid.Services
                 LastLowBatteryNotification = DbHelper.GetSetting(DbConnection.Connection, "NotificationBatteryLowLast", default(DateTime));
                 NotifyWhenBatteryFull = DbHelper.GetSetting(DbConnection.Connection, "NotifyWhenBatteryFull", true);
                 flagBatteryFull = DbHelper.GetSetting(DbConnection.Connection, "NotificationBatteryFullSent", false);
-                FullBatteryThresholdEnabled = DbHelper.GetSetting(DbConnection.Connection, "NotifyWhenBatteryFullTillUnplugged", false);
+                NotifyWhenBatteryFullTillUnplugged = DbHelper.GetSetting(DbConnection.Connection, "NotifyWhenBatteryFullTillUnplugged", false);
                 flagBatteryFullLast = DbHelper.GetSetting(DbConnection.Connection, "NotificationBatteryFullLast", default(DateTime));
 
                 StatusBarIconFlag = DbHelper.GetSetting(DbConnection.Connection, "StatusBarIcon", 1);
@@ -136,7 +136,7 @@ namespace BatteryStatusXamarin.Droid.Services
                     // Check if we need to display full battery
                     if (flagBatteryFull == false ||
                         // flag sent and stay until unplugged, refresh in 30 minutes if still plugged
-                        FullBatteryThresholdEnabled &&
+                        NotifyWhenBatteryFullTillUnplugged &&
                         flagBatteryFullLast < DateTime.Now.AddMinutes(-30))
                     {
                         var notificationService = new NotificationService();
