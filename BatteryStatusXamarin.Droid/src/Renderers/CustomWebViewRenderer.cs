@@ -23,7 +23,7 @@ namespace BatteryStatusXamarin.Droid.Renderers
 		{
 			if(e.OldElement is CustomWebView old)
 			{
-				old.OnJsEval -= Vw_OnJsEval1;
+				old.OnJsEval -= Vw_OnJsEval;
 				old.OnScrollBy -= Vw_OnScrollBy;
 			}
 			if(Element != null)
@@ -40,7 +40,7 @@ namespace BatteryStatusXamarin.Droid.Renderers
 				_view.LoadUrl(view.Url);
 				// The old element's handlers are removed above, so only the current element
 				// reaches this view.
-				view.OnJsEval += Vw_OnJsEval1;
+				view.OnJsEval += Vw_OnJsEval;
 				view.OnScrollBy += Vw_OnScrollBy;
 				SetNativeControl(_view);
 			}				
@@ -52,7 +52,7 @@ namespace BatteryStatusXamarin.Droid.Renderers
 				_view.ScrollBy(0, e);
 		}
 
-		void Vw_OnJsEval1(object sender, string e)
+		void Vw_OnJsEval(object sender, string e)
 		{
 			if(_view != null)
 				_view.EvaluateJavascript(e, null);
