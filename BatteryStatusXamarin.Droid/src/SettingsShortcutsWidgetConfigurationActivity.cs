@@ -116,7 +116,7 @@ namespace BatteryStatusXamarin.Droid
             var drawable = ContextCompat.GetDrawable(this, imageId);
             view.FindViewById<ImageView>(Resource.Id.imageView_icon).SetImageDrawable(drawable);
             view.FindViewById<TextView>(Resource.Id.textView1).Text = name;
-            view.FindViewById<LinearLayout>(Resource.Id.ContainerLayout).Click += SettingsShortcutsWidgetConfigurationActivity_Click1;
+            view.FindViewById<LinearLayout>(Resource.Id.ContainerLayout).Click += ShortcutItem_Click;
             // The tag holds the enum name, which the click handler uses to find the item in either
             // list.
             view.FindViewById<LinearLayout>(Resource.Id.ContainerLayout).Tag = id.ToString();
@@ -128,7 +128,7 @@ namespace BatteryStatusXamarin.Droid
         // Moves the tapped item between lists. The list and grid indexes must stay parallel,
         // because the view is removed at the list index, so both are appended and removed
         // together.
-        private void SettingsShortcutsWidgetConfigurationActivity_Click1(object sender, EventArgs e)
+        private void ShortcutItem_Click(object sender, EventArgs e)
         {
             var ll = sender as LinearLayout;
             var item = _bottomList.FirstOrDefault(x => x.Id.ToString() == ll.Tag.ToString());
