@@ -68,35 +68,35 @@ namespace BatteryStatusXamarin.Droid.Renderers
 				// Only the series drawn in colour dddc5d gets the combined delta label; every
 				// other series has its label style cleared.
 				if (Xamarin.Forms.Color.FromUint ((uint)item.Series.Color) == Xamarin.Forms.Color.FromHex ("dddc5d")) {
-					string postText="";
-					string postText2="";
-					Android.Graphics.Color color = Resources.GetColor(Resource.Color.chartBackground);
-					Android.Graphics.Color color2 = Resources.GetColor(Resource.Color.chartColor);
+					string valueUnit="";
+					string changeUnit="";
+					Android.Graphics.Color riseColor = Resources.GetColor(Resource.Color.chartBackground);
+					Android.Graphics.Color fallColor = Resources.GetColor(Resource.Color.chartColor);
 					switch (chart.HistoryChartDataType) {
 						case HistoryChartDataType.Percentage:
-							postText += "%";
-							postText2 += "%/" + Shared.Resources.AppResources.HourFirstLetter;
-							color = Resources.GetColor(Resource.Color.chartColor);
-							color2 = Resources.GetColor (Resource.Color.chartBackground);
+							valueUnit += "%";
+							changeUnit += "%/" + Shared.Resources.AppResources.HourFirstLetter;
+							riseColor = Resources.GetColor(Resource.Color.chartColor);
+							fallColor = Resources.GetColor (Resource.Color.chartBackground);
 							break;
 						case HistoryChartDataType.Temperature:
-							postText += "°";
-							postText2 = postText;
+							valueUnit += "°";
+							changeUnit = valueUnit;
 							break;
 						case HistoryChartDataType.Voltage:
-							postText += " V";
-							postText2 = postText;
+							valueUnit += " V";
+							changeUnit = valueUnit;
 							break;
 					}
 						
-					var backgroundColor = color2;
-					var borderColor = color2;
-					// Non-negative values get a "+" and the first colour; negatives keep the
-					// second colour, which swaps for Charge.
+					var backgroundColor = fallColor;
+					var borderColor = fallColor;
+					// Non-negative values get a "+" and riseColor; negatives keep fallColor. The
+					// two colours swap for Charge.
 					if (!item.Label.StartsWith ("-")) {
 						item.Label = "+" + item.Label;
-						backgroundColor = color;
-						borderColor = color;
+						backgroundColor = riseColor;
+						borderColor = riseColor;
 					}
 					if (item.Label == "+0") {
 						borderColor = Xamarin.Forms.Color.FromHex ("222222").ToAndroid();
@@ -113,8 +113,8 @@ namespace BatteryStatusXamarin.Droid.Renderers
 					// Merges the next label into this one and blanks it, wrapping from the last
 					// item back to index 0; for Charge this gives "80% (+5%/h)".
 					int next = (i + 1) % list.Count;
-					item.Label = item.Label.Insert (0, list [next].Label + postText + " (");
-					item.Label = item.Label + postText2 + ")";
+					item.Label = item.Label.Insert (0, list [next].Label + valueUnit + " (");
+					item.Label = item.Label + changeUnit + ")";
 					list [next].Label = "";
 
 					//add time
