@@ -83,7 +83,7 @@ namespace BatteryStatusXamarin.Droid
         {
             base.OnCreate(bundle);
 
-            if ((int) Android.OS.Build.VERSION.SdkInt >= 21)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                 SetActionBar(new Android.Widget.Toolbar(this));
 
             // Fullscreen is turned on and ForceNotFullscreen cleared before Forms loads, so the
@@ -333,9 +333,9 @@ namespace BatteryStatusXamarin.Droid
             // Forms is initialized.
             if (BroadcastManager.BSReceiverInstance == null)
             {
-                Intent i = new Intent(this, typeof(BatteryStatusService));
+                Intent intent = new Intent(this, typeof(BatteryStatusService));
 
-                StartService(i);
+                StartService(intent);
             }
             else
                 BroadcastManager.BSReceiverInstance.Start(Xamarin.Forms.Forms.IsInitialized ? App.Battery : null);
@@ -364,9 +364,9 @@ namespace BatteryStatusXamarin.Droid
 
             if (BroadcastManager.BSReceiverInstance == null)
             {
-                Intent i = new Intent(this, typeof(BatteryStatusService));
+                Intent intent = new Intent(this, typeof(BatteryStatusService));
 
-                StartService(i);
+                StartService(intent);
             }
             
             // Tooltips are hidden only when the main page is showing with no modal over it,

@@ -56,12 +56,12 @@ namespace BatteryStatusXamarin.Droid.Services
 
             // SetPriority needs API 16 and SetCategory, SetVisibility and SetColor need API 21, so
             // older devices skip them.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 16)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.JellyBean)
             {
                 builder.SetPriority(1); // Priority	
             }
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Lollipop)
             {
                 builder.SetCategory("status"); // Category            
                 builder.SetVisibility(NotificationVisibility.Public); // Lock screen visibility
@@ -129,7 +129,7 @@ namespace BatteryStatusXamarin.Droid.Services
             PendingIntent pendingIntentBatteryLow = PendingIntent.GetActivity(Application.Context, 0, resultIntent, PendingIntentFlags.UpdateCurrent);
 
             // Colors
-            int colorWhite = unchecked((int)0xff27aae1);
+            int iconColor = unchecked((int)0xff27aae1);
 
             string battery = string.Format(AppResources.BatteryLowMessage, (batteryLevel));
 
@@ -142,16 +142,16 @@ namespace BatteryStatusXamarin.Droid.Services
                 .SetSmallIcon(Resource.Drawable.LowBattery) // The icon of the notification
                 .SetDefaults(NotificationDefaults.All); // The different notification settings
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 16)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.JellyBean)
             {
                 builder.SetPriority(1); // Priority	
             }
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Lollipop)
             {
                 builder.SetCategory("status"); // Category            
                 builder.SetVisibility(NotificationVisibility.Public); // Lock screen visibility
-                builder.SetColor(colorWhite); // Icon color
+                builder.SetColor(iconColor); // Icon color
 
             }
 
@@ -212,9 +212,9 @@ namespace BatteryStatusXamarin.Droid.Services
             resultIntent.SetFlags(ActivityFlags.ClearTop | ActivityFlags.SingleTop);
 
             // The Pending intent for the notification
-            PendingIntent pendingIntentBatteryLow = PendingIntent.GetActivity(Application.Context, 0, resultIntent, PendingIntentFlags.UpdateCurrent);
+            PendingIntent pendingIntentBatteryFull = PendingIntent.GetActivity(Application.Context, 0, resultIntent, PendingIntentFlags.UpdateCurrent);
 
-            int colorWhite = unchecked((int)0xff27aae1);
+            int iconColor = unchecked((int)0xff27aae1);
 
             // Change message
             string toastTitle = refLevelMax == 100 ? AppResources.ToastTitleBatteryFull : AppResources.UnplugNow.Substring(0, AppResources.UnplugNow.Length - 1);
@@ -225,20 +225,20 @@ namespace BatteryStatusXamarin.Droid.Services
                 .SetContentTitle(toastTitle) // Set notification title
                 .SetContentText(toastMessage) // Set notification text
                 .SetTicker(toastMessage) // Set the "ticker text" which is sent to accessibility services
-                .SetContentIntent(pendingIntentBatteryLow) // The intent to perform when the notification is clicked
+                .SetContentIntent(pendingIntentBatteryFull) // The intent to perform when the notification is clicked
                 .SetSmallIcon(Resource.Drawable.full) // The icon of the notification
                 .SetDefaults(NotificationDefaults.All); // The different notification settings
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 16)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.JellyBean)
             {
                 builder.SetPriority(1); // Priority	
             }
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Lollipop)
             {
                 builder.SetCategory("status"); // Category            
                 builder.SetVisibility(NotificationVisibility.Public); // Lock screen visibility
-                builder.SetColor(colorWhite); // Icon color
+                builder.SetColor(iconColor); // Icon color
 
             }
 
@@ -313,27 +313,27 @@ namespace BatteryStatusXamarin.Droid.Services
 
             // Only readings newer than the last drain alert are considered, so one discharge does
             // not alert repeatedly.
-            Tuple<int, TimeSpan> battery = BatteryDrain(notificationLast, sensitivity);
+            Tuple<int, TimeSpan> drain = BatteryDrain(notificationLast, sensitivity);
 
-            if (battery.Item1 >= sensitivity)
+            if (drain.Item1 >= sensitivity)
             {
                 // The intent to be performed when the notification is active
                 Intent resultIntent = new Intent(Application.Context, typeof(MainActivity));
                 resultIntent.SetFlags(ActivityFlags.ClearTop | ActivityFlags.SingleTop);
 
                 // The Pending intent for the notification
-                PendingIntent pendingIntentBatteryLow = PendingIntent.GetActivity(Application.Context, 0, resultIntent, PendingIntentFlags.UpdateCurrent);
+                PendingIntent pendingIntentBatteryDrain = PendingIntent.GetActivity(Application.Context, 0, resultIntent, PendingIntentFlags.UpdateCurrent);
 
                 // Rounded to whole minutes for the message; 10.6 minutes shows as 11.
-                int minutes = (int)Math.Round(battery.Item2.TotalMinutes, 0);
-                Battery b = new Battery();
+                int minutes = (int)Math.Round(drain.Item2.TotalMinutes, 0);
+                Battery battery = new Battery();
 
                 // Colors
-                int colorWhite = unchecked((int)0xff27aae1);
+                int iconColor = unchecked((int)0xff27aae1);
 
                 // Change message and title
-                string batteryPercentMessage = String.Format(AppResources.ToastMessageBatteryDrain, battery.Item1, minutes, ParseTime.GetResourcesForTime(minutes, ParseTime.TimeType.Minute));
-                string batteryLevel = String.Format(AppResources.BatteryLowMessage, b.Level);
+                string batteryPercentMessage = String.Format(AppResources.ToastMessageBatteryDrain, drain.Item1, minutes, ParseTime.GetResourcesForTime(minutes, ParseTime.TimeType.Minute));
+                string batteryLevel = String.Format(AppResources.BatteryLowMessage, battery.Level);
                 string battString = String.Format("{0}. {1}.", batteryPercentMessage, batteryLevel);
 
                 // Builder for the notification
@@ -341,20 +341,20 @@ namespace BatteryStatusXamarin.Droid.Services
                     .SetContentTitle(AppResources.ToastTitleBatteryDrain) // Set notification title
                     .SetContentText(battString) // Set notification text
                     .SetTicker(battString) // Set the "ticker text" which is sent to accessibility services
-                    .SetContentIntent(pendingIntentBatteryLow) // The intent to perform when the notification is clicked
+                    .SetContentIntent(pendingIntentBatteryDrain) // The intent to perform when the notification is clicked
                     .SetSmallIcon(Resource.Drawable.Draining) // The icon of the notification
                     .SetDefaults(NotificationDefaults.All); // The different notification settings
 
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 16)
+                if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.JellyBean)
                 {
                     builder.SetPriority(1); // Priority	
                 }
 
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+                if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Lollipop)
                 {
                     builder.SetCategory("status"); // Category            
                     builder.SetVisibility(NotificationVisibility.Public); // Lock screen visibility
-                    builder.SetColor(colorWhite); // Icon color
+                    builder.SetColor(iconColor); // Icon color
 
                 }
 
@@ -375,7 +375,7 @@ namespace BatteryStatusXamarin.Droid.Services
                 {
                     MediaService mediaService = new MediaService();
                     // Set voice text depending on device language
-                    string voiceText = mediaService.GetTextForVoice(selectedIndexSoundDrain, NotificationType.BatteryDrain, b.Level, battery.Item1, minutes);
+                    string voiceText = mediaService.GetTextForVoice(selectedIndexSoundDrain, NotificationType.BatteryDrain, battery.Level, drain.Item1, minutes);
 
                     // Set notification in silence mode
                     int soundResourceId = new MediaService().GetSoundResourceId(0);
@@ -386,10 +386,10 @@ namespace BatteryStatusXamarin.Droid.Services
                 }
 
                 // Build the notification
-                Notification notificationBatteryLow = builder.Build();
+                Notification notificationBatteryDrain = builder.Build();
 
                 // Notifies NotificationManager
-                (Application.Context.GetSystemService(Context.NotificationService) as NotificationManager).Notify(BroadcastManager.NotificationId++, notificationBatteryLow);
+                (Application.Context.GetSystemService(Context.NotificationService) as NotificationManager).Notify(BroadcastManager.NotificationId++, notificationBatteryDrain);
 
                 // Uppgrade the last time a notification was displayed
                 lock (DbConnection.Connection)

@@ -121,15 +121,15 @@ namespace BatteryStatusXamarin.Droid.Services
         /// <param name="context">Context.</param>
         public void UpdateSettingsWidget(Context context)
         {
-            AppWidgetManager m = AppWidgetManager.GetInstance(context);
+            AppWidgetManager appWidgetManager = AppWidgetManager.GetInstance(context);
             // The component name is passed as a plain class-name string. If the widget provider's
             // registered name differs, no ids are returned and nothing is refreshed.
-            var widgetIDs = m.GetAppWidgetIds(new ComponentName(context, "batterystatusxamarin.droid.BatteryStatusWidgetShortcuts"));
+            var widgetIDs = appWidgetManager.GetAppWidgetIds(new ComponentName(context, "batterystatusxamarin.droid.BatteryStatusWidgetShortcuts"));
 
             // Both the list and the grid collection views are notified, because a widget instance
             // may use either layout.
-            m.NotifyAppWidgetViewDataChanged(widgetIDs, Resource.Id.widgetshortcuts_gridView_one_column);
-            m.NotifyAppWidgetViewDataChanged(widgetIDs, Resource.Id.widgetshortcuts_gridView);
+            appWidgetManager.NotifyAppWidgetViewDataChanged(widgetIDs, Resource.Id.widgetshortcuts_gridView_one_column);
+            appWidgetManager.NotifyAppWidgetViewDataChanged(widgetIDs, Resource.Id.widgetshortcuts_gridView);
         }
 
         /// <summary>
@@ -148,7 +148,7 @@ namespace BatteryStatusXamarin.Droid.Services
             {
                 // From API 17 these radio flags live in Settings.Global. Before that they live in
                 // Settings.System.
-                if ((int)Android.OS.Build.VERSION.SdkInt < 17)
+                if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.JellyBeanMr1)
                 {
                     state = Settings.System.GetInt(context.ContentResolver, "wifi_on");
                 }
@@ -179,7 +179,7 @@ namespace BatteryStatusXamarin.Droid.Services
 
             try
             {
-                if ((int)Android.OS.Build.VERSION.SdkInt < 17)
+                if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.JellyBeanMr1)
                 {
                     state = Settings.System.GetInt(context.ContentResolver, "airplane_mode_on");
                 }
@@ -198,7 +198,7 @@ namespace BatteryStatusXamarin.Droid.Services
 
             try
             {
-                if ((int)Android.OS.Build.VERSION.SdkInt < 17)
+                if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.JellyBeanMr1)
                 {
                     state = Settings.System.GetInt(context.ContentResolver, "bluetooth_on");
                 }
@@ -219,17 +219,15 @@ namespace BatteryStatusXamarin.Droid.Services
                 state = 0;
                 // From API 19 this holds the raw LOCATION_MODE value (0 to 3). Before API 19 it is
                 // only 0 or 1, so callers see different ranges depending on the OS level.
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
+                if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
                 {
                     state = Settings.Secure.GetInt(context.ContentResolver, Settings.Secure.LocationMode);
                 }
                 else
                 {
                     LocationManager locationManager = context.GetSystemService(Context.LocationService) as LocationManager;
-                    // The variable names are swapped compared with the providers they query. This
-                    // has no effect on the result, because only their OR is used.
-                    bool networkEnabled = locationManager.IsProviderEnabled(LocationManager.GpsProvider);
-                    bool gpsEnabled = locationManager.IsProviderEnabled(LocationManager.NetworkProvider);
+                    bool gpsEnabled = locationManager.IsProviderEnabled(LocationManager.GpsProvider);
+                    bool networkEnabled = locationManager.IsProviderEnabled(LocationManager.NetworkProvider);
 
                     state = networkEnabled || gpsEnabled ? 1 : 0;
                 }
@@ -325,7 +323,7 @@ namespace BatteryStatusXamarin.Droid.Services
                 {
                     if (array[i] * 1000 >= timeout)
                     {
-                        min = (int)array[i] * 1000;
+                        min = array[i] * 1000;
                         break;
                     }
                 }
@@ -340,7 +338,7 @@ namespace BatteryStatusXamarin.Droid.Services
             try
             {
                 // Power-save mode can only be queried from API 22. Older versions always report 0.
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 22)
+                if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.LollipopMr1)
                 {
                     PowerManager manager = context.GetSystemService(Context.PowerService) as PowerManager;
 
@@ -385,7 +383,7 @@ namespace BatteryStatusXamarin.Droid.Services
                 case SettingShortcut.Wifi:
                     try
                     {
-                        if ((int)Android.OS.Build.VERSION.SdkInt < 17)
+                        if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.JellyBeanMr1)
                         {
                             state = Settings.System.GetInt(context.ContentResolver, "wifi_on");
                         }
@@ -409,7 +407,7 @@ namespace BatteryStatusXamarin.Droid.Services
                 // Unlike CheckSettingsState, there is no try/catch here. A missing setting throws
                 // to the caller instead of defaulting to 0.
                 case SettingShortcut.AirplaneMode:
-                    if ((int)Android.OS.Build.VERSION.SdkInt < 17)
+                    if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.JellyBeanMr1)
                     {
                         state = Settings.System.GetInt(context.ContentResolver, "airplane_mode_on");
                     }
@@ -424,7 +422,7 @@ namespace BatteryStatusXamarin.Droid.Services
                     state = 0;
                     try
                     {
-                        if ((int)Android.OS.Build.VERSION.SdkInt < 17)
+                        if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.JellyBeanMr1)
                         {
                             state = Settings.System.GetInt(context.ContentResolver, "bluetooth_on");
                         }
@@ -442,15 +440,15 @@ namespace BatteryStatusXamarin.Droid.Services
                     state = 0;
                     try
                     {
-                        if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
+                        if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
                         {
                             state = Settings.Secure.GetInt(context.ContentResolver, Settings.Secure.LocationMode);
                         }
                         else
                         {
                             LocationManager locationManager = context.GetSystemService(Context.LocationService) as LocationManager;
-                            bool networkEnabled = locationManager.IsProviderEnabled(LocationManager.GpsProvider);
-                            bool gpsEnabled = locationManager.IsProviderEnabled(LocationManager.NetworkProvider);
+                            bool gpsEnabled = locationManager.IsProviderEnabled(LocationManager.GpsProvider);
+                            bool networkEnabled = locationManager.IsProviderEnabled(LocationManager.NetworkProvider);
 
                             state = networkEnabled || gpsEnabled ? 1 : 0;
                         }
@@ -513,7 +511,7 @@ namespace BatteryStatusXamarin.Droid.Services
                     {
                         if (array[i] * 1000 >= timeout)
                         {
-                            min = (int)array[i] * 1000;
+                            min = array[i] * 1000;
                             break;
                         }
                     }
@@ -530,7 +528,7 @@ namespace BatteryStatusXamarin.Droid.Services
                     try
                     {
                         state = 0;
-                        if ((int)Android.OS.Build.VERSION.SdkInt >= 22)
+                        if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.LollipopMr1)
                         {
                             PowerManager powerManager = context.GetSystemService(Context.PowerService) as PowerManager;
                             state = powerManager != null && powerManager.IsPowerSaveMode ? 1 : 0;
@@ -591,7 +589,7 @@ namespace BatteryStatusXamarin.Droid.Services
                     case SettingShortcut.AirplaneMode:
                         // Writing the airplane flag is only attempted before API 17. On newer
                         // versions the case breaks and the method returns -100.
-                        if ((int)Android.OS.Build.VERSION.SdkInt < 17)
+                        if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.JellyBeanMr1)
                         {
                             int state = Settings.System.GetInt(context.ContentResolver, "airplane_mode_on");
                             Settings.System.PutInt(context.ContentResolver, "airplane_mode_on", state == 1 ? 0 : 1);
@@ -671,7 +669,7 @@ namespace BatteryStatusXamarin.Droid.Services
                             // 60000, and 1800000 or more wraps to 15000.
                             if (array[i] * 1000 > timeout)
                             {
-                                min = (int)array[i] * 1000;
+                                min = array[i] * 1000;
                                 break;
                             }
                         }
@@ -891,7 +889,7 @@ namespace BatteryStatusXamarin.Droid.Services
         {
             // Before API 23 the permission is granted at install time, so this always returns true
             // there. From API 23 the user must grant it explicitly.
-            return (int)Android.OS.Build.VERSION.SdkInt < 23 || Android.Provider.Settings.System.CanWrite(context);
+            return Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.M || Android.Provider.Settings.System.CanWrite(context);
         }
 
         /// <summary>
@@ -923,7 +921,7 @@ namespace BatteryStatusXamarin.Droid.Services
 
             // The "mobile_data" key is tried in Global, then Secure, then System. If none of them
             // can be read, the result is 0, meaning off.
-            if ((int)Android.OS.Build.VERSION.SdkInt < 17)
+            if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.JellyBeanMr1)
             {
                 try
                 {
@@ -1123,7 +1121,7 @@ namespace BatteryStatusXamarin.Droid.Services
 
             // startTime is converted to epoch milliseconds in UTC. The alarm then repeats every 7
             // days (IntervalDay * 7) and wakes the device.
-            manager.SetRepeating(AlarmType.RtcWakeup, (long)((TimeSpan)(startTime.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc))).TotalMilliseconds,
+            manager.SetRepeating(AlarmType.RtcWakeup, (long)(startTime.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds,
                     AlarmManager.IntervalDay * 7, pendingIntent);
 
 

@@ -37,7 +37,7 @@ namespace BatteryStatusXamarin.Droid.Services
             bool NotifyOnLowBatteryUntilPluggedIn;
             bool NotifyOnLowBatteryLowBatterySent;
             DateTime LastLowBatteryNotification;
-            bool FullBatteryThresholdEnabled;
+            bool NotifyWhenBatteryFullTillUnplugged;
             int FullBatteryThreshold;
 
             // All settings are read under one lock on the shared connection so the reset writes
@@ -68,7 +68,7 @@ namespace BatteryStatusXamarin.Droid.Services
                 LastLowBatteryNotification = DbHelper.GetSetting(DbConnection.Connection, "NotificationBatteryLowLast", default(DateTime));
                 NotifyWhenBatteryFull = DbHelper.GetSetting(DbConnection.Connection, "NotifyWhenBatteryFull", true);
                 flagBatteryFull = DbHelper.GetSetting(DbConnection.Connection, "NotificationBatteryFullSent", false);
-                FullBatteryThresholdEnabled = DbHelper.GetSetting(DbConnection.Connection, "NotifyWhenBatteryFullTillUnplugged", false);
+                NotifyWhenBatteryFullTillUnplugged = DbHelper.GetSetting(DbConnection.Connection, "NotifyWhenBatteryFullTillUnplugged", false);
                 flagBatteryFullLast = DbHelper.GetSetting(DbConnection.Connection, "NotificationBatteryFullLast", default(DateTime));
 
                 StatusBarIconFlag = DbHelper.GetSetting(DbConnection.Connection, "StatusBarIcon", 1);
@@ -111,8 +111,8 @@ namespace BatteryStatusXamarin.Droid.Services
                     NotifyOnLowBatteryUntilPluggedIn &&
                     LastLowBatteryNotification < DateTime.Now.AddMinutes(-30))
                 {
-                    var notificationService2 = new NotificationService();
-                    notificationService2.NotificationBatteryLow(battery.Level);
+                    var notificationService = new NotificationService();
+                    notificationService.NotificationBatteryLow(battery.Level);
                     // Record sent state and time only after the notification has been shown so a
                     // failure leaves it re-armed.
                     lock (DbConnection.Connection)
@@ -136,7 +136,7 @@ namespace BatteryStatusXamarin.Droid.Services
                     // Check if we need to display full battery
                     if (flagBatteryFull == false ||
                         // flag sent and stay until unplugged, refresh in 30 minutes if still plugged
-                        FullBatteryThresholdEnabled &&
+                        NotifyWhenBatteryFullTillUnplugged &&
                         flagBatteryFullLast < DateTime.Now.AddMinutes(-30))
                     {
                         var notificationService = new NotificationService();
@@ -249,7 +249,6 @@ namespace BatteryStatusXamarin.Droid.Services
             int emptyDays = -1;
 
             string time_left_label;
-            string dateTimeFinalFormat;
             Android.Graphics.Color color;
             Bitmap backgroundBitmap;
             RemoteViews views;
@@ -283,7 +282,7 @@ namespace BatteryStatusXamarin.Droid.Services
                     // "100%" is three digits, so the small widget shrinks the level text to fit.
                     if (battery.Level == 100)
                     {
-                        textSizeLevel = (int)(8);
+                        textSizeLevel = 8;
                     }
                     break;
                 case WidgetLayout.Layout2x1:
@@ -317,7 +316,7 @@ namespace BatteryStatusXamarin.Droid.Services
                             // smaller font.
                             if (emptyDays > 0)
                             {
-                                textSizeBattery = (int)(10);
+                                textSizeBattery = 10;
                             }
                         }
                     }
@@ -618,15 +617,15 @@ namespace BatteryStatusXamarin.Droid.Services
                         int idTimeLeft = context.Resources.GetIdentifier(string.Format("activity{0}_time_left", i + 1),
                                             "id", context.PackageName);
 
-                        Bitmap bitmap2 = Bitmap.CreateBitmap(1, 1, global::Android.Graphics.Bitmap.Config.Argb8888);
-                        Paint paint2 = new Paint()
+                        Bitmap emptyBitmap = Bitmap.CreateBitmap(1, 1, global::Android.Graphics.Bitmap.Config.Argb8888);
+                        Paint transparentPaint = new Paint()
                         {
                             AntiAlias = true,
                             StrokeWidth = 1,
                             Color = Android.Graphics.Color.Transparent
                         };
-                        new Canvas(bitmap2).DrawRect(0, 0, 1, 1, paint2);
-                        views.SetImageViewBitmap(idImg, bitmap2);
+                        new Canvas(emptyBitmap).DrawRect(0, 0, 1, 1, transparentPaint);
+                        views.SetImageViewBitmap(idImg, emptyBitmap);
                         views.SetTextViewText(idTimeLeft, "");
                         views.SetTextViewTextSize(idTimeLeft, 2, (float).1);
                     }
@@ -701,8 +700,6 @@ namespace BatteryStatusXamarin.Droid.Services
     {
         public override RemoteViewsService.IRemoteViewsFactory OnGetViewFactory(Intent intent)
         {
-            // appWidgetId is read but the factory gets the whole intent.
-            int appWidgetId = intent.GetIntExtra("appWidgetId", 0);
             return new BatteryStatusXamarin.Droid.Adapters.ShortcutsWidgetProvider(Android.App.Application.Context, intent);
         }
     }
