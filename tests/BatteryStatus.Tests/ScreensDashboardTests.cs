@@ -125,7 +125,8 @@ namespace BatteryStatus.Tests
             SeedDischargeFrom76To64();
             RefreshTap();
             var timeLeft = "10" + Nb + AppResources.Hour3 + AppResources.Comma + "40" + Nb + AppResources.Minute3;
-            WaitFor(() => App.Locator.Main.StatsTimeLeft == timeLeft);
+            // the fill colour follows once the main page's chart is done
+            WaitFor(() => App.Locator.Main.StatsTimeLeft == timeLeft && App.Locator.Main.BatteryFillColor == GlobalConstants.OrangeColor);
 
             var screen = StartedApp.Screen();
             Assert.Equal("[screen] BatteryStatusXamarin.Pages.MainPage", screen[0]);
